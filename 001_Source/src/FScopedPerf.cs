@@ -1,0 +1,15 @@
+using System;
+
+public class FScopedPerf : IDisposable
+{
+	protected string mName;
+	
+	public FScopedPerf(string name)
+	{
+		this.mName = name;
+	}
+	
+	public void Dispose()
+	{
+	}
+}

@@ -1,0 +1,19 @@
+using Grimoire;
+using Glb;
+using System.Xml;
+
+public class FEffectGrantResource : FEffect
+{
+	public int ResourceTypeID { get; set; }
+	public int Amount { get; set; }
+
+	public override bool Apply(FPlayerData playerData)
+	{
+		return true;
+	}
+
+	public override bool LoadXml(XmlElement root)
+	{
+		return true;
+	}
+}

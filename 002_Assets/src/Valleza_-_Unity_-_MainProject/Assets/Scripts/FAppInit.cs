@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class FAppInit : MonoBehaviour {
+
+	// Use this for initialization
+    void Awake() {
+        FApp.Init();
+    }   
+}

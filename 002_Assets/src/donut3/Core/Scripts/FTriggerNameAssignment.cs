@@ -1,0 +1,18 @@
+public class FTriggerNameAssignment
+{
+    public FTriggerNameAssignment()
+    {
+
+    }
+
+    public int ItemTypeID
+    {
+        get;
+        set;
+    }
+    public string TriggerName
+    {
+        get;
+        set;
+    }
+}
