@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.IO;
 
 public class FFPSGraph : MonoBehaviour {
 	protected CircularBuffer<float> mFrameTimes = new CircularBuffer<float>(cFrameHistory, true);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Valleza.Server;
-using Valleza.UtilsLib;
 using UnityEngine;
 
 //This is used for seting up the interactive tutorial in FVP. Fights fake CPUs.

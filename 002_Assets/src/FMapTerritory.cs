@@ -1493,7 +1493,7 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 				action = HandlePress;
 			}
 			mActionBubble = new FActionBubble();
-			mActionBubble.Init(imageName, image2Name, action, background, titleText);
+			mActionBubble.Init(imageName, image2Name, action, background, titleText, null);
 			mActionBubble.SetGameObject(mTerritoryGO.Base);
 			mActionBubble.AddSimpleConstraintX(FActionBubble.cBubbleSize.x, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f, FNode.ScaleControls.SIZE);
 			mActionBubble.AddSimpleConstraintY(FActionBubble.cBubbleSize.y, null, FNode.Sides.TOP, FNode.Sides.BOTTOM, -20.0f, FNode.ScaleControls.SIZE);

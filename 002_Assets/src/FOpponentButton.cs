@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Valleza.Server;
 using Valleza.Server.Data;
-using Valleza.UtilsLib;
 using UnityEngine;
 
 //Fights people you've competed against.

@@ -697,7 +697,7 @@ public class FSquadActionCollect : FSquadAction
             float amount;
             mDropOffResources.GetNonZeroResource(i, out resourceID, out amount);
             
-            player.AdjustResourceAmount(resourceID, amount);
+            player.AdjustResourceAmount(resourceID, amount, true);
 
             if (showFlyoff && player == FApp.World.ControlPlayer &&
                 mCollectSiteTarget != null)

@@ -981,7 +981,7 @@ public class FTerrain
                     return false;
                 }
 
-                if (false == tileToTest.IsPassableFor(itemType, ignoreSquad, null, false))
+                if (false == tileToTest.IsPassableFor(itemType, ignoreSquad, null, false, null))
                 {
                     return false;
                 }

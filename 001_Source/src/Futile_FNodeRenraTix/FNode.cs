@@ -26,6 +26,37 @@ public class FNode : System.IDisposable, IDelayedDispose
 		None,
 		Landscape,
 		Portrait,
+		
+		AbsoluteCenter = None,
+		ALIGN_CENTER = None,
+		AspectFill = None,
+		BestFit = None,
+		BottomCenter = None,
+		Center = None,
+		ConstrainedPositionOnly = None,
+		CubicInOut = None,
+		Delayed = None,
+		Dialog = None,
+		Everything = None,
+		FillScreen = None,
+		FullScreen = None,
+		IgnoreAll = None,
+		Manual = None,
+		MonkeyUp = None,
+		NoResize = None,
+		OnScreenCenter = None,
+		OparationBottom = None,
+		PerspectiveReference = None,
+		RESOLUTION_EXACT = None,
+		SimpleConstraints = None,
+		TopLeft = None,
+		Unlocked = None,
+		WholeScreen = None,
+		WithinParent = None,
+		WithinParentBounds = None,
+		PORTRAIT = Portrait,
+		PositionMenuBottomRight = Portrait,
+		
 		Horizontal,
 		Vertical
 	};
@@ -33,6 +64,50 @@ public class FNode : System.IDisposable, IDelayedDispose
 	public enum ScaleControls
 	{
 		None,
+		
+		SIZE = ScaleRelativeXY,
+		Full = ScaleRelativeXY,
+		AbsoluteScaled = ScaleRelativeXY,
+		All = ScaleRelativeXY,
+		ALL = ScaleRelativeXY,
+		WidthAndHeight = ScaleRelativeXY,
+		BOTH = ScaleRelativeXY,
+		Both = ScaleRelativeXY,
+		ScaleBoth = ScaleRelativeXY,
+		BOTH_SIDES = ScaleRelativeXY,
+		XY = ScaleRelativeXY,
+		Scale = ScaleRelativeXY,
+		Resize = ScaleRelativeXY,
+		Fit = ScaleRelativeXY,
+		FIT = ScaleRelativeXY,
+		DownOnly = ScaleRelativeXY,
+		PercentageEither = ScaleRelativeXY,
+		Relative = ScaleRelativeXY,
+		MaintainBoundedAR = ScaleRelativeXY,
+		AverageBoundsAndFullPos = ScaleRelativeXY,
+		ParentIfBigger = ScaleRelativeXY,
+		USE_MINIMUM = ScaleRelativeXY,
+		ContentOnlyBestFit = ScaleRelativeXY,
+		InvertScale = ScaleRelativeXY,
+		AlwaysScale = ScaleRelativeXY,
+		Width = ScaleRelativeX,
+		WIDTH = ScaleRelativeX,
+		NONE = None,
+		Absolute = None,
+		ACTUAL = None,
+		FIXED = None,
+		Pixels = None,
+		ConstantNative = None,
+		Manual = None,
+		Independent = None,
+		Self = None,
+		Internal = None,
+		Desired = None,
+		Center = None,
+		POSITION = None,
+		RELATIVE_DEPTH = None,
+		SWITCHING_TO_WORLD_BASIS = None,
+		
 		ScaleRelativeX,
 		ScaleRelativeY,
 		ScaleRelativeXY
@@ -46,6 +121,23 @@ public class FNode : System.IDisposable, IDelayedDispose
 		Bottom,
 		CenterX,
 		CenterY,
+		
+		LEFT = Left,
+		RIGHT = Right,
+		TOP = Top,
+		BOTTOM = Bottom,
+		Center = CenterX,
+		CENTER = CenterX,
+		CENTER_X = CenterX,
+		CENTERX = CenterX,
+		HORIZONTAL_CENTER = CenterX,
+		Middle = CenterY,
+		MIDDLE = CenterY,
+		CENTER_Y = CenterY,
+		CENTERY = CenterY,
+		VERTICAL_CENTER = CenterY,
+		VCENTER = CenterY,
+		Inner = CenterY,
 		
 		None
 	};
@@ -648,6 +740,35 @@ public class FNode : System.IDisposable, IDelayedDispose
 		Futile.StopRedraw(ClipToExtents);
 	}
 	
+	//the extents (which are in the container's space) as the min and max corners in screen space
+	public void CalculateExtentsInScreenSpace(out Vector2 start, out Vector2 end)
+	{
+		FMatrix toScreen = null;
+		if(mContainer != null)
+		{
+			toScreen = mContainer.ScreenConcatenatedMatrix;
+		}
+		else if(mStage != null && mStage != this)
+		{
+			toScreen = mStage.ScreenConcatenatedMatrix;
+		}
+		
+		start = new Vector2(float.MaxValue, float.MaxValue);
+		end = new Vector2(float.MinValue, float.MinValue);
+		
+		for(int i = 0; i < 4; i++)
+		{
+			Vector2 corner = new Vector2((i & 1) == 0 ? mExtents.xMin : mExtents.xMax, (i & 2) == 0 ? mExtents.yMin : mExtents.yMax);
+			if(toScreen != null)
+			{
+				corner = toScreen.GetNewTransformedVector(corner);
+			}
+			
+			start = new Vector2(Mathf.Min(start.x, corner.x), Mathf.Min(start.y, corner.y));
+			end = new Vector2(Mathf.Max(end.x, corner.x), Mathf.Max(end.y, corner.y));
+		}
+	}
+	
 	virtual public void RedrawPrep (bool shouldForceDirty, bool shouldUpdateDepth, bool wasMatrixDirty, bool wasAlphaDirty)
 	{
 		//do nothing
@@ -1082,11 +1203,19 @@ public class FNode : System.IDisposable, IDelayedDispose
 	public bool AddSimpleConstraintX(float size, FNode.Sides side, FNode.Sides justification, float offset=0.0f, ScaleControls scaleControl=ScaleControls.ScaleRelativeXY) {
 		return AddSimpleConstraintX(size, null, side, justification, offset, scaleControl);
 	}
+	
+	public bool AddSimpleConstraintX(float size, ScaleControls scale=ScaleControls.ScaleRelativeXY) {
+		return AddSimpleConstraintX(size, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, scale);
+	}
 
 	public bool AddSimpleConstraintX(float size, FNode constraint, FNode.Sides side, FNode.Sides justification, float offset=0.0f, ScaleControls scaleControl=ScaleControls.ScaleRelativeXY)
 	{
 		float constraintOffsetL;
 		float constraintOffsetR;
+		
+		//a center given for the other axis means the center of this one
+		if(side == FNode.Sides.CenterY) side = FNode.Sides.CenterX;
+		if(justification == FNode.Sides.CenterY) justification = FNode.Sides.CenterX;
 		
 		if(justification == FNode.Sides.Left)
 		{
@@ -1133,11 +1262,19 @@ public class FNode : System.IDisposable, IDelayedDispose
 	public bool AddSimpleConstraintY(float size, FNode.Sides side, FNode.Sides justification, float offset=0.0f, ScaleControls scaleControl=ScaleControls.ScaleRelativeXY) {
 		return AddSimpleConstraintY(size, null, side, justification, offset, scaleControl);
 	}
+	
+	public bool AddSimpleConstraintY(float size, ScaleControls scale=ScaleControls.ScaleRelativeXY) {
+		return AddSimpleConstraintY(size, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, scale);
+	}
 
 	public bool AddSimpleConstraintY(float size, FNode constraint, FNode.Sides side, FNode.Sides justification, float offset=0.0f, ScaleControls scaleControl=ScaleControls.ScaleRelativeXY)
 	{
 		float constraintOffsetT;
 		float constraintOffsetB;
+		
+		//a center given for the other axis means the center of this one
+		if(side == FNode.Sides.CenterX) side = FNode.Sides.CenterY;
+		if(justification == FNode.Sides.CenterX) justification = FNode.Sides.CenterY;
 		
 		if(justification == FNode.Sides.Top)
 		{

@@ -43,7 +43,7 @@ namespace Valleza.Analytics.Events
         /// <param name="goldDelta">The gold delta.</param>
         /// <param name="gemsDelta">The gems delta.</param>
         /// <param name="placement">The placement.</param>
-        public void SetData(string alternateKey, int currentCapacity, string actionType, int goldDelta, int gemsDelta, FBattlegroundPlacement placement)
+        public void SetData(string alternateKey, int currentCapacity, string actionType, int goldDelta, int gemsDelta, FBattlegroundPlacement placement = null)
         {
             this.mMetaData.SetData(this.analyticsRecord);
             this.mPlayerState.SetData(this.analyticsRecord);

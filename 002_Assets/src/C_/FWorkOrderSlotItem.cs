@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Valleza.Analytics;
 using Valleza.Analytics.Events;
 
 public class FWorkOrderSlotItem : FUIScrollListItem

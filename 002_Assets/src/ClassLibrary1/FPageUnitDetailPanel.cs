@@ -172,7 +172,7 @@ public class FPageUnitDetailPanel : FUIPage
 		}
 		mTrainEntries.AddSimpleConstraintX(cScrollListSize.x, mUnitName, FNode.Sides.Center, FNode.Sides.Center, 0f);
 		mTrainEntries.AddSimpleConstraintY(cScrollListSize.y, mPauseBackground, FNode.Sides.Bottom, FNode.Sides.Bottom, 50f);
-		mTrainEntries.LayoutRows(cScrollListSize, cScrollListItemSize, 2, isAllUniform: true);
+		mTrainEntries.LayoutRows(cScrollListSize, cScrollListItemSize, 2, true);
 		mTrainEntries.ClipToExtents = true;
 		mTrainEntries.KeepScrollPositionOnResize = true;
 		mDialog.AddChild(mTrainEntries);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MiniJSON;
 
 public class FGOTreeInstance {
 	public Vector2 mCanonicalSize = new Vector2(-1.0f, 1.0f);

@@ -54,19 +54,19 @@ public class FStat
 
     // Create dynamic stats.
 
-    public static FStatItem GetOrCreateStat<T>(string name) where T : FStatItem, new()
+    public static T GetOrCreateStat<T>(string name) where T : FStatItem, new()
     {
         FStatItem item = GetStat(name);
         if (item != null)
         {
-            return item;
+            return (T)item;
         }
 
         item = new T();
         mItems[name] = item;
         item.Name = name;
 
-        return item;
+        return (T)item;
     }
 
     // Global functions.

@@ -186,7 +186,7 @@ public class FUnitActionDeath : FUnitAction
                     float peakHeight = Mathf.Max(mStartPoint.y + cExplosionDeathHeight, mEndPoint.y);
 
                     FUtil.ComputeProjectileTimeVelocityAndGravity(mStartPoint, mEndPoint, peakHeight, cExplosionDeathSpeed, 
-                        out mFlightTime, out mInitialVelocity, out mGravity);
+                        ref mFlightTime, ref mInitialVelocity, ref mGravity);
 
                     mTimer = mFlightTime;
                     mUnit.PlayAnimation("Flail", mUnit.GetAnimationSpeed(), mID, true);

@@ -101,7 +101,7 @@ public class FUnitActionIdle : FUnitAction
                 if(mCheckForIdleAnimation)
                 {
                     mCheckForIdleAnimation = false;
-                    if(!mUnit.IsPlayingAnimation())
+                    if(mUnit.GetCurrentAnimTypeID() < 0)
                     {
                         ResetAnimationSpeed();
                         mUnit.PlayAnimation("Idle", mUnit.GetAnimationSpeed(), mID, true);

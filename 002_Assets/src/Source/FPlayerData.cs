@@ -10,7 +10,6 @@ using System.Xml;
 using Valleza.Analytics.Events;
 using Valleza.Server;
 using Valleza.Server.Data;
-using Valleza.Shared.Commands;
 using Valleza.Shared.Data;
 
 public class FPlayerData

@@ -130,7 +130,7 @@ public class FUIScrollList : FScrollNode
             var item = mListItems[i];
             var size2 = ItemSize;
             if (item.HasItemSize) size2 = item.ItemSize;
-            item.AddSimpleConstraintX(size2.x, FNode.Sides.LEFT, FNode.Sides.LEFT, totalx, scale:FNode.ScaleControls.ConstantNative);
+            item.AddSimpleConstraintX(size2.x, FNode.Sides.LEFT, FNode.Sides.LEFT, totalx, scaleControl:FNode.ScaleControls.ConstantNative);
             item.AddSimpleConstraintY(size2.y, scale:FNode.ScaleControls.ConstantNative);
             totalx += size2.x;
         }
@@ -162,8 +162,8 @@ public class FUIScrollList : FScrollNode
         for (int i = 0; i < mListItems.Count; ++i)
         {
             var item = mListItems[i];
-            item.AddSimpleConstraintX(ItemSize.x, FNode.Sides.LEFT, FNode.Sides.LEFT, ItemSize.x*currRow, scale:FNode.ScaleControls.ConstantNative);
-            item.AddSimpleConstraintY(ItemSize.y, FNode.Sides.TOP, FNode.Sides.TOP, -ItemSize.y*currCol, scale:FNode.ScaleControls.ConstantNative);
+            item.AddSimpleConstraintX(ItemSize.x, FNode.Sides.LEFT, FNode.Sides.LEFT, ItemSize.x*currRow, scaleControl:FNode.ScaleControls.ConstantNative);
+            item.AddSimpleConstraintY(ItemSize.y, FNode.Sides.TOP, FNode.Sides.TOP, -ItemSize.y*currCol, scaleControl:FNode.ScaleControls.ConstantNative);
 
             if (columnFirst)
             {
@@ -219,8 +219,8 @@ public class FUIScrollList : FScrollNode
         for (int i = 0; i < mListItems.Count; ++i)
         {
             var item = mListItems[i];
-            item.AddSimpleConstraintX(ItemSize.x, FNode.Sides.LEFT, FNode.Sides.LEFT, ItemSize.x*currRow, scale:FNode.ScaleControls.ConstantNative);
-            item.AddSimpleConstraintY(ItemSize.y, FNode.Sides.TOP, FNode.Sides.TOP, -ItemSize.y*currCol, scale:FNode.ScaleControls.ConstantNative);
+            item.AddSimpleConstraintX(ItemSize.x, FNode.Sides.LEFT, FNode.Sides.LEFT, ItemSize.x*currRow, scaleControl:FNode.ScaleControls.ConstantNative);
+            item.AddSimpleConstraintY(ItemSize.y, FNode.Sides.TOP, FNode.Sides.TOP, -ItemSize.y*currCol, scaleControl:FNode.ScaleControls.ConstantNative);
 
             if (rowFirst)
             {
@@ -270,7 +270,7 @@ public class FUIScrollList : FScrollNode
             var size2 = ItemSize;
             if (item.HasItemSize) size2 = item.ItemSize;
             item.AddSimpleConstraintX(size2.x, scale:FNode.ScaleControls.ConstantNative);
-            item.AddSimpleConstraintY(size2.y, FNode.Sides.TOP, FNode.Sides.TOP, -totaly, scale:FNode.ScaleControls.ConstantNative);
+            item.AddSimpleConstraintY(size2.y, FNode.Sides.TOP, FNode.Sides.TOP, -totaly, scaleControl:FNode.ScaleControls.ConstantNative);
             totaly += size2.y;
         }
 

@@ -163,7 +163,7 @@ public class FNewsManager
         // Only download it if there's not already one in progress
         if(downloadIt && mDownloadEntry == null)
         {
-            mDownloadEntry = FDownloadManager.DownloadURL(newsDownloadUrl, true, false);
+            mDownloadEntry = FDownloadManager.DownloadURL(newsDownloadUrl, true, false, SecondsBetweenDownloads);
             // Would have been loaded synchronously if not updated
             if(mDownloadEntry != null)
             {
@@ -343,7 +343,7 @@ public class FNewsManager
                 
                 else if(String.Compare(elem.Name, "Experiments", StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    FExperimentManager.LoadXml(elem);
+                    FExperimentManager.LoadXml(elem, true);
                 }
                 else if(String.Compare(elem.Name, "Configs", StringComparison.OrdinalIgnoreCase) == 0)
                 {

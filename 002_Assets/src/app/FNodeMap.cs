@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
-using Valleza;
 
 public class FNodeMap : FDimNode
 {

@@ -1,5 +1,4 @@
 using System.Xml;
-using Valleza.FloatExpression;
 
 public class FResourceTypeStealing
 {

@@ -342,7 +342,7 @@ public class FMatchLootCollection
                         civ = FApp.CivManager.GetCiv(array[4]);
                     }
                     FCard.RarityTypes rarity =  FCard.RarityTypes.Unknown;
-                    if(FUtil.EnumTryParse<FCard.RarityTypes>(array[2], out rarity))
+                    if(FUtil.EnumTryParse<FCard.RarityTypes>(array[2], ref rarity))
                     {
                         FCard card = FApp.CardManager.GetRandomCard(civ, rarity);
                         if(card != null)

@@ -1,7 +1,6 @@
 using System;
 using Random = System.Random;
 using System.Collections.Generic;
-using ValviLix.Pooling;
 using UnityEngine;
 
 public class FWorldTouchableInterface : FCameraTouchableInterface

@@ -945,7 +945,7 @@ public class FCampaignLevel : FCampaignLevelBase
         }
     }
 
-    public bool GetUpgradeType( int index, out FCampaignLevelBase.LevelUpgradeType upgradeType )
+    public bool GetUpgradeType( int index, out LevelUpgradeType upgradeType )
     {
         bool didFind = false;
 

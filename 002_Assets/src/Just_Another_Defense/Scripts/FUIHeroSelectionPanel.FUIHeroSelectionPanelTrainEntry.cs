@@ -147,7 +147,7 @@ public class FUIHeroSelectionPanelTrainEntry : FNode
 		}
 	}
 	
-	public bool SetData(Modes mode, FItemType it, FResearch r, FSquad squad)
+	public bool SetData(Modes mode, FItemType it, FResearch r, FSquad squad = null)
 	{
 		if (!mInitialized)
 		{
@@ -217,7 +217,7 @@ public class FUIHeroSelectionPanelTrainEntry : FNode
 		}
 		mVisual.AddSimpleConstraintX(cVisualSize.x, null, FNode.Sides.CenterX, FNode.Sides.CenterX, cVisualOffset.x, FNode.ScaleControls.Both);
 		mVisual.AddSimpleConstraintY(cVisualSize.y, null, FNode.Sides.CenterY, FNode.Sides.CenterY, cVisualOffset.y, FNode.ScaleControls.Both);
-		mVisual.SetAnimSpeed(1.0f);
+		mVisual.SetAnimSpeed(1.0f, true);
 		mHolder.AddChild(mVisual);
 		
 		FResourceBucket cost = null;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Text;
 
-using Ocean;
 
 public class FPageComic : FUIPage
 {

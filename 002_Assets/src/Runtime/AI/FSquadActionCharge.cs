@@ -224,7 +224,7 @@ public class FSquadActionCharge : FSquadAction
             directionToSquad.y = 0.0f;
             directionToSquad.Normalize();
 
-            target.AI.DoStun(cChargeStunDuration, true, directionToSquad);
+            target.AI.DoStun(cChargeStunDuration, true, directionToSquad, -1);
         }
     }
 
@@ -285,7 +285,7 @@ public class FSquadActionCharge : FSquadAction
         {
             FUnit unit = Squad.Units[unitIndex].Unit;
 
-            FItemType itemType = unit.GetTool(mUnitPowerName);
+            FItemType itemType = unit.GetTool(mUnitPowerName, null);
 
             if (itemType != null)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using UnityEngine;
+using ValviLix;
 
 public class FNewsListItem : FUIScrollListItem
 {

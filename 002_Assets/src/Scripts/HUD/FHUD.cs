@@ -783,7 +783,7 @@ public class FHUD : MonoBehaviour {
 	public FPageOkDialog OpenYesNoDialog (
 		string titleText, string bodyText, 
 		string buttonText0, Action press0,
-		string buttonText1, Action press1, 
+		string buttonText1, Action press1 = null, 
 		FPageOkDialog.Styles style = FPageOkDialog.Styles.Normal,
 		FUIPage.TransitionStyles transition = FUIPage.TransitionStyles.Fade,
 		FPageOkDialog.AndroidBackButtonType androidBackButton = FPageOkDialog.AndroidBackButtonType.Button1,
@@ -1501,7 +1501,7 @@ public class FHUD : MonoBehaviour {
 
         return (iconName);
     }
-	public string GetCastleLevelIcon(int level, bool mini)
+	public string GetCastleLevelIcon(int level, bool mini = false)
 	{
 		string iconName = string.Empty;
 		if (level <= 0 || level > 15)

@@ -1,4 +1,3 @@
-using Grimoire;
 using HTTP;
 using System.Collections;
 using UnityEngine;

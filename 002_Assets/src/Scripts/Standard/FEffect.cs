@@ -1,4 +1,3 @@
-using Glb;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

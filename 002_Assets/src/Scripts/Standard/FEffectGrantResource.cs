@@ -1,5 +1,3 @@
-using Grimoire;
-using Glb;
 using System.Xml;
 
 public class FEffectGrantResource : FEffect

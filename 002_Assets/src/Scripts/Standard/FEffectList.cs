@@ -1,4 +1,3 @@
-using Glb;
 using System.Collections.Generic;
 using System.Xml;
 

@@ -1,4 +1,3 @@
-using Grimoire;
 
 public class FEffectUnlockAmbassadorSlot : FEffect
 {

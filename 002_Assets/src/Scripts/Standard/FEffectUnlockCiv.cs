@@ -1,5 +1,4 @@
 using System.Xml;
-using Grimoire;
 
 public class FEffectUnlockCiv : FEffect
 {

@@ -100,7 +100,7 @@ public class FTerrainChunkBoundQuadNode
 					Vector3 vertex12 = new Vector3(xTile, height12, zTile + FTerrain.cTerrainTileSize.z);
 					Vector3 vertex22 = new Vector3(xTile + FTerrain.cTerrainTileSize.x, height22, zTile + FTerrain.cTerrainTileSize.z);
 
-					bool intersects = FUtil.IntersectRayTriangle(ray, vertex11, vertex12, vertex21, ref isectDist);
+					intersects = FUtil.IntersectRayTriangle(ray, vertex11, vertex12, vertex21, ref isectDist);
 					if (intersects)
 					{
 						return true;

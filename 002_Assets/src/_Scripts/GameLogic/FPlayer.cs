@@ -585,13 +585,13 @@ public class FPlayer
 		return GetLocalItemType(it);
 	}
 	
-	public void GetItemTypes(string itemType, List<FItemType> its, bool enforceValidItems)
+	public void GetItemTypes(string itemType, List<FItemType> its, bool enforceValidItems = true)
 	{
 		int typeID = FApp.ItemTypeManager.GetAbstractTypeID(itemType);
 		GetItemTypes(typeID, its, enforceValidItems);
 	}
 
-	public void GetItemTypes(int typeID, List<FItemType> its, bool enforceValidItems)
+	public void GetItemTypes(int typeID, List<FItemType> its, bool enforceValidItems = true)
 	{
 		List<FItemType> defaultItemTypes = FApp.ItemTypeManager.GetItemTypesWithAbstractType(typeID);
 		if( defaultItemTypes == null )

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Valleza;
 using System.Xml;
 using UnityEngine;
 using Valleza.Server.Data;

@@ -1,8 +1,5 @@
 using UnityEngine;
 using System;
-using Holoville.HOTween;
-using Holoville.HOTween.Core;
-using Holoville.HOTween.Plugins;
 using ValviLix;
 
 public class FPageOptions : FUIPage

@@ -259,7 +259,7 @@ public class FCard
 		Details = FLoc.GetString("Card." + Name + ".Details", true);
 
 		string rarity = root.GetAttrib("Rarity", "Unknown");
-		if (!FUtil.EnumTryParse(rarity, out mRarity))
+		if (!FUtil.EnumTryParse(rarity, ref mRarity))
 		{
 			Rarity = RarityTypes.Unknown;
 		}

@@ -319,7 +319,7 @@ public class FPagePause : FUIPage
 			{
 				cardD.Collider.SetParentContainerCollider(list.GetCollider());
 			}
-			cardD.SetCardData(pair.Value);
+			cardD.SetCardData(pair.Value, true);
 			list.AddItem(cardD);
 			cardD.Scale = cItemScale;
 		}
@@ -341,7 +341,7 @@ public class FPagePause : FUIPage
 				card = FApp.CardManager.GetCard(pp.EquippedAmbassador);
 			}
 		}
-		ambassCardD.SetCardData(card);
+		ambassCardD.SetCardData(card, true);
 		list.AddItem(ambassCardD);
 
 		float gapWidth = 18;

@@ -44,7 +44,7 @@ public class FVisualInfo
 		string type = root.GetAttrib("Type", "Display");
 
 		VisualInfoTypes typeEnum = VisualInfoTypes.Display;
-		if (!FUtil.EnumTryParse(type, out typeEnum))
+		if (!FUtil.EnumTryParse(type, ref typeEnum))
 		{
 			typeEnum = VisualInfoTypes.Display;
 		}

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Random = UnityEngine.Random;
 
 public abstract class FUIEventLogEntry : FUIScrollListItem, IComparable
 {

@@ -1,8 +1,4 @@
 using UnityEngine;
-using TwoPower;
-using Holoville.HOTween;
-using Holoville.HOTween.Core;
-using Holoville.HOTween.Plugins;
 
 public class FPageInventoryBase : FUIPage
 {

@@ -3,10 +3,6 @@ using System.Text;
 using UnityEngine;
 using Valleza.Server;
 using Valleza.Shared.Data;
-using Valleza.Shared.Events;
-using Valleza.Shared.Commands;
-using Valleza.Multiplayer;
-using Valleza;
 
 // StoreListItem is a node that shows up in the Store Panel
 public class FStoreListItem : FUIScrollListItem
@@ -417,7 +413,7 @@ public class FStoreListItem : FUIScrollListItem
             {
                 FApp.HUD.PageStoryPopup.MoveToTop();
                 FApp.HUD.PageStoryPopup.UnDarken(false);
-                FApp.HUD.PageStore.BounceNode = popup != null ? popup.FindChildWithName(storyEvent.ButtonName) : null;
+                FApp.HUD.PageStore.BounceNode = popup != null ? popup.FindChildWithName(storyEvent.ButtonName, true) : null;
                 if (FApp.HUD.PageStore.BounceNode != null)
                 {
                     FApp.HUD.PageStore.BounceTimer = FPageStore.cTimeBetweenBounces;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Valleza.Shared.Commands;
 using Valleza.Shared.Data;
 using Valleza.Server.Data;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PlayFab.ClientModels;
 using PlayFab;
-using Valleza.Shared.Commands;
 using Valleza.Shared.Data;
 using Valleza.Server.Data;
 

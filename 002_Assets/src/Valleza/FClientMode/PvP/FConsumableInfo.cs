@@ -1,4 +1,3 @@
-using Valleza.Shared;
 using System.Xml;
 
 public class FConsumableInfo

@@ -1,10 +1,7 @@
-using Com.DraveFen.WSGF;
-using Valleza.Shared;
 using Valleza.Shared.Data;
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Valleza.Data;
 
 public class FLevelInfo : IBuildableContainer
 {

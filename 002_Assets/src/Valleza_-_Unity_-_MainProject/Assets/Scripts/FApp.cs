@@ -5,13 +5,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Valleza.KnowledgeBase;
-using Valleza.CardSystem;
+using ValviLix;
 
 public class FApp
 {
     public const float cTimeMultitaskedOutForProgressRefresh = 60.0f;   // 1 min.
     public const float cTimeMultitaskedOutForPendingReceipts = 30.0f;   // 30 seconds.
     public const float cTimeMultitaskedOutForStatSession = 300.0f;      // 5 min.
+
+    public const float SmallOffset = 4.0f;                              // UI margin, in points.
 
     //---------------------------------------------------------
     // Static
@@ -680,10 +682,9 @@ public class FApp
     public static void DiscoverCountryCode() {
 
         if(!FUtil.Valid(FLoc.CurrentCountryCode) || FLoc.CurrentCountryCode.Equals("??")) {
-            string url = "http://ipinfo.io/country";
+            string url = Valleza.Server.VallezaClient.ConfiguredServerUri + "/country";
             Dictionary<string, string> headers = new Dictionary<string, string>();
             headers.Add("User-Agent","curl/7.37.1");
-            headers.Add("Host","ipinfo.io");
             headers.Add("Accept","application/json");
             WWW www = new WWW(url, null, headers);
             FGameUtil.StartCoroutine(WaitForRequest(www));

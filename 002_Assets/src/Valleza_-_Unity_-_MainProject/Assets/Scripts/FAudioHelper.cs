@@ -109,7 +109,7 @@ public class FAudioHelper : MonoBehaviour {
         GetComponent<AudioSource>().volume = volume;
     }
 
-    public void FadeOut(float fadeTime, bool releaseWhenDone) {        
+    public void FadeOut(float fadeTime, bool releaseWhenDone = true) {        
         StopAllCoroutines();
         StartCoroutine(DoFadeOut(GetComponent<AudioSource>().volume, fadeTime, releaseWhenDone));
     }

@@ -286,7 +286,7 @@ public class FUIVisualText : FNode
 		}
 	}
 
-	public void SetForegroundSpriteSize(float width, float height, FNode.Sides parentXAnchor, FNode.Sides xAnchor, FNode.Sides parentYAnchor, FNode.Sides yAnchor, Vector2 offset )
+	public void SetForegroundSpriteSize(float width, float height, FNode.Sides parentXAnchor, FNode.Sides xAnchor, FNode.Sides parentYAnchor, FNode.Sides yAnchor, Vector2 offset = default(Vector2) )
 	{
 		if( mForegroundSprite != null )
 		{
@@ -332,7 +332,7 @@ public class FUIVisualText : FNode
 		}
 	}
 
-	public void SetForegroundSprite2Size(Vector2 size, FNode.Sides parentXAnchor, FNode.Sides xAnchor, FNode.Sides parentYAnchor, FNode.Sides yAnchor, Vector2 offset )
+	public void SetForegroundSprite2Size(Vector2 size, FNode.Sides parentXAnchor, FNode.Sides xAnchor, FNode.Sides parentYAnchor, FNode.Sides yAnchor, Vector2 offset = default(Vector2) )
 	{
 		if( mForegroundSprite2 != null )
 		{

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ValviLix.Config;
 
 public class ParticleSoundEffect : MonoBehaviour
 {

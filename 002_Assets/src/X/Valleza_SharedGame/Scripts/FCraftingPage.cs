@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Valleza.Debugging;
 using UnityEngine;
 
 public class FCraftingSlotItem : FUIScrollListItem

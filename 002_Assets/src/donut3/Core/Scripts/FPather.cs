@@ -90,6 +90,7 @@ public class FPather
         Partial,
         Complete,
         InRangeAtStart,
+        NoValidTiles = Fail,
     }
 
 

@@ -5,8 +5,6 @@ using System.Security.Cryptography;
 using UnityEngine;
 using System.Text;
 using System.Threading;
-using SevenZip;
-using SevenZip.Compression;
 using SevenZip.Compression.LZMA;
 
 

@@ -14,7 +14,7 @@ public partial class FGOTreeManager
             if (baseAnim == null || !baseAnim.isPlaying)
             {
                 float startTime = 0f;
-                target.PlayAnimRecursive(anim, ref startTime);
+                target.PlayAnimRecursive(anim, out startTime);
             }
         }
     }

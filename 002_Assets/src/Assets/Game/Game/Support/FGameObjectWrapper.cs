@@ -84,7 +84,7 @@ public class FGameObjectWrapper : IDelayedDispose
         }
         else if (Unit != null)
         {
-            Unit.RemoveAttachment(this);
+            Unit.RemoveAttachment(this, false);
         }
         GameObject.Destroy(mGameObject);
         mGameObject = null;

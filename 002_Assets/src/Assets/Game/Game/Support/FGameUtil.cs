@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using ValviLix;
 
 public class FGameUtil
 {

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Valleza.Debugging;
 using Valleza.Shared.Data;
 using Valleza.Server;
 using Valleza.Server.Data;
-using Valleza.GameData;
-using Valleza.GfxManager;
 
 /// <summary>
 /// This is the page that lets the player create, find, join and manage a guild.

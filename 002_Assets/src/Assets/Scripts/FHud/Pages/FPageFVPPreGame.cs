@@ -67,7 +67,7 @@ public class FPageFVPPreGame : FUIPage
 		TransitionStyle = FUIPage.TransitionStyles.ScalePosition;
 		TransitionInPosition = new Vector2( 0.0f, 0.0f );
 		TransitionOutPosition = new Vector2( 400.0f, 0.0f );
-		Layout();
+		Layout( FNode.LayoutStyles.None );
 	}
 
 	public override void Layout( FNode.LayoutStyles style )

@@ -116,7 +116,7 @@ public class FAIArmyBehavior
 
         // Attributes
         string typeString = root.GetAttrib("Type");
-        if (!FUtil.EnumTryParse(typeString, out mType))
+        if (!FUtil.EnumTryParse(typeString, ref mType))
         {
             return false;
         }

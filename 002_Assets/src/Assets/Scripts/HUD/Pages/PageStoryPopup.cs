@@ -116,7 +116,7 @@ public class FPageStoryPopup : FUIPage
         }
 
         mStoryPanel.ClearStoryEventHistory();
-        mStoryPanel.QueueStoryEvents(storyEvents);
+        mStoryPanel.QueueStoryEvents(storyEvents, false);
 
         // start collider as defined by the storys property
         FStoryEvent story = mStoryPanel.GetCurrentStory();

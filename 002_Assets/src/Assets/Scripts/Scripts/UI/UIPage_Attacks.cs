@@ -234,7 +234,7 @@ public class FPageAttacks : FUIPage
             o.Initialize(attackReport);
             o.AddSimpleConstraintX(entrySize.x, (FNode) null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
             o.AddSimpleConstraintY(entrySize.y, (FNode) null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
-            this.mEntryList.AddItem((FUIScrollEntry) o);
+            this.mEntryList.AddItem(o);
             this.mEntries.Add(o);
           }
         }
@@ -348,7 +348,7 @@ public class FPageAttacks : FUIPage
       fuiButton.HandleRelease -= releaseCallback;
       fuiButton.HandleRelease += releaseCallback;
       fuiButton.SetText(this.GetLabel(), FHUD.DefaultFontStyle, 36f, 5f);
-      fuiButton.Data = (object) tabIndex;
+      fuiButton.Data = tabIndex;
       return fuiButton;
     }
   }

@@ -479,7 +479,7 @@ public class FPageBuilderStore : FUIPage
 			
 			if (scrollItem != null)
 			{
-				scrollPosition = mItemScrollList.GetScrollPositionForCentering(scrollItem.Position);
+				scrollPosition = mItemScrollList.GetScrollPositionForCentering(scrollItem.Position, false);
 			}
 			else
 			{

@@ -359,7 +359,7 @@ public class FItemTypeManager {
 		return result.ID;
 	}
 
-	public List<FItemType> RollItems(FPlayer player, FLootTable loot, FTriggerManager triggers, FSquad squad) {
+	public List<FItemType> RollItems(FPlayer player, FLootTable loot, FTriggerManager triggers = null, FSquad squad = null) {
 
 		if (loot == null)
 			return null;

@@ -1,12 +1,14 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
+using ValviLix;
 
 public partial class FGOTreeManager
 {
 	public static Dictionary<string,FGOTreeBuilder> mBuilders = new Dictionary<string, FGOTreeBuilder>();
 
 	public static FGOTreeInstance mTempTreeInstance = null;
+	public static FUnit mTempItem = null;
 	public static string mDefaultMeshName = null;
 
 	public static List<FReplaceTextureEntry> mTempReplaceTextures = new List<FReplaceTextureEntry>();
@@ -200,7 +202,7 @@ public partial class FGOTreeManager
 
 	///-------------------------------------------------------
 
-	public static FGOTreeInstance Build(string name, FUnit item)
+	public static FGOTreeInstance Build(string name, FUnit item = null)
 	{
 		var builder = GetBuilder(name);
 		if (builder == null)

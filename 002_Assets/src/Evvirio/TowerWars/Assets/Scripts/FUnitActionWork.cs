@@ -295,7 +295,7 @@ public class FUnitActionWork : FUnitAction
 										ChooseAnimEntryAndSpeed(animDef, animType, mToolType.AttackDelay, out animEntryIndex, out animSpeed, out animDuration);
 									}
 									mAnimationSpeed = animSpeed;
-									if (!mUnit.PlayAnimation(animType, animEntryIndex, mUnit.GetAnimationSpeed(), mID))
+									if (!mUnit.PlayAnimation(animType, animEntryIndex, mUnit.GetAnimationSpeed(), mID, true))
 									{
 										SetState(States.Fail);
 									}
@@ -560,7 +560,7 @@ public class FUnitActionWork : FUnitAction
 
 		if (mResult == Results.None && mState == States.Work)
 		{
-			mUnit.PlayAnimation("Idle", mUnit.GetAnimationSpeed(), mID);
+			mUnit.PlayAnimation("Idle", mUnit.GetAnimationSpeed(), mID, true);
 		}
 
 		return true;
@@ -800,7 +800,7 @@ public class FUnitActionWork : FUnitAction
 			return;
 		}
 		//can't have an animation length of 0...
-		float entryLength = mUnit.GOW.GetAnimLength(entry.Name);
+		float entryLength = mUnit.GOW.GetAnimLength(entry.Name, true);
 		if (entryLength < FUtil.Epsilon)
 		{
 			return;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Holoville.HOTween.Core;
 
 public class FPageRecipeDetails : FPageInventoryBase 
 {

@@ -1,10 +1,6 @@
 using UnityEngine;
 using System;
-using PortableRealm;
-using Valleza;
-using Valleza.Data;
 using Valleza.Server.Data;
-using otherSide;
 
 public class FCardDisplay : FNode
 {

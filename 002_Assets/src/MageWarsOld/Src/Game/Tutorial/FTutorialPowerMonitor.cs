@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MaxLib;
 using UnityEngine;
 
 public class FTutorialPowerMonitor

@@ -1,4 +1,3 @@
-using MaxLib;
 using UnityEngine;
 
 public class FTutorialSquadMonitor

@@ -1,4 +1,3 @@
-using Valleza.Scripting;
 using Valleza.Server.Data;
 using UnityEngine;
 

@@ -76,7 +76,7 @@ public class FWinItemSlot : FUIScrollListItem {
 
                         mRecipeDisplay.BorderSize = new Vector2(cIconSize.x, cIconSize.y);
                         mRecipeDisplay.IconSize = tScale;
-                        mRecipeDisplay.Initialize(recipe);
+                        mRecipeDisplay.Initialize(recipe, null);
 
                         mRecipeDisplay.SetText(string.Empty);
                         mRecipeDisplay.Icon.Collider.Enabled = false;

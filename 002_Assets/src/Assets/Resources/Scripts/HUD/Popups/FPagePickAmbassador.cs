@@ -66,7 +66,7 @@ public class FAmbassadorSlot : FUIScrollListItem
             this.mLevel.SetBackground("CardStar.png");
             this.mLevel.SetText(amount.ToString(), FHUD.DefaultStrokeFontStyle, pointSize);
             this.mLevel.SetTextColor(Color.white);
-            this.mLevel.JustifyText(levelSize, pointSize + 4f, FNode.Sides.Center, FNode.Sides.Center);
+            this.mLevel.JustifyText(levelSize, pointSize + 4f, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.Sides.Middle, FNode.Sides.Middle, 0f);
         }
         this.mLevel.AddSimpleConstraintX(levelSize, null, FNode.Sides.Left, FNode.Sides.Left, 20f, FNode.ScaleControls.ScaleBoth);
         this.mLevel.AddSimpleConstraintY(levelSize, null, FNode.Sides.Middle, FNode.Sides.Middle, 0f, FNode.ScaleControls.ScaleBoth);

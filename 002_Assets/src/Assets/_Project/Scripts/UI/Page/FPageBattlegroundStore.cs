@@ -250,8 +250,8 @@ public class FPageBattlegroundStore : FUIPage {
             mTabNode.AddChild(mTabs[i]);
 
             if (mTabLabels.Count > i) {
-                mTabLabels[i].AddSimpleConstraintX(cTabWidth, mTabs[i]);
-                mTabLabels[i].AddSimpleConstraintY(cTabHeight, mTabs[i]);
+                mTabLabels[i].AddSimpleConstraintX(cTabWidth, mTabs[i], FNode.Sides.CenterX, FNode.Sides.CenterX);
+                mTabLabels[i].AddSimpleConstraintY(cTabHeight, mTabs[i], FNode.Sides.CenterY, FNode.Sides.CenterY);
                 mTabNode.AddChild(mTabLabels[i]);
             }
             
@@ -420,7 +420,7 @@ public class FPageBattlegroundStore : FUIPage {
             mItemScrollList.LayoutHorizontal(mItemScrollListSize, mItemSize);
 
             if (scrollTargetItem != null) {
-                scrollPosition = mItemScrollList.GetScrollPositionForCentering(scrollTargetItem.Position);
+                scrollPosition = mItemScrollList.GetScrollPositionForCentering(scrollTargetItem.Position, false);
             } else {
                 scrollPosition = new UnityEngine.Vector2(mItemScrollList.MaxScrollX, mItemScrollList.MinScrollY);
             }

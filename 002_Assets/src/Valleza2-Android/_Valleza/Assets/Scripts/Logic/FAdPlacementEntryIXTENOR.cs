@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Xml;
 using System.IO;
+using ValviLix;
 
 public class FAdPlacementEntryIXTENOR : FAdPlacementEntry
 {
@@ -53,7 +54,9 @@ public class FAdPlacementEntryIXTENOR : FAdPlacementEntry
         if (base.LoadXml(root) == false)
             return false;
 
-        mClickURL = root.GetAttribute("ClickURL");
+        mProviderPlacement = OnThisMachine(mProviderPlacement);
+        mProviderPlacementLandscape = OnThisMachine(mProviderPlacementLandscape);
+        mClickURL = OnThisMachine(root.GetAttribute("ClickURL"));
         bool preCache;
         if (bool.TryParse(root.GetAttribute("Precache"), out preCache))
             mPrecache = preCache;
@@ -74,6 +77,14 @@ public class FAdPlacementEntryIXTENOR : FAdPlacementEntry
         }
 
         return true;
+    }
+
+    // house ad files are named in data by their path on the game server, which the config points at this machine
+    protected static string OnThisMachine(string path)
+    {
+        if (string.IsNullOrEmpty(path))
+            return path;
+        return Valleza.Server.FServer.Client.ServerUri + "/" + path;
     }
 
     public override void AdPanelClosed()

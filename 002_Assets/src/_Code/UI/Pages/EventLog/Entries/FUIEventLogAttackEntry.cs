@@ -30,7 +30,7 @@ public class FUIEventLogAttackEntry : FUIEventLogEntry
 		{
 			title = FLoc.GetString("EventLog.Attack.Victory.Title");
 			details = FLoc.Format("EventLog.Attack.Victory.Details", mAttackData.report.Player.UserName, levelName);
-			LayoutStandardButton(FLoc.GetString("EventLog.Attack.Victory.Rewards"));
+			LayoutStandardButton(FLoc.GetString("EventLog.Attack.Victory.Rewards"), null);
 			LayoutGainedResources();
 			mButton.Enable(false, false);
 		}

@@ -2,6 +2,7 @@ using System;
 
 using FutileParticle;
 using UnityEngine;
+using ValviLix;
 
 /**
  * Debug page that shows the bug button and the FPS display.

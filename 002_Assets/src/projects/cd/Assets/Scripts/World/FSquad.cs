@@ -741,7 +741,7 @@ public class FSquad
     }
 
     // pop count in squad and all the trains in the action queue unless they are a specific action
-    public int GetNumberUnitsAndTrains(int ignoreActionID)
+    public int GetNumberUnitsAndTrains(int ignoreActionID = -1)
     {
         int count = mUnits.Count;
         count += mAI.GetNumberTrainingItems(ignoreActionID);
@@ -749,7 +749,7 @@ public class FSquad
     }
 
     // pop count left in squad unless a specific action is ignored that has an assocaited queued train
-    public int GetNumberAvailableSlots(int ignoreActionID)
+    public int GetNumberAvailableSlots(int ignoreActionID = -1)
     {
         int count = mType.MaximumSquadSize - mUnits.Count;
         count -= mAI.GetNumberTrainingItems(ignoreActionID);
@@ -1066,7 +1066,7 @@ public class FSquad
 
                 if (target.Player != Player)
                 {
-                    unit.AI.DoAttack(target, work.CommandID, true, work.ID, FSquadAction.ConvertSquadMoveTypeToUnitMoveType(work.MoveType));
+                    unit.AI.DoAttack(target, work.CommandID, true, work.ID, FSquadAction.ConvertSquadMoveTypeToUnitMoveType(work.MoveType), null, false);
                     return true;
                 }
             }

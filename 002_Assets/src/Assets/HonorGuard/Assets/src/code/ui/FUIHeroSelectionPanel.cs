@@ -1622,7 +1622,7 @@ public class FUIHeroSelectionPanel : FNode, IHeroSquadEntryResponder {
 		if(button == null) {
 			return;
 		}
-		if(mHero.AI.RemoveTrainAction(button.Data) == false) {
+		if(mHero.AI.RemoveTrainAction(button.Data, true) == false) {
 			FApp.HUD.PageGame.CenterScreenMessage(FLoc.GetString("Train.CancelFailed"), FHUD.DefaultErrorMessageColor, FHUD.DefaultErrorMessageDuration);
 			FApp.SoundManager.PlaySoundSet("UIFail");
 

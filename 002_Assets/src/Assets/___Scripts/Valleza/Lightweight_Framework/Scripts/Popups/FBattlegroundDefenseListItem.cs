@@ -206,7 +206,7 @@ public class FBattlegroundDefenseListItem : FUIScrollListItem
             FApp.HUD.PageBattlegroundStore.CenterScreenMessage(FLoc.GetString("Battleground.Edit.AlreadyBuilding"), FHUD.DefaultErrorMessageColor, FHUD.DefaultErrorMessageDuration);
             return;
         }
-        FApp.HUD.PageBattlegroundEditor.PlaceBattlegroundDefense(mDefense);
+        FApp.HUD.PageBattlegroundEditor.PlaceBattlegroundDefense(mDefense, 0);
         FApp.HUD.PageBattlegroundStore.TransitionOut();
     }
 

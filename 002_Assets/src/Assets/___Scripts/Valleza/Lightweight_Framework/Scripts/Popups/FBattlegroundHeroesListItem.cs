@@ -1,6 +1,4 @@
-using Valleza.StormHUD;
 using UnityEngine;
-using Valleza;
 /// <summary>
 /// 
 /// Scroll list entry offering a hero card for the battleground
@@ -109,7 +107,7 @@ public class FBattlegroundHeroesListItem : FUIScrollListItem
         mItemButton.AddChild(mCardDisplay);
         // Sets the Card Display to use the level and test data for the given FCard!
         mCardDisplay.SetCard(card, player);
-        mCardDisplay.OverrideLock(true);
+        mCardDisplay.OverrideLock(true, false);
 
         // Hero name
         string typeTitle = mCard.VisibleName;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Ocean;
 
 public class HeroUpgradeInfo
 {

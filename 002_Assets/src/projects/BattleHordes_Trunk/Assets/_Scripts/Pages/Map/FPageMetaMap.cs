@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Valleza.Analytics;
 using Valleza.Analytics.Events;
 using Valleza.Server;
 using Valleza.Server.Data;
 using UnityEngine;
+using ValviLix.Maps.Pooling;
 
 public class FPageMetaMap : FUIPage
 {
@@ -527,7 +527,7 @@ public class FPageMetaMap : FUIPage
         {            
             mDeckButtonBadge = new FUIVisualText("DeckButtonBadge");
             mDeckButtonBadge.SetBackground("ButtonInternal.png");
-            mDeckButtonBadge.SetBackgroundColor(Color.FromHex("C61C32"));
+            mDeckButtonBadge.SetBackgroundColor(FUtil.ColorFromHex("C61C32"));
             mDeckButtonBadge.SetText("0", FHUD.DefaultFontStyle, 32.0f);
             mDeckButtonBadge.JustifyText(32, 32, FNode.Sides.Center, FNode.Sides.Center, 0.0f, FNode.Sides.Middle, FNode.Sides.Middle, 0.0f);
         }        
@@ -563,7 +563,7 @@ public class FPageMetaMap : FUIPage
 			if (mAttacksButtonBadgeBackground == null)
 			{
 				mAttacksButtonBadgeBackground = new FSlicedSprite("BadgeBackground", "ButtonInternal.png");
-				mAttacksButtonBadgeBackground.Color = Color.FromHex("C61C32");
+				mAttacksButtonBadgeBackground.Color = FUtil.ColorFromHex("C61C32");
 			}  
 	        mAttacksButtonBadgeBackground.AddSimpleConstraintX(36, mAttacksButton, FNode.Sides.Right, FNode.Sides.Center, -7);
 	        mAttacksButtonBadgeBackground.AddSimpleConstraintY(36, mAttacksButton, FNode.Sides.Top, FNode.Sides.Middle, -7);
@@ -669,7 +669,7 @@ public class FPageMetaMap : FUIPage
         {
             mInventoryButtonBadge = new FUIVisualText("InventoryButtonBadge");
             mInventoryButtonBadge.SetBackground("ButtonInternal.png");
-            mInventoryButtonBadge.SetBackgroundColor(Color.FromHex("C61C32"));
+            mInventoryButtonBadge.SetBackgroundColor(FUtil.ColorFromHex("C61C32"));
             mInventoryButtonBadge.SetText("0", FHUD.DefaultFontStyle, 32.0f);
             mInventoryButtonBadge.JustifyText(32, 32, FNode.Sides.Center, FNode.Sides.Center, 0.0f, FNode.Sides.Middle, FNode.Sides.Middle, 0.0f);
         }        
@@ -1352,7 +1352,7 @@ public class FPageMetaMap : FUIPage
                                             (
                                                 delegate()
                                                 {
-                                                    MapScroll.TouchInterface.CenterCameraOnPoint(moves);
+                                                    MapScroll.TouchInterface.CenterCameraOnPoint(moves, false);
                                                 },
                                                 false
                                             ),
@@ -2613,7 +2613,7 @@ public class FPageMetaMap : FUIPage
             {
                 st.SetTextBackground(48, 40, 7, FNode.Sides.Right, FNode.Sides.Middle, 8, -8, Color.white);
             }            
-            st.SetText(amount.ToString() + "x", FHUD.DefaultFontStyle);
+            st.SetText(amount.ToString() + "x", FHUD.DefaultFontStyle, 32.0f);
             if (resourceID >= 0)
             {
                 st.SetTextColor(FApp.ResourceManager.GetType(resourceID).FlyoffTextColor);
@@ -3040,7 +3040,7 @@ public class FPageMetaMap : FUIPage
             }
         }
         DisableInfoPopups();
-        FApp.HUD.PageBuilderStore.OpenToTab("Mines", string.Empty);
+        FApp.HUD.PageBuilderStore.OpenToTab("Mines", string.Empty, null);
     }
 
     protected void HandleInventoryButton(FUIButton button, FTouch touch)

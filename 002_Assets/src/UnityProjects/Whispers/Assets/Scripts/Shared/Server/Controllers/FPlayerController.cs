@@ -2,18 +2,8 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Valleza.Ui;
-using Valleza.Data;
 using Valleza.Shared.Data;
-using Valleza.Shared.Data.Attacks;
-using Valleza.Shared.Data.Buildables;
-using Valleza.Shared.Commands;
 using Valleza.Server.Data;
-using Valleza.Server.Ui;
-using Valleza.Sfs;
-using Valleza.Shared.Data.Defenses;
-using Valleza.Shared.Data.Heroes;
-using StellarShell.FoTD;
 using Valleza.Analytics.Events;
 
 namespace Valleza.Server.Controllers

@@ -1365,7 +1365,7 @@ public class FPagePreGame2 : FUIPage
 		if (button != null)
 		{
 			string ageString = FLoc.GetString("HeroPicker.AgeOrdinal." + button.Data);
-			CenterScreenMessage(FLoc.Format("HeroPicker.SlotAvailableAge", ageString), Color.white);
+			CenterScreenMessage(FLoc.Format("HeroPicker.SlotAvailableAge", ageString), Color.white, FHUD.DefaultErrorMessageDuration);
 		}
 	}
 	

@@ -139,7 +139,7 @@ public class FHeroInfoPanel : FNode
 			
 			if (mCardDisplay.Player == null) {
 				mCardDisplay.Player = player;
-				mCardDisplay.Init(lCardDisplayClickDelegate);				
+				mCardDisplay.Init(lCardDisplayClickDelegate, null, -1, card, false);				
 			}
 			mCardDisplay.AddSimpleConstraintX(cCardDisplaySize.x, null, Sides.LEFT, Sides.LEFT, 30f, ScaleControls.SWITCHING_TO_WORLD_BASIS);
 			mCardDisplay.AddSimpleConstraintY(cCardDisplaySize.y, mDescription, Sides.TOP, Sides.TOP, 0f, ScaleControls.SWITCHING_TO_WORLD_BASIS);

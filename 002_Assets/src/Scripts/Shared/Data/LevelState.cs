@@ -1,0 +1,8 @@
+namespace Valleza.PlayFab {
+    public enum LevelState {
+        Locked,
+        Unlocked,
+        Owned,
+        Occupied
+    }
+}

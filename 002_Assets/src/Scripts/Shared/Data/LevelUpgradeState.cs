@@ -1,0 +1,7 @@
+namespace Valleza.Shared.Data {
+    public enum LevelUpgradeState {
+        None,
+        UnderConstruction,
+        Building
+    }
+}
