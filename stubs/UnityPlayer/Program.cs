@@ -18,14 +18,10 @@ public static class Program
 				frames = int.Parse(args[++i], CultureInfo.InvariantCulture);
 			}
 		}
-		Type bootstrap = FindBootstrap();
-		if (bootstrap == null)
+		if (!StartScene())
 		{
-			Console.Error.WriteLine("UnityPlayer: the class FBootstrap was not found in the Valleza assembly (the game does not build yet?)");
 			return 1;
 		}
-		GameObject scene = new GameObject("Bootstrap");
-		scene.AddComponent(bootstrap);
 		if (frames >= 0)
 		{
 			RunFrames(frames);
@@ -42,6 +38,19 @@ public static class Program
 		return 0;
 	}
 
+	public static bool StartScene()
+	{
+		Type bootstrap = FindBootstrap();
+		if (bootstrap == null)
+		{
+			Console.Error.WriteLine("UnityPlayer: the class FBootstrap was not found in the Valleza assembly");
+			return false;
+		}
+		GameObject scene = new GameObject("Bootstrap");
+		scene.AddComponent(bootstrap);
+		return true;
+	}
+
 	private static Type FindBootstrap()
 	{
 		try
@@ -55,7 +64,7 @@ public static class Program
 		}
 	}
 
-	private static bool Execute(string[] words)
+	public static bool Execute(string[] words)
 	{
 		if (words.Length == 0)
 		{

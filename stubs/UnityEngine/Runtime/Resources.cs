@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Resources: text files and prefab files (component name lists) from the Resources folder, blank placeholders for missing art; a missing text asset is null.
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -96,17 +97,51 @@ namespace UnityEngine
 					template.name = line.Substring(5).Trim();
 					continue;
 				}
-				System.Type type = FindComponentType(line);
-				if (type == null)
+				GameObject target = template;
+				int colon = line.IndexOf(':');
+				if (colon >= 0)
 				{
-					Debug.LogError("Prefab '" + name + "': no component type named " + line);
+					string[] place = line.Substring(0, colon).Split('@');
+					target = TemplateChild(template, place[0].Trim());
+					if (place.Length > 1)
+					{
+						string[] xyz = place[1].Trim().Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
+						target.transform.localPosition = new Vector3(float.Parse(xyz[0], CultureInfo.InvariantCulture), float.Parse(xyz[1], CultureInfo.InvariantCulture), float.Parse(xyz[2], CultureInfo.InvariantCulture));
+					}
+					line = line.Substring(colon + 1);
 				}
-				else
+				foreach (string typeName in line.Split(' ', System.StringSplitOptions.RemoveEmptyEntries))
 				{
-					template.mTemplateTypes.Add(type);
+					System.Type type = FindComponentType(typeName);
+					if (type == null)
+					{
+						Debug.LogError("Prefab '" + name + "': no component type named " + typeName);
+					}
+					else
+					{
+						target.mTemplateTypes.Add(type);
+					}
 				}
 			}
 			return template;
+		}
+
+		private static GameObject TemplateChild(GameObject template, string path)
+		{
+			GameObject parent = template;
+			foreach (string childName in path.Split('/'))
+			{
+				Transform child = parent.transform.Find(childName);
+				if (child == null)
+				{
+					GameObject created = new GameObject(childName, true);
+					created.mTemplateTypes = new List<System.Type>();
+					created.transform.SetParent(parent.transform, false);
+					child = created.transform;
+				}
+				parent = child.gameObject;
+			}
+			return parent;
 		}
 
 		private static System.Type FindComponentType(string typeName)
