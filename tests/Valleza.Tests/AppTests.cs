@@ -6,9 +6,7 @@ public class AppTests
 	[Fact]
 	public void BootsToTheMainMenuAndPlayOpensTheWorldMap()
 	{
-		Player.Boot();
-		if (FApp.HUD.TopPage != FApp.HUD.PageMainMenu)
-			Player.Show(FApp.HUD.PageMainMenu);
+		Player.Home();
 		Assert.Contains("FPageMainMenu", Player.Screen);
 		Assert.NotNull(FApp.CardManager);
 		Assert.NotNull(FApp.PlayerData);

@@ -30,6 +30,20 @@ public static class Player
 		Assert.False(PlayerHost.QuitRequested, "the game quit: " + Screen);
 	}
 
+	// back to the main menu, as a user backs out of every page
+	public static void Home()
+	{
+		Boot();
+		for (int i = 0; i < 20 && FApp.HUD.TopPage != null && FApp.HUD.TopPage != FApp.HUD.PageMainMenu; i++)
+		{
+			FApp.HUD.PopPage(FApp.HUD.TopPage);
+			Run("frames 30");
+		}
+		if (FApp.HUD.TopPage == null)
+			Show(FApp.HUD.PageMainMenu);
+		Assert.Same(FApp.HUD.PageMainMenu, FApp.HUD.TopPage);
+	}
+
 	public static void Run(string command)
 	{
 		Program.Execute(command.Split(' ', StringSplitOptions.RemoveEmptyEntries));

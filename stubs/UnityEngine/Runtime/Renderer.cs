@@ -91,7 +91,7 @@ namespace UnityEngine
 
 	public class Projector : Behaviour
 	{
-		public Material material;
+		public Material material = new Material(Shader.Find("Projector"));
 		public float orthographicSize = 10.0f;
 	}
 
