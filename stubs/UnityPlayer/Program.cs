@@ -1,4 +1,4 @@
-// Stand-in for the Unity player: creates the first scene (Bootstrap with FBootstrap), runs frames and reads commands from stdin.
+// Stand-in for the Unity player: creates the first scene (Bootstrap with FBootstrap), runs frames and reads commands from stdin (frames, tap, drag, key, pause/resume the app, send a native plugin's message, print, quit).
 using System;
 using System.Globalization;
 using System.Reflection;
@@ -89,6 +89,27 @@ public static class Program
 					break;
 				case "key":
 					PlayerHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
+					RunFrames(1);
+					break;
+				case "type":
+					if (!PlayerHost.TypeText(string.Join(" ", words, 1, words.Length - 1)))
+					{
+						Console.Error.WriteLine("UnityPlayer: no keyboard is open");
+					}
+					RunFrames(1);
+					break;
+				case "pause":
+					PlayerHost.SetApplicationPause(true);
+					break;
+				case "resume":
+					PlayerHost.SetApplicationPause(false);
+					RunFrames(1);
+					break;
+				case "send":
+					if (!PlayerHost.SendNativeMessage(words[1], words[2], string.Join(" ", words, 3, words.Length - 3)))
+					{
+						Console.Error.WriteLine("UnityPlayer: no object " + words[1]);
+					}
 					RunFrames(1);
 					break;
 				case "print":

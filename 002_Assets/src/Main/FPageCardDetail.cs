@@ -385,6 +385,16 @@ public class FPageCardDetail : FUIPage {
         }
     }
     protected void EnableAmbassadorButton() {
+        if (mSetAmbassadorButton == null) {
+            mSetAmbassadorButton = new FUIButton("SetAmbassador");
+            mSetAmbassadorButton.SetBackground("InnerButtonBlue.png");
+            mSetAmbassadorButton.SetText(FLoc.GetString("HeroPicker.SetAmbassadorButton"), FHUD.DefaultTitleFontStyle, FHUD.DefaultButtonPtSize, 8.0f);
+            mSetAmbassadorButton.HandleRelease -= HandleAmbassadorButton;
+            mSetAmbassadorButton.HandleRelease += HandleAmbassadorButton;
+        }
+        mSetAmbassadorButton.AddSimpleConstraintX(300, mDetailBackground, FNode.Sides.Left, FNode.Sides.Left, 25, FNode.ScaleControls.All);
+        mSetAmbassadorButton.AddSimpleConstraintY(FHUD.DefaultButtonHeight, mDetailBackground, FNode.Sides.Bottom, FNode.Sides.Bottom, 30, FNode.ScaleControls.All);
+        mDialog.AddChild(mSetAmbassadorButton);
     }
     protected void DisableAmbassadorButton() {
         FNode.Cleanup(mSetAmbassadorButton);

@@ -1,8 +1,10 @@
-// Stand-in for the Unity engine's TouchScreenKeyboard: no on-screen keyboard on this desktop host; an opened keyboard holds its text until it is closed.
+// Stand-in for the Unity engine's TouchScreenKeyboard: no on-screen keyboard on this desktop host; the host types into the open keyboard (PlayerHost.TypeText), which then is done.
 namespace UnityEngine
 {
 	public class TouchScreenKeyboard
 	{
+		private static TouchScreenKeyboard sOpen;
+
 		private bool mActive;
 		private bool mDone;
 
@@ -17,7 +19,20 @@ namespace UnityEngine
 
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder)
 		{
-			return new TouchScreenKeyboard(text);
+			sOpen = new TouchScreenKeyboard(text);
+			return sOpen;
+		}
+
+		// the user types into the open keyboard and presses Done
+		internal static bool HostType(string text)
+		{
+			if (sOpen == null || !sOpen.mActive)
+			{
+				return false;
+			}
+			sOpen.text = text;
+			sOpen.active = false;
+			return true;
 		}
 
 		public bool active

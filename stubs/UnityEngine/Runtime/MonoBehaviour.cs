@@ -68,6 +68,27 @@ namespace UnityEngine
 			}
 		}
 
+		// a message with one argument (OnApplicationPause(bool), a native plugin's string), as Unity's SendMessage delivers it
+		internal void SendMessageWithArgument(string message, object argument)
+		{
+			for (System.Type t = GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+			{
+				MethodInfo method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new System.Type[] { argument.GetType() }, null);
+				if (method != null)
+				{
+					try
+					{
+						method.Invoke(this, new object[] { argument });
+					}
+					catch (TargetInvocationException e)
+					{
+						Debug.LogException(e.InnerException ?? e);
+					}
+					return;
+				}
+			}
+		}
+
 		internal void OnActivated()
 		{
 			if (mDestroyed)

@@ -28,6 +28,11 @@ namespace UnityEngine
 			Input.PressKey(key);
 		}
 
+		public static bool TypeText(string text)
+		{
+			return TouchScreenKeyboard.HostType(text);
+		}
+
 		public static void SetScreenSize(int width, int height)
 		{
 			Screen.width = width;
@@ -53,6 +58,33 @@ namespace UnityEngine
 			RunCoroutines(true);
 			Object.FlushDestroys();
 			Time.EndFrame();
+		}
+
+		// the app goes to the background (true) or comes back (false): every active MonoBehaviour gets OnApplicationPause
+		public static void SetApplicationPause(bool paused)
+		{
+			foreach (MonoBehaviour mb in new List<MonoBehaviour>(sBehaviours))
+			{
+				if (mb.isActiveAndEnabled)
+				{
+					mb.SendMessageWithArgument("OnApplicationPause", paused);
+				}
+			}
+		}
+
+		// a native plugin's callback (UnitySendMessage): the named object's behaviours get method(message)
+		public static bool SendNativeMessage(string objectName, string method, string message)
+		{
+			GameObject target = GameObject.Find(objectName);
+			if (target == null)
+			{
+				return false;
+			}
+			foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>())
+			{
+				mb.SendMessageWithArgument(method, message);
+			}
+			return true;
 		}
 
 		private static void SendToStarted(List<MonoBehaviour> behaviours, string message)

@@ -234,6 +234,9 @@ public class FHUD : MonoBehaviour {
 			mCheckDebugInput = false;
 		}
 		
+		mDebugStage = Futile.GetStage("Debug");
+		CreateDebugPages();
+
 		ShowFPS(false);
 		
 		mUIStage = Futile.GetStage("UI");

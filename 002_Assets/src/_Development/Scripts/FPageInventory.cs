@@ -58,12 +58,12 @@ public class FPageInventory : FPageInventoryBase
 		}
 
 		mSortAlphaButton.AddSimpleConstraintX(uISortButtonSize.x, mBackground, FNode.Sides.Left, FNode.Sides.Left, 40, FNode.ScaleControls.AverageBoundsAndFullPos);
-		mSortAlphaButton.AddSimpleConstraintY(uISortButtonSize.y, mDescription, FNode.Sides.Top, FNode.Sides.Bottom, -10, FNode.ScaleControls.AverageBoundsAndFullPos);
+		mSortAlphaButton.AddSimpleConstraintY(uISortButtonSize.y, mDescription, FNode.Sides.Bottom, FNode.Sides.Top, -10, FNode.ScaleControls.AverageBoundsAndFullPos);
 		mDialog.AddChild(mSortAlphaButton);
 
 		if (mSortCountButton == null)
 		{
-			mSortCountButton = new FUIButton("SortAlphaButton");
+			mSortCountButton = new FUIButton("SortCountButton");
 			mSortCountButton.HandleRelease -= HandleSortCountButton;
 			mSortCountButton.HandleRelease += HandleSortCountButton;
 			mSortCountButton.SetBackground("InnerButtonBlue.png", false);
@@ -76,7 +76,7 @@ public class FPageInventory : FPageInventoryBase
 
 		if (mSortRarityButton == null)
 		{
-			mSortRarityButton = new FUIButton("SortAlphaButton");
+			mSortRarityButton = new FUIButton("SortRarityButton");
 			mSortRarityButton.HandleRelease -= HandleSortRarityButton;
 			mSortRarityButton.HandleRelease += HandleSortRarityButton;
 			mSortRarityButton.SetBackground("InnerButtonBlue.png", false);
@@ -107,7 +107,7 @@ public class FPageInventory : FPageInventoryBase
 		}
 
 		mScrollList.AddSimpleConstraintX(mScrollListSize.x, null, FNode.Sides.Center, FNode.Sides.Center, 0, FNode.ScaleControls.AverageBoundsAndFullPos);
-		mScrollList.AddSimpleConstraintY(mScrollListSize.y, mBuyPacksButton, FNode.Sides.Top, FNode.Sides.Bottom, -10, FNode.ScaleControls.AverageBoundsAndFullPos);
+		mScrollList.AddSimpleConstraintY(mScrollListSize.y, mBuyPacksButton, FNode.Sides.Bottom, FNode.Sides.Top, -10, FNode.ScaleControls.AverageBoundsAndFullPos);
 		mScrollList.ClipToExtents = true;
 		mScrollList.CanScrollX = false;
 		mScrollList.CanScrollY = true;

@@ -58,6 +58,12 @@ namespace ValviLix
 			Application.OpenURL(url);
 		}
 
+		// the native config editor (FDebugFileEditor) calls back here once UserConfig.txt is saved
+		public void FAppConfigSaved(string message)
+		{
+			FApp.ConfigSaved();
+		}
+
 		// writes <persistentDataPath>/BugReport.txt: the version and the current log file
 		public static void ReportBug()
 		{

@@ -203,6 +203,19 @@ public class FPageOptionsDebug:FUIPage
 		mOfflineButton.AddSimpleConstraintY(smallHeight, mCrashButton, FNode.Sides.BOTTOM, FNode.Sides.TOP, -8);
 		mDialog.AddChild(mOfflineButton);
 		
+		// shows the debug page's shift button, which turns on its fast-forward buttons
+		if(mShiftButton == null) {
+			mShiftButton = new FUIButton("Shift");
+			mShiftButton.SetBackground(FHUD.DefaultButtonBGImage);
+			mShiftButton.SetText("Shift Button", FHUD.DefaultButtonFontStyle, FHUD.DefaultButtonPtSize, cButtonBorder);
+			mShiftButton.HandleRelease -= HandleShiftButton;
+			mShiftButton.HandleRelease += HandleShiftButton;
+		}
+		
+		mShiftButton.AddSimpleConstraintX(rightWidth, null, FNode.Sides.CENTER_X, FNode.Sides.CENTER_X);
+		mShiftButton.AddSimpleConstraintY(smallHeight, mOfflineButton, FNode.Sides.BOTTOM, FNode.Sides.TOP, -8);
+		mDialog.AddChild(mShiftButton);
+		
 		ResizeChildren();
 	}
 	

@@ -367,6 +367,14 @@ public class FPagePickAmbassador : FUIPage
         {
             this.mListNothingToSee.Visible = false;
 
+            foreach (FAvailableAmbassador ambassador in ambassadors)
+            {
+                FAmbassadorSlot slot = new FAmbassadorSlot();
+                if (slot.Initialize(ambassador, mEntrySize, (picked) => { FServer.Ambassador.Selected = picked; }))
+                {
+                    this.mEntryList.AddItem(slot);
+                }
+            }
             this.mEntryList.LayoutVertical(mScrollSize, mEntrySize);
             this.mEntryList.HandleResize();
             this.UpdateScrollPosition();

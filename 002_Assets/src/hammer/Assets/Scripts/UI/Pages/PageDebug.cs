@@ -480,6 +480,29 @@ public class FPageDebug : FUIPage, FSingleTouchableInterface
 	 */
 	protected void EnableTimeLapse()
 	{
+		if (mTimeLapse1Button == null)
+		{
+			mTimeLapse1Button = new FUIButton("TimeLapse1");
+			mTimeLapse1Button.SetBackground("VectorBox03.png", 96.0f, 32.0f, String.Empty);
+			mTimeLapse1Button.SetText("+1 hour", FHUD.DefaultFontStyle, 12.0f);
+			mTimeLapse1Button.HandleRelease += HandleTimeSpan1;
+		}
+		mTimeLapse1Button.AddSimpleConstraintX(96.0f, null, FNode.Sides.Right, FNode.Sides.Right, 0.0f);
+		mTimeLapse1Button.AddSimpleConstraintY(32.0f, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 40.0f);
+		AddChild(mTimeLapse1Button);
+
+		if (mTimeLapse2Button == null)
+		{
+			mTimeLapse2Button = new FUIButton("TimeLapse2");
+			mTimeLapse2Button.SetBackground("VectorBox03.png", 96.0f, 32.0f, String.Empty);
+			mTimeLapse2Button.SetText("+1 day", FHUD.DefaultFontStyle, 12.0f);
+			mTimeLapse2Button.HandleRelease += HandleTimeSpan2;
+		}
+		mTimeLapse2Button.AddSimpleConstraintX(96.0f, null, FNode.Sides.Right, FNode.Sides.Right, 0.0f);
+		mTimeLapse2Button.AddSimpleConstraintY(32.0f, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 80.0f);
+		AddChild(mTimeLapse2Button);
+
+		ResizeChildren();
 	}
 
 	/**
