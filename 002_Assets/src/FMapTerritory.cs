@@ -485,7 +485,7 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 			FApp.HUD.PageMetaMap.TriggerTutorial(popupType, mCampaignLevel);
 			Refresh();
 		} else if (mCampaignLevel.Occupied) {
-			DoRansom();
+			ShowPopup();
 		} else if (mCampaignLevel.TerritoryData.FauxVP) {
 			if (levelInfo != null) {
 				System.TimeSpan upgradeElapsedTime = FApp.UtcNow-levelInfo.UpgradeTimer;
@@ -2697,6 +2697,7 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 		}
 		
 		if (!string.IsNullOrEmpty(mCampaignLevel.ComicFile)) {
+			mIsZooming = false;
 			FApp.HUD.PageComic.SetCampaignLevel(mCampaignLevel);
 			FApp.HUD.PushPage(FApp.HUD.PageComic);
 			return;

@@ -361,7 +361,7 @@ public class GameServer
 
 	private void StartGame(Account account, JsonObject command, JsonObject result)
 	{
-		string gameId = (string)command["GameId"] ?? Guid.NewGuid().ToString();
+		string gameId = Valid((string)command["GameId"]) ? (string)command["GameId"] : Guid.NewGuid().ToString();
 		Candidate candidate;
 		mCandidates.TryGetValue(gameId, out candidate);
 		account.Civ = (string)command["CivName"] ?? account.Civ;

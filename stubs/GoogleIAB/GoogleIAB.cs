@@ -1,4 +1,4 @@
-// Stand-in for Prime31's GoogleIAB (Google Play billing), unpaid: every purchase fails as cancelled and the inventory holds nothing; only a test's own call (TestCompletePurchase) pays for a purchase. Answers come as GoogleIABManager's events in its next Update.
+// Stand-in for Prime31's GoogleIAB (Google Play billing), unpaid: every purchase fails as cancelled and the inventory holds nothing (the products' prices are listed); only a test's own call (TestCompletePurchase) pays for a purchase. Answers come as GoogleIABManager's events in its next Update.
 using System.Collections.Generic;
 using System.Text.Json;
 
@@ -11,6 +11,13 @@ public static class GoogleIAB
 	private static Dictionary<string, GooglePurchase> mOwned = new Dictionary<string, GooglePurchase>();
 	private static int mOrderCount;
 
+	// the products set up for the app in the store, with their prices as the store formats them
+	private static Dictionary<string, string> mCatalog = new Dictionary<string, string>
+	{
+		{ "com.dordelin.valleza.gems100", "$0.99" },
+		{ "com.dordelin.valleza.gems550", "$4.99" },
+	};
+
 	public static void init(string publicKey)
 	{
 		GoogleIABManager.Answer(GoogleIABManager.RaiseBillingSupported);
@@ -20,7 +27,16 @@ public static class GoogleIAB
 	{
 		GoogleIABManager.Answer(delegate()
 		{
-			GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(mOwned.Values), new List<GoogleSkuInfo>());
+			List<GoogleSkuInfo> skuInfos = new List<GoogleSkuInfo>();
+			foreach (string sku in skus)
+			{
+				string price;
+				if (mCatalog.TryGetValue(sku, out price))
+				{
+					skuInfos.Add(new GoogleSkuInfo { productId = sku, price = price });
+				}
+			}
+			GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(mOwned.Values), skuInfos);
 		});
 	}
 

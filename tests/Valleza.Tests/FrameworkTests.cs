@@ -11,21 +11,20 @@ public class FrameworkTests
 	[Fact]
 	public void SaveFileRoundTripsAndFlagsAChangedSignature()
 	{
-		FSaveFile.PersistentDataPath = Directory.CreateTempSubdirectory("valleza").FullName;
-		FSaveFile save = new FSaveFile("TestSave");
-		save.Save("<Player Gold=\"120\"/>");
-		while (save.SaveInProgess)
-			System.Threading.Thread.Sleep(5);
-
-		string[] files = Directory.GetFiles(FSaveFile.PersistentDataPath);
-		string bin = Array.Find(files, f => f.EndsWith(".bin"));
-		Assert.DoesNotContain("Gold", File.ReadAllText(bin));
-
+		string gameSaves = FSaveFile.PersistentDataPath;
 		bool badHash = false;
 		Action onBadHash = () => badHash = true;
 		FSaveFile.BadHashEvent += onBadHash;
 		try
 		{
+			FSaveFile.PersistentDataPath = Directory.CreateTempSubdirectory("valleza").FullName;
+			FSaveFile save = new FSaveFile("TestSave");
+			save.Save("<Player Gold=\"120\"/>");
+			while (save.SaveInProgess)
+				System.Threading.Thread.Sleep(5);
+			string[] files = Directory.GetFiles(FSaveFile.PersistentDataPath);
+			Assert.DoesNotContain("Gold", File.ReadAllText(Array.Find(files, f => f.EndsWith(".bin"))));
+
 			FSaveFile loaded = new FSaveFile("TestSave");
 			Assert.True(loaded.Load());
 			Assert.Equal("<Player Gold=\"120\"/>", loaded.DataAsUTF8String);
@@ -38,6 +37,7 @@ public class FrameworkTests
 		finally
 		{
 			FSaveFile.BadHashEvent -= onBadHash;
+			FSaveFile.PersistentDataPath = gameSaves;
 		}
 	}
 

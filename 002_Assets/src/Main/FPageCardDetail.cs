@@ -385,16 +385,6 @@ public class FPageCardDetail : FUIPage {
         }
     }
     protected void EnableAmbassadorButton() {
-        if (mSetAmbassadorButton == null) {
-            mSetAmbassadorButton = new FUIButton("SetAmbassador");
-            mSetAmbassadorButton.SetBackground("InnerButtonBlue.png");
-            mSetAmbassadorButton.SetText(FLoc.GetString("HeroPicker.SetAmbassadorButton"), FHUD.DefaultTitleFontStyle, FHUD.DefaultButtonPtSize, 8.0f);
-            mSetAmbassadorButton.HandleRelease -= HandleAmbassadorButton;
-            mSetAmbassadorButton.HandleRelease += HandleAmbassadorButton;
-        }
-        mSetAmbassadorButton.AddSimpleConstraintX(300, mDetailBackground, FNode.Sides.Left, FNode.Sides.Left, 25, FNode.ScaleControls.All);
-        mSetAmbassadorButton.AddSimpleConstraintY(FHUD.DefaultButtonHeight, mDetailBackground, FNode.Sides.Bottom, FNode.Sides.Bottom, 30, FNode.ScaleControls.All);
-        mDialog.AddChild(mSetAmbassadorButton);
     }
     protected void DisableAmbassadorButton() {
         FNode.Cleanup(mSetAmbassadorButton);
@@ -732,7 +722,7 @@ public class FPageCardDetail : FUIPage {
 
 
         //Resistance Type
-        int numArmors = itemType.Armors.Count;
+        int numArmors = itemType.Armors != null ? itemType.Armors.Count : 0;
 
         if (numArmors > 0 && itemType.Armors[0].DamageType != null) {
             FArmorEntry armor1 = itemType.Armors[0];

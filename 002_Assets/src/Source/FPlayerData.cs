@@ -765,7 +765,7 @@ public class FPlayerData
 		}
 
 		InitResources( FApp.PlayerVariables.PlayerResources );
-		Filename = "PlayerData.xml";
+		Filename = FProfileManager.ActiveProfile.Filename;
 		Lives = DefaultMaximumLives;
 		MaximumLives = DefaultMaximumLives;
 		EffectVolume = DefaultEffectVolume;

@@ -90,9 +90,15 @@ public class FPageCrafting : FPageInventoryBase
 		foreach (KeyValuePair<string, FRecipe> kvp in recipes)
 		{
 			FCraftingSlotItem item = new FCraftingSlotItem();
-			item.Initialize(kvp.Key, null);
+			item.Initialize(kvp.Key, HandleCrafted);
 			mCraftingSlotItems.Add(kvp.Key, item);
 		}
+	}
+
+	//--------------------------------------------------------------------
+	protected void HandleCrafted(FBuildingWorkOrder workOrder)
+	{
+		FApp.PlayerData.HandleGainRecipe(workOrder.Name);
 	}
 
 	//--------------------------------------------------------------------

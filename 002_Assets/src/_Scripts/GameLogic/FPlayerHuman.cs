@@ -54,6 +54,20 @@ public class FPlayerHuman : FPlayer
 		return levels;
 	}
 
+	// the human picks cards in the pregame: every slot starts empty
+	public override void ChooseCards(FCampaignLevel level, bool apply = true, FRandom random = null)
+	{
+		mEquippedCards.Clear();
+		for( int i = 0; i < FPlayerData.DefaultNumberOfCardSlots; i++ )
+		{
+			mEquippedCards[i] = null;
+		}
+		if( apply )
+		{
+			ApplyEquippedCards();
+		}
+	}
+
 	public override void SetCardLevels(Dictionary<string, int> levels)
 	{
 		mCardLevels = levels;

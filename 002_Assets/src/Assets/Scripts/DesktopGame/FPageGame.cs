@@ -238,6 +238,12 @@ public class FPageGame : FUIPage
 			{
 				FApp.HUD.PageLoading.TransitionOut();
 			}
+			// after the pregame's Play the world waits paused for this page: the battle starts here
+			FApp.HUD.RemovePagesUnder(this);
+			if (world.Paused && world.MapType != FWorld.MapSubtype.BattlegroundEdit && !FApp.HUD.PagePause.On)
+			{
+				world.ResumeGame();
+			}
 		}
 		float deltaTime = Time.deltaTime;
 		mQueuedFlyoffDelay = 0.0f;

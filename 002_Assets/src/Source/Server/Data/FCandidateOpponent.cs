@@ -75,10 +75,12 @@ namespace Valleza.Server.Data
         {
             AggregateBuildableType = level.AggregateBuildableType;
             BuildableLevel = level.BuildableLevel;
+            Defenses = level.Defenses ?? new List<BattlegroundPlacement>();
         }
 
         public string AggregateBuildableType { get; protected set; }
         public int BuildableLevel { get; protected set; }
+        public List<BattlegroundPlacement> Defenses { get; protected set; }
     }
 
     public class FAvailableAmbassador

@@ -118,10 +118,11 @@ namespace ValviLix
 			}
 		}
 
-		// PlayerData.Save only marks the data; the marked data is written once a frame
+		// PlayerData.Save only marks the data; the marked data, or a save queued while another was being written, is
+		// written once a frame
 		protected void LateUpdate()
 		{
-			if (mAppInitComplete && FApp.PlayerData != null && FApp.PlayerData.NeedSave)
+			if (mAppInitComplete && FApp.PlayerData != null && (FApp.PlayerData.NeedSave || FApp.PlayerData.QueuedSave))
 			{
 				FApp.PlayerData.RealSave();
 			}

@@ -211,6 +211,9 @@ public class FCraftingSlotItem : FUIScrollListItem
 			mCallback(wo);
 		}
 
+		if (FApp.HUD.PageWorkOrderStore.Level == null)
+			return;
+
         FCampaignLevel level = FApp.CampaignManager.GetLevel(FApp.HUD.PageWorkOrderStore.Level.LevelName);
 		FLevelInfo levelInfo = FApp.PlayerData.GetLevelInfo(FApp.HUD.PageWorkOrderStore.Level.LevelName);		
 		if(level != null && levelInfo != null)

@@ -44,7 +44,9 @@ public class FSaveFile
 	// ---------------------------------------------------
 	protected bool mUseKeychain = true;
 	protected bool mUseFile = true;
-	protected object mLock = new object();
+	// one lock for every instance: a reloaded player's new instance must not read or write the files of one name while
+	// the old instance's worker is writing them
+	protected static object mLock = new object();
 
 	// ---------------------------------------------------
 	static FSaveFile()
@@ -90,7 +92,10 @@ public class FSaveFile
 			mXor[i] ^= xorBytes[i % xorBytes.Length];
 
 		// get cycling position up, and down
-		DetermineCyclePosition();
+		lock ( mLock )
+		{
+			DetermineCyclePosition();
+		}
 
 		// setup the file names for load (for save we'll always need an update first)
 		UpdateFilenames( mCyclePosition );

@@ -23,6 +23,7 @@ public class FPageRecipeDetails : FPageInventoryBase
 	protected FLabel mRecipeDescription;
 	protected FUIIconAndTextButton mSellButton;
 	protected FUIButton mGuildDonateButton;
+	protected FUIButton mCraftingButton;
 	
 	protected FNode mButtonContainer;
 	
@@ -99,6 +100,16 @@ public class FPageRecipeDetails : FPageInventoryBase
 
 		mButtonContainer.AddSimpleConstraintX(550, null, Sides.MIDDLE, Sides.MIDDLE);
 		mDialog.AddChild(mButtonContainer);
+
+		if (mCraftingButton == null) {
+			mCraftingButton = new FUIButton("CraftingButton");
+			mCraftingButton.HandleRelease += HandleCraftingPageButton;
+			mCraftingButton.SetBackground(FHUD.DefaultButtonBGImage);
+			mCraftingButton.SetText(FLoc.GetString("CraftingPage.Craft"), FHUD.DefaultButtonFontStyle, 24, 14);
+		}
+		mCraftingButton.AddSimpleConstraintX (160, mBackground, Sides.RIGHT, Sides.RIGHT, -20);
+		mCraftingButton.AddSimpleConstraintY (FHUD.DefaultMetamapButtonHeight, mBackground, Sides.TOP, Sides.TOP, -20);
+		mDialog.AddChild(mCraftingButton);
 
 		mDescription.Visible = false;
 	}

@@ -441,9 +441,9 @@ public class FWorld : MonoBehaviour
 		{
 			saved = FApp.PlayerData.GetEquippedCivCards(level.AlternateKey, player.Civ.Name);
 		}
+		player.ChooseCards(level, saved == null || saved.EquippedCards == null || saved.EquippedCards.Count == 0, mRandom);
 		if (saved == null || saved.EquippedCards == null || saved.EquippedCards.Count == 0)
 		{
-			player.ChooseCards(level, true, mRandom);
 			return;
 		}
 		foreach (KeyValuePair<string, int> pair in saved.EquippedCards)
@@ -522,6 +522,10 @@ public class FWorld : MonoBehaviour
 		if (MapType == MapSubtype.BattlegroundEdit)
 		{
 			LoadBattlegroundPlacements();
+		}
+		else if (MapType == MapSubtype.FVP)
+		{
+			LoadOpponentPlacements();
 		}
 
 		for (int i = 0; i < mPlayers.Count; i++)
@@ -1170,7 +1174,8 @@ public class FWorld : MonoBehaviour
 		{
 			return false;
 		}
-		if (!ignoreCost)
+		// an upgrade finished by a train action was paid when the action started
+		if (!ignoreCost && !addAsActionUpgrade)
 		{
 			if (!player.PayResourceAmount(newType.Cost))
 			{
@@ -1516,13 +1521,14 @@ public class FWorld : MonoBehaviour
 	// a tap on a squad selects it, or sends the selected squads to work on it
 	public void TapOnSquad(FSquad squad)
 	{
-		if (squad == null || PausedOrOver || mPendingOver)
-		{
-			return;
-		}
-		if (FApp.HUD.PageBattlegroundEditor.On)
+		// the editor keeps its world paused
+		if (squad != null && FApp.HUD.PageBattlegroundEditor.On)
 		{
 			SelectSquad(squad, false);
+			return;
+		}
+		if (squad == null || PausedOrOver || mPendingOver)
+		{
 			return;
 		}
 		List<FSquad> commanded = GetSelectedControlSquads();
@@ -1559,13 +1565,13 @@ public class FWorld : MonoBehaviour
 
 	public void TapOnGround(Vector3 position)
 	{
-		if (PausedOrOver || mPendingOver)
-		{
-			return;
-		}
 		if (FApp.HUD.PageBattlegroundEditor.On)
 		{
 			UnselectAllSquads();
+			return;
+		}
+		if (PausedOrOver || mPendingOver)
+		{
 			return;
 		}
 		List<FSquad> commanded = GetSelectedControlSquads();
@@ -2083,6 +2089,37 @@ public class FWorld : MonoBehaviour
 			if (!AddBattlegroundPlacementToWorld(placement, AIPlayer, true, true))
 			{
 				Debug.LogWarning("FWorld: could not place saved defense " + placement.DefenseName);
+			}
+		}
+		// heroes deployed here are kept on their cards
+		foreach (KeyValuePair<string, FPlayerCard> pair in FApp.PlayerData.CardsUnlocked)
+		{
+			if (pair.Value != null && pair.Value.BattlegroundDeployment == CampaignLevel.AlternateKey)
+			{
+				AddBattlegroundPlacementToWorld(new FBattlegroundPlacement(pair.Key, pair.Value), AIPlayer, true, true);
+			}
+		}
+		FApp.HUD.PageBattlegroundEditor.RefreshDeployedHeroes();
+	}
+
+	// an FVP battle meets the defenses and heroes the opponent placed on this battleground
+	protected void LoadOpponentPlacements()
+	{
+		FCandidateOpponent opponent = FServer.Game != null ? FServer.Game.SelectedOpponent : null;
+		FCandidateOpponentLevel level;
+		if (opponent == null || CampaignLevel == null || AIPlayer == null || opponent.Levels == null || !opponent.Levels.TryGetValue(CampaignLevel.AlternateKey, out level))
+		{
+			return;
+		}
+		for (int i = 0; i < level.Defenses.Count; i++)
+		{
+			AddBattlegroundPlacementToWorld(new FBattlegroundPlacement(level.Defenses[i]), AIPlayer, true, true);
+		}
+		foreach (KeyValuePair<string, FPlayerCard> pair in opponent.Deck)
+		{
+			if (pair.Value != null && pair.Value.BattlegroundDeployment == CampaignLevel.AlternateKey)
+			{
+				AddBattlegroundPlacementToWorld(new FBattlegroundPlacement(pair.Key, pair.Value), AIPlayer, true, true);
 			}
 		}
 	}

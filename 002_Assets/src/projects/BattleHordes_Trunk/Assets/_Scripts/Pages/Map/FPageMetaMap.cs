@@ -698,6 +698,7 @@ public class FPageMetaMap : FUIPage
             mArchitectsBG.AddSimpleConstraintX(FResourceBar.cBarSize.x, relativeTo, FNode.Sides.Right, FNode.Sides.Left, 25);
             mArchitectsBG.AddSimpleConstraintY(FResourceBar.cBarSize.y, relativeTo, FNode.Sides.Top, FNode.Sides.Top, 0);
             mBaseUI.AddChild(mArchitectsBG);
+            mArchitectsBG.HandleResize();
         }
         if (mArchitectsIcon == null)
         {
@@ -711,6 +712,7 @@ public class FPageMetaMap : FUIPage
             mArchitectsIcon.AddSimpleConstraintX(FResourceBar.cIconSize, mArchitectsBG, FNode.Sides.Left, FNode.Sides.Center);
             mArchitectsIcon.AddSimpleConstraintY(FResourceBar.cIconSize, mArchitectsBG, FNode.Sides.Middle, FNode.Sides.Middle);
             mBaseUI.AddChild(mArchitectsIcon);
+            mArchitectsIcon.HandleResize();
         }
     }
 

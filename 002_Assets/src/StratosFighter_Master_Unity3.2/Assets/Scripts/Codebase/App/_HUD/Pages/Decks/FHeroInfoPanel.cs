@@ -303,6 +303,25 @@ public class FHeroInfoPanel : FNode
 
 	protected void EnableAmbassadorButton(FNode anchor = null)
 	{
+		if (mSetAmbassadorButton == null)
+		{
+			mSetAmbassadorButton = new FUIButton("SetAmbassador");
+			mSetAmbassadorButton.SetBackground("InnerButtonBlue.png", false);
+			mSetAmbassadorButton.SetText(FLoc.GetString("HeroPicker.SetAmbassadorButton"), FHUD.DefaultFontStyle, 24f, 8f);
+			mSetAmbassadorButton.HandleRelease -= HandleAmbassadorButton;
+			mSetAmbassadorButton.HandleRelease += HandleAmbassadorButton;
+		}
+		if (anchor != null)
+		{
+			mSetAmbassadorButton.AddSimpleConstraintX(160f, anchor, Sides.RIGHT, Sides.LEFT, -5, ScaleControls.SWITCHING_TO_WORLD_BASIS);
+			mSetAmbassadorButton.AddSimpleConstraintY(48f, anchor, Sides.MIDDLE, Sides.MIDDLE, 0, ScaleControls.SWITCHING_TO_WORLD_BASIS);
+		}
+		else
+		{
+			mSetAmbassadorButton.AddSimpleConstraintX(160f, null, Sides.LEFT, Sides.LEFT, 10f, ScaleControls.SWITCHING_TO_WORLD_BASIS);
+			mSetAmbassadorButton.AddSimpleConstraintY(48f, null, Sides.BOTTOM, Sides.BOTTOM, 10f, ScaleControls.SWITCHING_TO_WORLD_BASIS);
+		}
+		mVisualsNode.AddChild(mSetAmbassadorButton);
 	}
 
 	protected void DisableAmbassadorButton()
