@@ -201,6 +201,11 @@ public class StoreTests : IClassFixture<GameServerFixture>
 			Assert.True(FApp.PlayerData.IsCardUnlocked("Archer"));
 			Assert.Equal(350, Amount("Gold"));
 			Assert.Equal(150, LastRecord("hero_commerce").Data["gold_cost"]);
+			// the celebration plays on to the stats page, as a user taps through it
+			Player.Run("frames 120");
+			Player.Run("tap 1024 768");
+			Player.Run("frames 120");
+			Player.Tap("Ok", 60);
 		}
 		finally
 		{

@@ -441,8 +441,10 @@ public class FWorld : MonoBehaviour
 		{
 			saved = FApp.PlayerData.GetEquippedCivCards(level.AlternateKey, player.Civ.Name);
 		}
-		player.ChooseCards(level, saved == null || saved.EquippedCards == null || saved.EquippedCards.Count == 0, mRandom);
-		if (saved == null || saved.EquippedCards == null || saved.EquippedCards.Count == 0)
+		// the slots first, empty for the human: the saved cards fill them
+		bool noneSaved = saved == null || saved.EquippedCards == null || saved.EquippedCards.Count == 0;
+		player.ChooseCards(level, noneSaved, mRandom);
+		if (noneSaved)
 		{
 			return;
 		}
