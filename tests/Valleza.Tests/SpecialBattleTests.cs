@@ -80,8 +80,8 @@ public class SpecialBattleTests
 		Assert.Equal(0, FApp.PlayerData.Gold);
 		FApp.HUD.PopPage(FApp.HUD.PageFVPPreGame);
 
-		// an FVP win counts apart and owns nothing; a repel, won or lost, gives the battleground back with its
-		// destroyed heroes (mercs) gone and its destroyed towers kept
+		// an FVP win counts apart and owns nothing; a repel, won or lost, gives the battleground back: its destroyed
+		// towers stay placed, destroyed placements that are no tower (mercenaries, unknown defenses) are gone
 		FLevelInfo boat = FApp.PlayerData.GetLevelInfo("Town021");
 		FApp.PlayerData.AddLevelAttempt("Town021", FWorld.MapSubtype.FVP, true);
 		Assert.Equal(1, boat.FVPWins);
