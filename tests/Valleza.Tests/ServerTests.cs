@@ -299,6 +299,8 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		mServer.Online();
 		mServer.Post(GameServerFixture.cRival, ("LoginCommand", new JsonObject { ["DisplayName"] = "Rival" }),
 			("AmbassadorMakeAvailableCommand", new JsonObject { ["CardName"] = "Archer", ["XP"] = 5 }));
+		// Town002 won, as the game over applies a win: its win effects unlock the ambassador slot
+		FApp.CampaignManager.GetLevel("Town002").ApplyWinEffects(FApp.PlayerData);
 		OpenMap();
 		FApp.HUD.PageMetaMap.GetTerritory(FApp.CampaignManager.GetLevel("Town001")).HandlePlayButton(null, new FTouch());
 		Assert.True(GameServerFixture.Until(() => FApp.HUD.TopPage == FApp.HUD.PagePreGame && FApp.HUD.PagePreGame.HumanPlayer != null), "no pregame: " + FApp.HUD.TopPage);
@@ -315,8 +317,8 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		Assert.Contains("text=\"Already equipped: ", Player.Screen);
 		Player.Tap("Button0", 60);
 
-		// the ambassador picker lists what other players offer
-		FApp.HUD.PagePreGame.AmbassadorSlotSelected();
+		// the unlocked ambassador slot opens the picker of what other players offer
+		Player.Tap("ButtonCardBG", 5);
 		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("FAmbassadorSlot") && !Player.Screen.Contains("UIGear.png")), Player.Screen);
 		Assert.Same(FApp.HUD.PagePickAmbassador, FApp.HUD.TopPage);
 		Player.Run("frames 60");
@@ -332,6 +334,7 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		FServer.Game.FinishGame(false, false, 0, null, null, null, null);
 		Assert.True(GameServerFixture.Until(() => FServer.Game.CurrentGame == null));
 		Player.Home();
+		FApp.PlayerData.ClearAllExceptPurchases(false);
 	}
 
 	[Fact]

@@ -217,6 +217,66 @@ public class StoreTests : IClassFixture<GameServerFixture>
 		Player.Home();
 	}
 
+	// a territory won the way a won battle wins it
+	static FLevelInfo Own(string levelName)
+	{
+		FApp.PlayerData.AddLevelAttempt(levelName, FWorld.MapSubtype.None, true);
+		FApp.CampaignManager.GetLevel(levelName).ApplyWinEffects(FApp.PlayerData);
+		return FApp.PlayerData.GetLevelInfo(levelName);
+	}
+
+	// the water temple the hero info panel's Store button asks for: built on a won site, it opens the heroes page;
+	// skipping its build with too few gems leads through "Not enough gems" to the Gems tab
+	[Fact]
+	public void AWaterTempleIsBuiltOnAWonSiteAndShortGemsForItsSkipLeadToTheGemsTab()
+	{
+		Player.Home();
+		try
+		{
+			FApp.PlayerData.ClearAllExceptPurchases(false);
+			Own("Town001");
+			FLevelInfo hut = Own("Town002");
+			hut.AggregateBuildableType = "VillagerHut";
+			hut.UpgradeState = FLevelInfo.LevelUpgradeState.Building;
+			FLevelInfo site = Own("Town003");
+			Player.Tap("PlayButton", 120);
+			Player.Tap("MapTerritoryTown003", 90);
+			Player.Run("drag 1800 680 300 680 30");
+			Player.Run("frames 60");
+			Player.Tap("BuyBuildable.WaterTemple", 90);
+			Assert.Equal("WaterTemple", site.AggregateBuildableType);
+			Assert.Equal(FLevelInfo.LevelUpgradeState.UnderConstruction, site.UpgradeState);
+			Assert.Equal(100, Amount("Gold"));
+			Assert.Same(site, FApp.PlayerData.FindBuildingOfAggregateType("WaterTemple"));
+
+			SetAmount("Gems", 1);
+			Player.Tap("MapTerritoryTown003", 60);
+			Player.Tap("GemSkipButton", 60);
+			Player.Tap("gemskip", 60);
+			Assert.Contains("text=\"Not enough gems\"", Player.Screen);
+			Player.Tap("Button0", 90);
+			Assert.Same(FApp.HUD.PageStore, FApp.HUD.TopPage);
+			Assert.Contains("ItemButtonGemsSmall", Player.Screen);
+			FApp.HUD.PopPage(FApp.HUD.PageStore);
+			Player.Run("frames 30");
+
+			SetAmount("Gems", 50);
+			Player.Tap("MapTerritoryTown003", 60);
+			Player.Tap("GemSkipButton", 60);
+			Player.Tap("gemskip", 90);
+			Assert.Equal(FLevelInfo.LevelUpgradeState.Building, site.UpgradeState);
+			Player.Tap("MapTerritoryTown003", 60);
+			Player.Tap("TempleButton", 90);
+			Assert.Same(FApp.HUD.PageHeroes, FApp.HUD.TopPage);
+		}
+		finally
+		{
+			Player.Home();
+			FApp.PlayerData.ClearAllExceptPurchases(false);
+			Player.Run("frames 10");
+		}
+	}
+
 	[Fact]
 	public void RateAppPromptHouseAdAndWaitingForAdPagesOpenAndClose()
 	{

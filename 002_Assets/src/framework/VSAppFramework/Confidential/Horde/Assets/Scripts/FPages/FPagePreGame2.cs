@@ -1177,6 +1177,15 @@ public class FPagePreGame2 : FUIPage
             entry.SetCardLevelScale(1f / cItemScale);
         }
 
+        if (player.IsHuman)
+        {
+            entry = new FCardSlotPanel();
+            entry.Init(player, FApp.PlayerData.AmbassadorSlotUnlocked ? AmbassadorSlotSelected : func, null, list, FApp.PlayerData.NumCardSlots);
+            entry.SetCardData(null, false);
+            list.AddItem(entry);
+            entry.Scale = cItemScale;
+        }
+
 		Vector2 panelSize = new Vector2(FCardDisplay.cDisplaySize.x * cItemScale + cPanelSpacing, FCardDisplay.cDisplaySize.y * cItemScale + cPanelSpacing);
         list.LayoutColumns(cScrollSize, panelSize, 1);
         list.SetScrollPosition(new Vector2(list.MinScrollX, list.MinScrollY));
