@@ -15,6 +15,8 @@ public static class Player
 	internal static void UseTemporarySaves()
 	{
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("valleza").FullName);
+		// occupiers come with time on entering the world map; only the test of that job lets them
+		FPlayerData.DefaultSecondsBetweenOccupations = int.MaxValue;
 	}
 
 	public static void Boot()

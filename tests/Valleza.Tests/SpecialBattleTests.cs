@@ -1,3 +1,4 @@
+using System;
 using Valleza.Shared.Data;
 using Xunit;
 
@@ -103,30 +104,45 @@ public class SpecialBattleTests
 		Finish();
 	}
 
+	// the player comes back to the world map some days later
+	static void DaysLaterOnTheWorldMap(int days)
+	{
+		Player.Home();
+		FApp.UtcNow = DateTime.UtcNow.AddDays(days);
+		Player.Tap("PlayButton", 90);
+		Assert.Same(FApp.HUD.PageMetaMap, FApp.HUD.TopPage);
+	}
+
 	[Fact]
 	public void OccupiedBattlegroundIsRepelledOrRansomed()
 	{
 		StartOnWorldMap();
-		FCampaignLevel level = FApp.CampaignManager.GetLevel("Battleground01");
 		FLevelInfo info = FApp.PlayerData.GetLevelInfo("Battleground01");
-		// an occupier takes the battleground (the debug shift-tap does what the server does)
-		FApp.PlayerData.TestNextTerritoryState(level);
-		Assert.True(info.Occupied);
+		FPlayerData.DefaultSecondsBetweenOccupations = 10;
+		try
+		{
+			DaysLaterOnTheWorldMap(1);
+			Assert.True(info.Occupied);
+			Player.Tap("MapTerritoryBattleground01");
+			Assert.Contains("\"Ransom\"", Player.Screen);
+			Player.Tap("LevelPopupAction", 240);
+			Assert.Equal(FWorld.MapSubtype.Repel, FApp.World.MapType);
+			PlayFromPreGame();
+			QuitBattle();
+			Assert.True(info.Owned);
 
-		Player.Tap("MapTerritoryBattleground01");
-		Assert.Contains("\"Ransom\"", Player.Screen);
-		Player.Tap("LevelPopupAction", 240);
-		Assert.Equal(FWorld.MapSubtype.Repel, FApp.World.MapType);
-		PlayFromPreGame();
-		QuitBattle();
-		Assert.True(info.Owned);
-
-		FApp.PlayerData.TestNextTerritoryState(level);
-		Player.Run("frames 240");
-		Player.Tap("MapTerritoryBattleground01");
-		Player.Tap("Ransom");
-		Assert.True(info.Owned);
-		Assert.DoesNotContain("\"Ransom\"", Player.Screen);
+			DaysLaterOnTheWorldMap(2);
+			Assert.True(info.Occupied);
+			Player.Tap("MapTerritoryBattleground01");
+			Player.Tap("Ransom");
+			Assert.True(info.Owned);
+			Assert.DoesNotContain("\"Ransom\"", Player.Screen);
+		}
+		finally
+		{
+			FPlayerData.DefaultSecondsBetweenOccupations = int.MaxValue;
+			FApp.UtcNow = DateTime.UtcNow;
+		}
 		Finish();
 	}
 

@@ -768,6 +768,7 @@ public class FPageMetaMap : FUIPage
         FApp.SoundManager.PlayMusic("MenuTheme");
         UpdateRequests();
         FAdManager.PossiblyShowAd();
+        FApp.PlayerData.CalculateOccupations();
         FApp.PlayerData.CheckCampaignRequirements();
 
         ClearTerritoryTransitions();
