@@ -330,9 +330,8 @@ public class ServerTests : IClassFixture<GameServerFixture>
 
 		Player.Tap("BackButton", 10);
 		Assert.True(GameServerFixture.Until(() => FApp.World == null && FApp.HUD.TopPage == FApp.HUD.PageMetaMap));
-		// backing out keeps the server's game started with the level; end it so no later battle inherits it
-		FServer.Game.FinishGame(false, false, 0, null, null, null, null);
-		Assert.True(GameServerFixture.Until(() => FServer.Game.CurrentGame == null));
+		// the pregame only showed the battle: backing out started no game on the server
+		Assert.Null(FServer.Game.CurrentGame);
 		Player.Home();
 		FApp.PlayerData.ClearAllExceptPurchases(false);
 	}

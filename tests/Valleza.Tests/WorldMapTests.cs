@@ -229,7 +229,7 @@ public class WorldMapTests
 			Reset();
 			OpenMap();
 			FLevelInfo boat = FApp.PlayerData.GetLevelInfo("Town021");
-			boat.UpgradeTimer = FApp.UtcNow.AddMinutes(-40);
+			boat.UpgradeTimer = FApp.UtcNow.AddMinutes(-10);
 			Player.Tap("MapTerritoryTown021", 60);
 			AssertOnScreen("text=\"Your boat is still on its way back. Send it out now for 20 gems?\"");
 			Player.Tap("Button0", 60);

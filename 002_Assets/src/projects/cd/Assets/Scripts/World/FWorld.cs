@@ -73,6 +73,7 @@ public class FWorld : MonoBehaviour
 	protected int mNextUnitID;
 	protected int mNextCommandID;
 	protected bool mStarted;
+	protected bool mServerGameStarted;
 	protected bool mPaused = true;
 	protected bool mOver;
 	protected bool mPendingOver;
@@ -538,12 +539,6 @@ public class FWorld : MonoBehaviour
 			mPlayersWithCastles[player] = CountSquads(player, FApp.ItemTypeManager.AbstractTypeIDs.Castles) > 0;
 		}
 
-		if (HumanPlayer != null && CampaignLevel != null && MapType != MapSubtype.BattlegroundEdit && FServer.Game != null)
-		{
-			string civ = HumanPlayer.Civ != null ? HumanPlayer.Civ.Name : string.Empty;
-			FServer.Game.StartGame(CampaignLevel.AlternateKey, MapType, civ, HumanPlayer.EquippedCards);
-		}
-
 		PlaceCameraAtStart();
 		mTouchInterface.StartUpdating();
 		RefreshScreenNodes();
@@ -594,6 +589,14 @@ public class FWorld : MonoBehaviour
 		for (int i = 0; i < mUnits.Count; i++)
 		{
 			mUnits[i].ResumeGame();
+		}
+
+		// the battle begins when the world first runs (a pregame only shows it paused)
+		if (!mServerGameStarted && HumanPlayer != null && CampaignLevel != null && MapType != MapSubtype.BattlegroundEdit && FServer.Game != null)
+		{
+			mServerGameStarted = true;
+			string civ = HumanPlayer.Civ != null ? HumanPlayer.Civ.Name : string.Empty;
+			FServer.Game.StartGame(CampaignLevel.AlternateKey, MapType, civ, HumanPlayer.EquippedCards);
 		}
 	}
 
