@@ -2,27 +2,13 @@ using System.Xml;
 using UnityEngine;
 
 // A rectangle filled with a vertical gradient from BottomColor to TopColor ("Gradient" nodes of the XML layouts)
-public class FGradientNode : FNode
+public class FGradientNode : FDimNode
 {
-	protected float mWidth;
-	protected float mHeight;
 	protected Color mTopColor = Color.white;
 	protected Color mBottomColor = Color.white;
 
 	public FGradientNode() : base()
 	{
-	}
-
-	public override float Width
-	{
-		get { return HasConstraints() && HasExtents ? mExtents.width : mWidth; }
-		set { mWidth = value; }
-	}
-
-	public override float Height
-	{
-		get { return HasConstraints() && HasExtents ? mExtents.height : mHeight; }
-		set { mHeight = value; }
 	}
 
 	public Color TopColor
