@@ -99,7 +99,9 @@ public class StoreTests : IClassFixture<GameServerFixture>
 		int cost = FApp.ResourceManager.GetGemCostForResource(FApp.ResourceManager.ResourceIDs.Gold, quarter);
 		SetAmount("Gold", max / 2);
 		SetAmount("Gems", 50);
-		OpenStore("Gold");
+		// the Gold tab is reached by a tap on it, where the screen shows it
+		OpenStore("Gems");
+		Player.Tap("TabGold");
 		Player.Tap("ItemButtonGoldQuarter");
 		Assert.Contains("text=\"Buy " + quarter + " x Gold for " + cost + " gems?\"", Player.Screen);
 		Player.Tap("Button0", 60);

@@ -174,7 +174,7 @@ public class FPageStore : FUIPage
             mTabs[i].Data = i;
 
             mTabs[i].AddSimpleConstraintX(cTabHeight, null, Sides.CenterX, Sides.CenterX, initialPosition, ScaleControls.Manual);
-            mTabs[i].AddSimpleConstraintY(cTabWidth, null, Sides.Top, Sides.Top, -55, ScaleControls.Manual);
+            mTabs[i].AddSimpleConstraintY(cTabWidth, null, Sides.Top, Sides.Top, 55, ScaleControls.Manual);
             mTabNode.AddChild(mTabs[i]);
 
 			if(mTabLabels.Count > i)
