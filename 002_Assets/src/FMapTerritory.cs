@@ -2745,6 +2745,7 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 			}
 		} else {
 			FApp.HUD.PageMetaMap.AllowUpdates = true;
+			FApp.HUD.PageLoading.TransitionOut();
 		}
 	}
 	

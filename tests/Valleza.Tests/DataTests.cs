@@ -185,33 +185,56 @@ public class DataTests
 		});
 	}
 
-	// job 35: Town004 takes a life to start; lives come back one by one as the clock runs
+	static void RunUntil(Func<bool> done)
+	{
+		for (int i = 0; i < 60 && !done(); i++)
+			Player.Run("frames 10");
+		Assert.True(done(), "not reached:\n" + Player.Screen);
+	}
+
+	// job 35: a start of Town004 from the world map takes one life, through its pregame's Play; with none left the
+	// start is refused and the map stays usable; lives come back one by one as the clock runs
 	[Fact]
 	public void StartingALevelTakesALifeAndLivesComeBack()
 	{
 		AsNewPlayer(() =>
 		{
 			FPlayerData data = FApp.PlayerData;
-			FCampaignLevel level = FApp.CampaignManager.GetLevel("Town004");
-			Assert.Equal(data.MaximumLives, data.Lives);
-			Assert.True(FApp.StartLevel(level, FWorld.MapSubtype.Town));
-			Assert.Equal(data.MaximumLives - 1, data.Lives);
-			Assert.Equal(data.SecondsPerLife, data.SecondsToNextLife());
-			for (int i = 0; i < 300 && (FApp.World == null || !FApp.World.Active); i++)
-				Player.Run("frames 1");
-			Assert.True(FApp.World.Active);
-			FApp.DestroyWorld();
+			WinBattle("Town001");
+			WinBattle("Town002");
+			WinBattle("Town003");
+			data.LevelUpPlayer();
+			data.CheckCampaignRequirements();
+			for (int i = 1; i < data.MaximumLives; i++)
+				data.UseLife(false);
+			Player.Tap("PlayButton", 90);
+			Player.Tap("MapTerritoryTown004");
+			Player.Tap("LevelPopupAction");
+			RunUntil(() => FApp.HUD.TopPage == FApp.HUD.PagePreGame && FApp.World != null && FApp.World.mIsInitialized);
+			Assert.Equal(0, data.Lives);
+			Player.Tap("ButtonSwordsman");
+			Player.Tap("PlayButton");
+			RunUntil(() => FApp.HUD.TopPage == FApp.HUD.PageGame && FApp.World != null && FApp.World.Active);
+			Assert.Equal(0, data.Lives);
+			Player.Tap("PauseButton");
+			Player.Tap("MainMenu");
+			Player.Tap("Button0");
+			RunUntil(() => FApp.HUD.TopPage == FApp.HUD.PageMetaMap && FApp.World == null);
 
-			while (data.UseLife(false))
-			{
-			}
-			Assert.False(FApp.StartLevel(level, FWorld.MapSubtype.Town));
+			Player.Tap("MapTerritoryTown004");
+			Player.Tap("LevelPopupAction", 120);
+			Assert.Same(FApp.HUD.PageMetaMap, FApp.HUD.TopPage);
 			Assert.Null(FApp.World);
+			Assert.DoesNotContain("FPageLoading", Player.Screen);
+			Player.Tap("Inventory");
+			Assert.Same(FApp.HUD.PageInventory, FApp.HUD.TopPage);
+
 			DateTime now = FApp.UtcNow;
 			try
 			{
 				FApp.UtcNow = now.AddSeconds(data.SecondsPerLife * 2 + 10);
-				data.UpdateLives();
+				Player.Home();
+				Player.Tap("PlayButton", 90);
 				Assert.Equal(2, data.Lives);
 				Assert.Equal(data.SecondsPerLife - 10, data.SecondsToNextLife());
 				FApp.UtcNow = now.AddSeconds(data.SecondsPerLife * 99);

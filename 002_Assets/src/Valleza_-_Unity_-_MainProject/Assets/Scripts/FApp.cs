@@ -551,6 +551,8 @@ public class FApp
         
         FNewsManager.DidBecomeActive();
 
+        PlayerData.UpdateLives();
+
         mFirstDidBecomeActiveCall = false;
     }
 
@@ -598,7 +600,9 @@ public class FApp
 
         // Check and consume the player's life...
         // NOTE: We'll be able to start practice mode sometimes anyway -- handled by PagePractice.
-        if(level.RequiresLife && !PlayerData.UseLife(true)) {
+        // The pregame restarts the level it shows with the game's params: that is the same start, and its life is spent.
+        PlayerData.UpdateLives();
+        if(level.RequiresLife && gParams == null && !PlayerData.UseLife(true)) {
             return false;
         }
         

@@ -769,6 +769,7 @@ public class FPageMetaMap : FUIPage
         UpdateRequests();
         FAdManager.PossiblyShowAd();
         FApp.PlayerData.CalculateOccupations();
+        FApp.PlayerData.UpdateLives();
         FApp.PlayerData.CheckCampaignRequirements();
 
         ClearTerritoryTransitions();
