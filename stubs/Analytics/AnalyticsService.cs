@@ -27,9 +27,15 @@ namespace ValviLix.Analytics
 		public static void Send(IAnalyticsRecord record)
 		{
 			mRecords.Add(record);
+			WriteLine(record.RecordName, record.Data);
+		}
+
+		// one line of the log: the name, then the data as JSON (FMixpanel's events go here too)
+		public static void WriteLine(string name, object data)
+		{
 			try
 			{
-				File.AppendAllText(LogPath, record.RecordName + " " + JsonSerializer.Serialize(record.Data, mJsonOptions) + "\n");
+				File.AppendAllText(LogPath, name + " " + JsonSerializer.Serialize(data, mJsonOptions) + "\n");
 			}
 			catch (IOException e)
 			{

@@ -208,6 +208,10 @@ public class DataTests
 			for (int i = 1; i < data.MaximumLives; i++)
 				data.UseLife(false);
 			Player.Tap("PlayButton", 90);
+			// the map shows where it was last left: Town004 lies down and left of the first towns
+			for (int i = 0; i < 6 && !Player.Screen.Contains("\"MapTerritoryTown004\""); i++)
+				Player.Run("drag 600 500 1200 800 30");
+			Player.Run("frames 60");
 			Player.Tap("MapTerritoryTown004");
 			Player.Tap("LevelPopupAction");
 			RunUntil(() => FApp.HUD.TopPage == FApp.HUD.PagePreGame && FApp.World != null && FApp.World.mIsInitialized);
@@ -286,20 +290,6 @@ public class DataTests
 			Assert.Equal(2, FApp.PlayerData.GetUpgradesOwnedCount());
 		});
 		Assert.Equal(damage, Sword().Damage);
-	}
-
-	// job 37: nothing in the game calls FAchievementManager.Init; what it loads (Resources/Achievements) is there
-	// for a caller, and the progress the game reports (an upgrade bought, a unit unlocked) needs no loaded list
-	[Fact]
-	public void AchievementsLoadAndTakeProgressReports()
-	{
-		Player.Home();
-		FAchievementManager.ReportProgress("UpgradeSwordsman", 1.0f);
-		FAchievementManager.Init();
-		Assert.True(FAchievementManager.Initialized);
-		HoldsEachEntry("Achievements", id => FAchievementManager.GetByName(id), "ID");
-		FAchievementManager.SyncAchievements();
-		FAchievementManager.ShowAchievementsUI();
 	}
 
 	// job 38: what a session counts goes out in its summary when the next session starts

@@ -30,9 +30,9 @@ public class UITests
 		try
 		{
 			Player.Run("frames 2");
-			// 1024x768 points on a 2048x1536 screen: the panel spans x 10..410, y 448..748 in points
-			Assert.Contains("FNode \"TestPanel\" at (420,1196) size 800x600", Player.Screen);
-			Assert.Contains("FUIButton \"TestButton\" at (720,946) size 200x100 text=\"Go\"", Player.Screen);
+			// on the 1024x768 points of the page: the panel spans x -502..-102, y 64..364; the button its bottom right corner
+			Assert.Equal(new Rect(-502f, 64f, 400f, 300f), panel.Extents);
+			Assert.Equal(new Vector2(150f, -125f), button.Position);
 			Player.Tap("TestButton", 2);
 			Assert.Equal(1, released);
 			Player.Run("tap 100 100");

@@ -1,4 +1,4 @@
-// Stand-in for the game's Mixpanel analytics: nothing is sent; a device that reports keeps its events for the analytics stand-in.
+// Stand-in for the game's Mixpanel analytics: nothing is sent; a device that reports keeps its events in memory and writes each as one line to <persistentDataPath>/Analytics.log, as the analytics stand-in does.
 using System.Collections.Generic;
 
 public static class FMixpanel
@@ -36,5 +36,6 @@ public static class FMixpanel
 		logged.Name = name;
 		logged.Properties = properties != null ? new Dictionary<string, object>(properties) : new Dictionary<string, object>();
 		mEvents.Add(logged);
+		ValviLix.Analytics.AnalyticsService.WriteLine(name, logged.Properties);
 	}
 }
