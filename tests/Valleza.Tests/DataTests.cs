@@ -204,6 +204,7 @@ public class DataTests
 			WinBattle("Town002");
 			WinBattle("Town003");
 			data.LevelUpPlayer();
+			data.PlayerLeveledUp = false;
 			data.CheckCampaignRequirements();
 			for (int i = 1; i < data.MaximumLives; i++)
 				data.UseLife(false);
