@@ -2746,6 +2746,7 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 		} else {
 			FApp.HUD.PageMetaMap.AllowUpdates = true;
 			FApp.HUD.PageLoading.TransitionOut();
+			mFullScreenCollider.Enabled = false;
 		}
 	}
 	

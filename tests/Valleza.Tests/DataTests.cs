@@ -224,15 +224,18 @@ public class DataTests
 			Player.Tap("PauseButton");
 			Player.Tap("MainMenu");
 			Player.Tap("Button0");
+			// the map plays its return from the battle before it takes taps again
 			RunUntil(() => FApp.HUD.TopPage == FApp.HUD.PageMetaMap && FApp.World == null);
+			Player.Run("frames 300");
 
 			Player.Tap("MapTerritoryTown004");
-			Player.Tap("LevelPopupAction", 120);
+			Player.Tap("LevelPopupAction", 300);
 			Assert.Same(FApp.HUD.PageMetaMap, FApp.HUD.TopPage);
 			Assert.Null(FApp.World);
 			Assert.DoesNotContain("FPageLoading", Player.Screen);
-			Player.Tap("Inventory");
-			Assert.Same(FApp.HUD.PageInventory, FApp.HUD.TopPage);
+			Assert.DoesNotContain("\"LevelPopupAction\"", Player.Screen);
+			Player.Tap("MapTerritoryTown004");
+			Assert.Contains("\"LevelPopupAction\"", Player.Screen);
 
 			DateTime now = FApp.UtcNow;
 			try
