@@ -1,4 +1,4 @@
-// Stand-in for the Valleza game server: answers each command batch the client posts with a success and the objects the command names, keeping only what clients sent it (no game rules).
+// Stand-in for the Valleza game server: answers each command batch the client posts with a success and the objects the command names, keeping only what clients sent it (no game rules), rolling a bought store item's loot table from the game's data files and handing out a new GUID for a level built on or collected from.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Xml;
 
 public static class Program
 {
@@ -123,6 +124,10 @@ public class GameServer
 	private Dictionary<string, Candidate> mCandidates = new Dictionary<string, Candidate>();
 	private Dictionary<string, Game> mGames = new Dictionary<string, Game>();
 	private int mOpponentTurn;
+	private Random mRandom = new Random();
+	// the game's own data files, copied beside the build: Resources/Data/StoreItems.xml and Loot.xml
+	private XmlDocument mStoreItems = LoadData("StoreItems.xml");
+	private XmlDocument mLoot = LoadData("Loot.xml");
 
 	public string HandleBatch(string body)
 	{
@@ -179,6 +184,10 @@ public class GameServer
 					account.Buildings[(string)command["LevelName"]] = building;
 				}
 				building["BuildableLevel"] = (int)building["BuildableLevel"] + 1;
+				NewLevelGuid(command, result);
+				return "CommandResult";
+			case "BuildingCollectCommand":
+				NewLevelGuid(command, result);
 				return "CommandResult";
 			case "BuildingSellCommand":
 				account.Buildings.Remove((string)command["LevelName"]);
@@ -187,7 +196,7 @@ public class GameServer
 				result["Timer"] = DateTime.UtcNow;
 				return "BuildingStartWorkCommandResult";
 			case "PurchaseStoreItemCommand":
-				result["PurchasedItems"] = new JsonArray();
+				result["PurchasedItems"] = RollStoreItem((string)command["ItemIdentifier"], command["Amount"]?.GetValue<int>() ?? 1);
 				return "PurchaseStoreItemCommandResult";
 			case "FindOpponentsCommand":
 				account.LastLevel = (string)command["LevelName"];
@@ -357,6 +366,80 @@ public class GameServer
 		JsonObject opponent = MakeOpponent(owner, level);
 		account.Opponents[slot] = opponent;
 		result["Delta"] = new JsonObject { ["ReplacementOpponents"] = new JsonObject { [slot.ToString()] = opponent.DeepClone() } };
+	}
+
+	// the client seeds a building's loot with its level's GUID and clears it on collecting: each build or collect gets a new one
+	private void NewLevelGuid(JsonObject command, JsonObject result)
+	{
+		result["Delta"] = new JsonObject { ["NewLevelGuids"] = new JsonObject { [(string)command["LevelName"]] = Guid.NewGuid().ToString() } };
+	}
+
+	// what the store item's LootTable rolls, once for each one bought, as name and count pairs (e.g. Recipe.IronOre, Card.Rarity.Common)
+	private JsonArray RollStoreItem(string name, int amount)
+	{
+		List<string> items = new List<string>();
+		XmlElement item = mStoreItems.GetElementsByTagName("StoreItem").OfType<XmlElement>().FirstOrDefault(e => e.GetAttribute("Name") == name);
+		XmlElement table = item != null ? LootTable(item.GetAttribute("LootTable")) : null;
+		for (int i = 0; table != null && i < amount; i++)
+		{
+			Roll(table, items);
+		}
+		return new JsonArray(items.GroupBy(n => n).Select(g => (JsonNode)new JsonObject { ["Key"] = g.Key, ["Value"] = g.Count() }).ToArray());
+	}
+
+	private XmlElement LootTable(string name)
+	{
+		return mLoot.DocumentElement.ChildNodes.OfType<XmlElement>().FirstOrDefault(t => t.GetAttribute("Name") == name);
+	}
+
+	// Loot.xml as the client's loot nodes read it: Count or MinCount..MaxCount times, a String gives its name, an Or one of its
+	// entries by Weight, an Include the named table, a table or an And each of its entries
+	private void Roll(XmlElement node, List<string> items)
+	{
+		int count = Number(node, "Count", -1);
+		int min = count >= 0 ? count : Number(node, "MinCount", -1);
+		int max = count >= 0 ? count : Number(node, "MaxCount", -1);
+		min = min >= 0 ? min : (max >= 0 ? max : 1);
+		max = max >= 0 ? max : min;
+		List<XmlElement> entries = node.ChildNodes.OfType<XmlElement>().Where(e => e.Name != "Require").ToList();
+		XmlElement included = node.Name == "Include" ? LootTable(node.GetAttribute("Name")) : null;
+		for (int times = mRandom.Next(Math.Min(min, max), Math.Max(min, max) + 1); times > 0; times--)
+		{
+			if (node.Name == "String")
+			{
+				items.Add(node.GetAttribute("Name"));
+			}
+			else if (included != null)
+			{
+				Roll(included, items);
+			}
+			else if (node.Name == "Or")
+			{
+				int pick = mRandom.Next(entries.Sum(e => Number(e, "Weight", 1)));
+				XmlElement entry = entries.FirstOrDefault(e => (pick -= Number(e, "Weight", 1)) < 0);
+				if (entry != null)
+				{
+					Roll(entry, items);
+				}
+			}
+			else if (node.Name == "LootTable" || node.Name == "And")
+			{
+				entries.ForEach(e => Roll(e, items));
+			}
+		}
+	}
+
+	private static int Number(XmlElement element, string attribute, int otherwise)
+	{
+		int value;
+		return int.TryParse(element.GetAttribute(attribute), out value) ? value : otherwise;
+	}
+
+	private static XmlDocument LoadData(string file)
+	{
+		XmlDocument document = new XmlDocument();
+		document.Load(Path.Combine(AppContext.BaseDirectory, "Resources", "Data", file));
+		return document;
 	}
 
 	private void StartGame(Account account, JsonObject command, JsonObject result)

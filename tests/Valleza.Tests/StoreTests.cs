@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using ValviLix.Analytics;
 using Xunit;
@@ -145,10 +146,29 @@ public class StoreTests : IClassFixture<GameServerFixture>
 		Player.Tap("ItemButtonGearPackSmall");
 		Assert.Contains("text=\"Buy 1 x Small crafting pack for 50 gems?\"", Player.Screen);
 		int opened = AnalyticsService.Records.FindAll(r => r.RecordName == "pack_open").Count;
+		int ore = FApp.PlayerData.Inventory.Get("IronOre");
+		int leather = FApp.PlayerData.Inventory.Get("Leather");
 		Player.Tap("Button0", 1);
 		Assert.Equal(10, Amount("Gems"));
 		RunUntil(() => FApp.HUD.PageCraftingPackOpen.On);
 		Assert.Equal(opened + 1, AnalyticsService.Records.FindAll(r => r.RecordName == "pack_open").Count);
+
+		// the server rolled the pack's loot table (three of iron ore, leather or a common hero): the page shows the recipes, the inventory has them
+		string screen = Player.Screen;
+		int oreShown = Regex.Matches(screen, "\"RecipeIconIronOre\"").Count;
+		int leatherShown = Regex.Matches(screen, "\"RecipeIconLeather\"").Count;
+		Assert.Equal(ore + oreShown, FApp.PlayerData.Inventory.Get("IronOre"));
+		Assert.Equal(leather + leatherShown, FApp.PlayerData.Inventory.Get("Leather"));
+		Assert.Contains("FGearInfoSlot", screen);
+		// a hero drawn is celebrated over the pack: tapped through to its stats and back
+		if (FApp.HUD.PageCelebrateHeroUpgrade.On)
+		{
+			Player.Run("frames 150");
+			Player.Run("tap 1024 768");
+			Player.Run("frames 120");
+			Player.Tap("Ok", 60);
+		}
+		Assert.Same(FApp.HUD.PageCraftingPackOpen, FApp.HUD.TopPage);
 		Player.Home();
 
 		// short of gems: asked to get some, which opens the Gems tab
