@@ -207,8 +207,9 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		Player.Tap("GuildName", 5);
 		Player.Run("type Knights");
 		Player.Tap("Create", 60);
+		// each step waits for the server's answer
+		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Members: 1\"")), Player.Screen);
 		Assert.Equal("Knights", FServer.Guild.CurrentGuild.Name);
-		Assert.Contains("text=\"Members: 1\"", Player.Screen);
 		Assert.Contains("text=\"Leader\"", Player.Screen);
 
 		// a rival asks to join; closing and reopening the page refreshes the members
@@ -217,12 +218,12 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		Player.Run("tap 40 40");
 		Player.Run("frames 60");
 		Player.Tap("Guilds", 60);
-		Assert.Contains("text=\"Members: 1  Requests: 1\"", Player.Screen);
+		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Members: 1  Requests: 1\"")), Player.Screen);
 		Assert.Contains("text=\"Rival\"", Player.Screen);
 
 		Player.Tap("LeaveGuild", 60);
 		Player.Tap("Button0", 60);
-		Assert.Null(FServer.Guild.CurrentGuild);
+		Assert.True(GameServerFixture.Until(() => FServer.Guild.CurrentGuild == null));
 		Assert.Contains("text=\"Find\"", Player.Screen);
 
 		// find the rival's guild, ask to join it, then cancel the request
@@ -233,7 +234,7 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Rivals\"")), Player.Screen);
 		TapText("Rivals");
 		TapText("Join", 60);
-		Assert.True(FServer.Guild.HavePendingJoinRequest);
+		Assert.True(GameServerFixture.Until(() => FServer.Guild.HavePendingJoinRequest));
 		Assert.Contains("text=\"Pending join\"", Player.Screen);
 		Assert.Single(mServer.Post(GameServerFixture.cRival, ("GuildRefreshCommand", new JsonObject()))[0]["Requests"].AsArray());
 
