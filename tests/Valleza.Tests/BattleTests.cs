@@ -22,7 +22,7 @@ public class BattleTests
 	}
 
 	// the pregame's Play with the Swordsman hero: the battle runs once the loading page is gone
-	static FWorld Fight()
+	internal static FWorld Fight()
 	{
 		if (FApp.HUD.PagePreGame.HumanPlayer.GetNumValidEquippedCards() == 0)
 		{
@@ -40,7 +40,7 @@ public class BattleTests
 		RunUntil(() => !FApp.World.TouchInterface.IsGliding(), 600);
 	}
 
-	static void RunUntil(Func<bool> done, int maxFrames)
+	internal static void RunUntil(Func<bool> done, int maxFrames)
 	{
 		for (int i = 0; i < maxFrames && !done(); i += 10)
 		{

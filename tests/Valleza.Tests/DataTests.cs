@@ -185,13 +185,6 @@ public class DataTests
 		});
 	}
 
-	static void RunUntil(Func<bool> done)
-	{
-		for (int i = 0; i < 60 && !done(); i++)
-			Player.Run("frames 10");
-		Assert.True(done(), "not reached:\n" + Player.Screen);
-	}
-
 	// job 35: a start of Town004 from the world map takes one life, through its pregame's Play; with none left the
 	// start is refused and the map stays usable; lives come back one by one as the clock runs
 	[Fact]
@@ -215,17 +208,15 @@ public class DataTests
 			Player.Run("frames 60");
 			Player.Tap("MapTerritoryTown004");
 			Player.Tap("LevelPopupAction");
-			RunUntil(() => FApp.HUD.TopPage == FApp.HUD.PagePreGame && FApp.World != null && FApp.World.mIsInitialized);
+			BattleTests.RunUntil(() => FApp.HUD.TopPage == FApp.HUD.PagePreGame && FApp.World != null && FApp.World.mIsInitialized, 600);
 			Assert.Equal(0, data.Lives);
-			Player.Tap("ButtonSwordsman");
-			Player.Tap("PlayButton");
-			RunUntil(() => FApp.HUD.TopPage == FApp.HUD.PageGame && FApp.World != null && FApp.World.Active);
+			BattleTests.Fight();
 			Assert.Equal(0, data.Lives);
 			Player.Tap("PauseButton");
 			Player.Tap("MainMenu");
 			Player.Tap("Button0");
 			// the map plays its return from the battle before it takes taps again
-			RunUntil(() => FApp.HUD.TopPage == FApp.HUD.PageMetaMap && FApp.World == null);
+			BattleTests.RunUntil(() => FApp.HUD.TopPage == FApp.HUD.PageMetaMap && FApp.World == null, 600);
 			Player.Run("frames 300");
 
 			Player.Tap("MapTerritoryTown004");

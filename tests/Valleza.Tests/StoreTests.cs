@@ -47,6 +47,15 @@ public class StoreTests : IClassFixture<GameServerFixture>
 		return record;
 	}
 
+	// the celebration plays on to the stats page, as a user taps through it
+	static void TapThroughCelebration()
+	{
+		Player.Run("frames 150");
+		Player.Run("tap 1024 768");
+		Player.Run("frames 120");
+		Player.Tap("Ok", 60);
+	}
+
 	static void RunUntil(Func<bool> condition)
 	{
 		Assert.True(GameServerFixture.Until(condition), "timed out:\n" + Player.Screen);
@@ -164,12 +173,7 @@ public class StoreTests : IClassFixture<GameServerFixture>
 		Assert.Contains("FGearInfoSlot", screen);
 		// a hero drawn is celebrated over the pack: tapped through to its stats and back
 		if (FApp.HUD.PageCelebrateHeroUpgrade.On)
-		{
-			Player.Run("frames 150");
-			Player.Run("tap 1024 768");
-			Player.Run("frames 120");
-			Player.Tap("Ok", 60);
-		}
+			TapThroughCelebration();
 		Assert.Same(FApp.HUD.PageCraftingPackOpen, FApp.HUD.TopPage);
 		Player.Home();
 
@@ -223,11 +227,7 @@ public class StoreTests : IClassFixture<GameServerFixture>
 			Assert.True(FApp.PlayerData.IsCardUnlocked("Archer"));
 			Assert.Equal(350, Amount("Gold"));
 			Assert.Equal(150, LastRecord("hero_commerce").Data["gold_cost"]);
-			// the celebration plays on to the stats page, as a user taps through it
-			Player.Run("frames 120");
-			Player.Run("tap 1024 768");
-			Player.Run("frames 120");
-			Player.Tap("Ok", 60);
+			TapThroughCelebration();
 		}
 		finally
 		{
