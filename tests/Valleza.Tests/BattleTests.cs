@@ -95,7 +95,7 @@ public class BattleTests
 
 		// the hero slots start empty: Play waits for a hero, the deck's Swordsman fills a slot
 		Player.Tap("PlayButton");
-		Assert.Contains("Heroes not full", Player.Screen);
+		Assert.Contains("Some of your hero slots are still empty.", Player.Screen);
 		Assert.Same(FApp.HUD.PagePreGame, FApp.HUD.TopPage);
 		Player.Tap("ButtonSwordsman");
 		Assert.Equal(1, FApp.HUD.PagePreGame.HumanPlayer.GetNumValidEquippedCards());
@@ -122,7 +122,7 @@ public class BattleTests
 		screen = GameOverPage();
 		Assert.Contains("text=\"Victory\"", screen);
 		Assert.Contains("Greenfield is free of the Corrupted!", screen);
-		Assert.Contains("Won: 50, Gold", screen);
+		Assert.Contains("+50 Gold", screen);
 		Assert.Equal(1, FApp.PlayerData.GetLevelInfo("Town001").Wins);
 
 		Player.Tap("GameOverContinue");
@@ -211,7 +211,7 @@ public class BattleTests
 		// nothing left to pay with: the castle's train is refused
 		TapSquad(castle);
 		Player.Tap("ButtonTrainSwordsmanSquad");
-		Assert.Contains("Cannot afford: Swordsmen", Player.Screen);
+		Assert.Contains("You cannot afford Swordsmen.", Player.Screen);
 		Assert.Equal(0, castle.AI.GetActionCountByType(FSquadAction.Types.Train));
 
 		// the veterans' Cleave: the power button, then a tap on an enemy squad

@@ -203,7 +203,7 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		mServer.Online();
 		OpenMap();
 		Player.Tap("Guilds", 60);
-		TapText("Create");
+		TapText("Create", 30, "Dragon");
 		Player.Tap("GuildName", 5);
 		Player.Run("type Knights");
 		Player.Tap("Create", 60);
@@ -218,7 +218,7 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		Player.Run("tap 40 40");
 		Player.Run("frames 60");
 		Player.Tap("Guilds", 60);
-		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Members: 1  Requests: 1\"")), Player.Screen);
+		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Members: 1  Join requests: 1\"")), Player.Screen);
 		Assert.Contains("text=\"Rival\"", Player.Screen);
 
 		Player.Tap("LeaveGuild", 60);
@@ -235,7 +235,7 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		TapText("Rivals");
 		TapText("Join", 60);
 		Assert.True(GameServerFixture.Until(() => FServer.Guild.HavePendingJoinRequest));
-		Assert.Contains("text=\"Pending join\"", Player.Screen);
+		Assert.Contains("text=\"Your request to join is waiting for an answer.\"", Player.Screen);
 		Assert.Single(mServer.Post(GameServerFixture.cRival, ("GuildRefreshCommand", new JsonObject()))[0]["Requests"].AsArray());
 
 		Player.Tap("LeaveGuild", 60);
@@ -267,10 +267,10 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		OpenMap();
 		Player.Tap("Attacks", 60);
 		Assert.Same(FApp.HUD.PageEvents, FApp.HUD.TopPage);
-		Assert.Contains("text=\"Defeat: Rival, Rival Harbor\"", Player.Screen);
+		Assert.Contains("text=\"Rival broke through your defences at Rival Harbor.\"", Player.Screen);
 		Assert.False(FServer.Player.HaveNewAttacks);
 
-		TapText("Attack", 60);
+		TapText("Details", 60);
 		Assert.Same(FApp.HUD.PageAttackDetails, FApp.HUD.TopPage);
 		string attackers = Player.Screen.Substring(Player.Screen.IndexOf("text=\"Attacker\""));
 		Assert.Contains("image=IconSwordsman.png", attackers);
@@ -310,12 +310,12 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		// the hero panel of the pregame offers the hero to other players
 		Player.Tap("ButtonSwordsman", 60);
 		Player.Tap("SetAmbassador", 60);
-		Assert.Contains("text=\"Confirmed: ", Player.Screen);
+		Assert.Contains(" is now your ambassador.\"", Player.Screen);
 		Assert.True(GameServerFixture.Until(() => mServer.Post(GameServerFixture.cRival, ("AmbassadorGetAvailableCommand", new JsonObject { ["Limit"] = 10 }))[0]["Ambassadors"]
 			.AsArray().Any(a => (string)a["AccountId"] == FServer.Auth.AccountId && (string)a["CardName"] == "Swordsman")));
 		Player.Tap("Button0", 60);
 		Player.Tap("SetAmbassador", 60);
-		Assert.Contains("text=\"Already equipped: ", Player.Screen);
+		Assert.Contains(" is already your ambassador.\"", Player.Screen);
 		Player.Tap("Button0", 60);
 
 		// the unlocked ambassador slot opens the picker of what other players offer

@@ -48,7 +48,7 @@ public class SpecialBattleTests
 	{
 		StartOnWorldMap();
 		Player.Tap("MapTerritoryTown021");
-		Assert.Contains("text=\"Offline\"", Player.Screen);
+		Assert.Contains("text=\"You must be online to sail against a rival.\"", Player.Screen);
 		Assert.Same(FApp.HUD.PageMetaMap, FApp.HUD.TopPage);
 
 		// offline the picker (as the boat pushes it online) offers a training opponent; a new one costs gold
@@ -77,7 +77,7 @@ public class SpecialBattleTests
 		FApp.HUD.PageFVPPreGame.LevelName = "Town021";
 		Player.Show(FApp.HUD.PageFVPPreGame);
 		Player.Tap("DiffOpponentsButton");
-		Assert.Contains("text=\"Not enough gold\"", Player.Screen);
+		Assert.Contains("text=\"You do not have enough gold to find a new opponent.\"", Player.Screen);
 		Assert.Equal(0, FApp.PlayerData.Gold);
 		FApp.HUD.PopPage(FApp.HUD.PageFVPPreGame);
 
@@ -181,7 +181,7 @@ public class SpecialBattleTests
 		Player.Tap("TabHeroes");
 		Player.Tap("BuySwordsman", 60);
 		Player.Tap("ConfirmButton");
-		Assert.Contains("Heroes placed: 1, 1", Player.Screen);
+		Assert.Contains("1 of 1 heroes placed", Player.Screen);
 		Player.Tap("BackButton", 240);
 		Assert.Same(FApp.HUD.PageMetaMap, FApp.HUD.TopPage);
 		Assert.Empty(info.Defenses);
@@ -190,7 +190,7 @@ public class SpecialBattleTests
 		// the saved hero is there again, and sold it leaves the battleground
 		Player.Tap("MapTerritoryBattleground01");
 		Player.Tap("Edit", 240);
-		Assert.Contains("Heroes placed: 1, 1", Player.Screen);
+		Assert.Contains("1 of 1 heroes placed", Player.Screen);
 		Player.Tap(FApp.World.BattlegroundPlacements[0].Squad.LogName + "UINode");
 		Player.Tap("SellButton");
 		Player.Tap("BackButton", 240);

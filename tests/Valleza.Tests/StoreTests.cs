@@ -130,12 +130,12 @@ public class StoreTests : IClassFixture<GameServerFixture>
 		SetAmount("Gold", max);
 		OpenStore("Gold");
 		Player.Tap("ItemButtonGoldFill");
-		Assert.Contains("text=\"Vault full: Gold\"", Player.Screen);
+		Assert.Contains("text=\"Your Gold vault is full.\"", Player.Screen);
 
 		SetAmount("Gold", max - 1);
 		OpenStore("Gold");
 		Player.Tap("ItemButtonGoldQuarter");
-		Assert.Contains("text=\"Not enough space: Gold\"", Player.Screen);
+		Assert.Contains("text=\"Your Gold vault cannot hold that much.\"", Player.Screen);
 		Assert.DoesNotContain("OkDialog", Player.Screen);
 
 		SetAmount("Gems", 0);
@@ -197,7 +197,7 @@ public class StoreTests : IClassFixture<GameServerFixture>
 		Player.Run("frames 1");
 		Assert.Contains("text=\"Restore purchases\"", Player.Screen);
 		Player.Run("frames 30");
-		Assert.Contains("text=\"Restore purchases complete\"", Player.Screen);
+		Assert.Contains("text=\"Your purchases have been restored.\"", Player.Screen);
 		Assert.Equal(1, completed);
 		Assert.Equal(0, canceled);
 		Player.Tap("Button0");
@@ -218,7 +218,7 @@ public class StoreTests : IClassFixture<GameServerFixture>
 			Player.Run("frames 60");
 			Assert.Contains("FUIButton \"BuyArcher\"", Player.Screen);
 			Player.Tap("BuyArcher");
-			Assert.Contains("text=\"Not enough resource: Gold\"", Player.Screen);
+			Assert.Contains("text=\"You do not have enough Gold.\"", Player.Screen);
 			Assert.False(FApp.PlayerData.IsCardUnlocked("Archer"));
 			Player.Tap("Button0");
 
