@@ -341,20 +341,33 @@ public class FSaveFile
 
 			if ( mUseFile )
 			{
-				BinaryWriter outFile;
-				if ( mCompress || mObfuscate )
-					outFile = new BinaryWriter( File.Create( mBinFileName ) );
-				else
-					outFile = new BinaryWriter( File.Create( mFileName ) );
-				if ( outFile == null )
+				BinaryWriter outFile = null;
+				try
 				{
-					Debug.LogWarning( "Open file for writing failed: " + mBinFileName );
+					if ( mCompress || mObfuscate )
+						outFile = new BinaryWriter( File.Create( mBinFileName ) );
+					else
+						outFile = new BinaryWriter( File.Create( mFileName ) );
+					if ( outFile == null )
+					{
+						Debug.LogWarning( "Open file for writing failed: " + mBinFileName );
+						mSaveInProgress = false;
+						return;
+					}
+
+					outFile.Write( compressedData );
+					outFile.Close();
+				}
+				catch ( Exception e )
+				{
+					if ( outFile != null )
+					{
+						try { outFile.Close(); } catch ( Exception ) { }
+					}
+					Debug.LogWarning( "Writing save file failed: " + mBinFileName + " " + e.Message );
 					mSaveInProgress = false;
 					return;
 				}
-
-				outFile.Write( compressedData );
-				outFile.Close();
 			}
 
 			// sha1 hash the xml, then write it to a side file
@@ -367,9 +380,18 @@ public class FSaveFile
 
 			if ( mUseFile )
 			{
-				StreamWriter sha1File = File.CreateText( mSignatureFileName );
-				sha1File.Write( sha1 );
-				sha1File.Close();
+				try
+				{
+					StreamWriter sha1File = File.CreateText( mSignatureFileName );
+					sha1File.Write( sha1 );
+					sha1File.Close();
+				}
+				catch ( Exception e )
+				{
+					Debug.LogWarning( "Writing signature file failed: " + mSignatureFileName + " " + e.Message );
+					mSaveInProgress = false;
+					return;
+				}
 			}
 
 			// write cycle position
@@ -489,15 +511,17 @@ public class FSaveFile
 
 		if ( mUseFile )
 		{
-			BinaryWriter cycFile = new BinaryWriter( File.Create( mCycleFilename ) );
-			if ( cycFile == null )
+			try
 			{
-				Debug.LogWarning( "Open file for writing failed: " + mCycleFilename );
+				BinaryWriter cycFile = new BinaryWriter( File.Create( mCycleFilename ) );
+				cycFile.Write( bytes );
+				cycFile.Close();
+			}
+			catch ( Exception e )
+			{
+				Debug.LogWarning( "Open file for writing failed: " + mCycleFilename + " " + e.Message );
 				return false;
 			}
-
-			cycFile.Write( bytes );
-			cycFile.Close();
 		}
 
 		mCyclePosition = cyclePosition;
