@@ -658,7 +658,7 @@ public static class FGameObjectExtensions
             {
                 continue;
             }
-            Color color = renderer.material.color;
+            Color color = materials[i].color;
             color.a = alpha;
             materials[i].color = color;
         }
