@@ -202,7 +202,7 @@ public class FGameResultResolver {
         // if we won, and this might be the last level we have needed for our campaign, update it
         if (win) {
             if (level.ID == playerData.CurrentStoryLevel && level.ID < FApp.CampaignManager.NumberLevels - 1) {
-                playerData.CurrentStoryLevel = level.ID;
+                playerData.CurrentStoryLevel = level.ID + 1;
             }
 
             // process win effects
