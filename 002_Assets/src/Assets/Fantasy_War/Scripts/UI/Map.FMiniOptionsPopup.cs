@@ -466,7 +466,7 @@ public class FMiniOptionsPopup : FNode {
         }       
         
         if (FApp.HUD.PageStoryPopup.On) {
-            if (!FApp.HUD.PageStoryPopup.IsMatchingButtonInput(button.Name) || FApp.HUD.PageStoryPopup.CanAdvanceStory ()) {
+            if (!FApp.HUD.PageStoryPopup.IsMatchingButtonInput(button.Name) || !FApp.HUD.PageStoryPopup.CanAdvanceStory ()) {
                 return;
             }
         }
