@@ -634,6 +634,7 @@ public class FUIHeroSelectionPanel : FNode, IHeroSquadEntryResponder {
 		bool sameHero = (hero == mHero);
 
 		if(hero == null || FApp.World == null) {
+			mHero = null;
 			if(mHeroNode != null) {
 				RemoveChild(mHeroNode);
 			}
