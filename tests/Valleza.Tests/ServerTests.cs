@@ -229,6 +229,8 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		// find the rival's guild, ask to join it, then cancel the request
 		mServer.Post(GameServerFixture.cRival, ("GuildCreateCommand", new JsonObject { ["GuildName"] = "Rivals" }));
 		TapText("Find");
+		// each tab takes its own parts away when another opens
+		Assert.DoesNotContain("text=\"Tap to enter a name\"", Player.Screen);
 		Player.Tap("Search", 5);
 		Player.Run("type Riv");
 		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Rivals\"")), Player.Screen);
@@ -236,6 +238,7 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		TapText("Join", 60);
 		Assert.True(GameServerFixture.Until(() => FServer.Guild.HavePendingJoinRequest));
 		Assert.Contains("text=\"Your request to join is waiting for an answer.\"", Player.Screen);
+		Assert.DoesNotContain("image=VectorBox04.png", Player.Screen);
 		Assert.Single(mServer.Post(GameServerFixture.cRival, ("GuildRefreshCommand", new JsonObject()))[0]["Requests"].AsArray());
 
 		Player.Tap("LeaveGuild", 60);
@@ -413,6 +416,7 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		Assert.Contains("image=UIGear.png", Player.Screen);
 		Assert.DoesNotContain("\"GuildName\"", Player.Screen);
 		Player.Home();
+
 	}
 
 	// a scripted server: the context of a login and the delta of a result update the player data; a refused command restarts the session

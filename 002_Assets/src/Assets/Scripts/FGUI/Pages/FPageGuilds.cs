@@ -371,6 +371,8 @@ public class FPageGuilds : FUIPage
         mGuildNameButton = null;
         FNode.Cleanup(mGuildNameLabel);
         mGuildNameLabel = null;
+        FNode.Cleanup(mGuildCreateHint);
+        mGuildCreateHint = null;
         FNode.Cleanup(mDescription);
         mDescription = null;
         FNode.Cleanup(mTitle);
@@ -527,6 +529,14 @@ public class FPageGuilds : FUIPage
         mGuildSearchIcon = null;
         FNode.Cleanup(mGuildSearchButton);
         mGuildSearchButton = null;
+        FNode.Cleanup(mGuildSearchBG);
+        mGuildSearchBG = null;
+        FNode.Cleanup(mGuildSearchCurSelected);
+        mGuildSearchCurSelected = null;
+        FNode.Cleanup(mGuildSearchHint);
+        mGuildSearchHint = null;
+        FNode.Cleanup(mGuildSearchNothingToSee);
+        mGuildSearchNothingToSee = null;
         FNode.Cleanup(mDescription);
         mDescription = null;
         FNode.Cleanup(mTitle);
@@ -834,7 +844,7 @@ public class FPageGuilds : FUIPage
             // Unity hides the status bar if you open their touch handling keyboard, this just reverts it
             AndroidJavaClass unityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             AndroidJavaObject unityActivity = unityClass.GetStatic<AndroidJavaObject>("currentActivity");
-            IntPtr unityMethod = AndroidJNIHelper.GetMethodID(unityActivity.GetRawClass(), "enableImmersiveSticky", "()");
+            IntPtr unityMethod = AndroidJNIHelper.GetMethodID(unityActivity.GetRawClass(), "enableImmersiveSticky", "()V");
             AndroidJNI.CallVoidMethod(unityActivity.GetRawObject(), unityMethod, new jvalue[0]);
         }
     }
