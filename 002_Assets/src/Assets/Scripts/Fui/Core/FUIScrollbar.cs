@@ -277,7 +277,7 @@ public class FUIScrollbar : FNode
 		//
 		// Only show if it has scrolling
 		//
-		if(thumbSizeRatio < 1f)
+		if(IsFadeBar && thumbSizeRatio < 1f)
 		{
 			HandleFadeUpdate(hasPosChanged);
 		}
@@ -415,7 +415,7 @@ public class FUIScrollbar : FNode
 		//
 		// Only show if it has scrolling
 		//
-		if(thumbSizeRatio < 1f)
+		if(IsFadeBar && thumbSizeRatio < 1f)
 		{
 			HandleFadeUpdate(hasPosChanged);
 		}
