@@ -44,7 +44,7 @@ public class FUISpinner : FNode
 		rotationIncrement++;
 		if(rotationIncrement >= 5)
 		{
-			mSpinner.Rotation -= rotationIncrement;
+			mSpinner.Rotation %= 360f;
 			mSpinner.Rotation += rotationIncrement;		
 			rotated = true;
 			rotationIncrement = 0;
