@@ -28,7 +28,7 @@ namespace Valleza.Analytics.Events
             this.mMetaData.SetData(this.analyticsRecord);
             this.mPlayerState.SetData(this.analyticsRecord);
             this.analyticsRecord.Add("is_install", FApp.PlayerData.NumSessions <= 1 ? 1 : 0);
-            TimeSpan diff = FApp.PlayerData.SessionStartDateTime - FApp.PlayerData.LastSessionDateTime;
+            TimeSpan diff = FApp.PlayerData.SessionStartDateTime.Date - FApp.PlayerData.LastSessionDateTime.Date;
             this.analyticsRecord.Add("is_first_session_of_the_day", diff.Days >= 1 ? 1 : 0);
             foreach (var resourceType in FApp.ResourceManager.ResourceTypes)
             {
