@@ -152,12 +152,12 @@ public class FUnitActionWork : FUnitAction
 		case States.FinishAnim:
 			if (!mWorkAnimPlayed)
 			{
-				SetState(States.Success);
+				return SetState(States.Success);
 			}
 
 			if (mUnit == null || FAnimDefManager.GetAnimTypeByID(mUnit.GetCurrentAnimTypeID()) == "Idle")
 			{
-				SetState(States.Success);
+				return SetState(States.Success);
 			}
 			break;
 
