@@ -326,7 +326,7 @@ public class FUnitAI
                 Vector3 diff = (mUnit.Position - mLeashPoint);
                 diff.y = 0;
                 float dist = diff.magnitude;
-                if ( dist > cLeashDistance )
+                if ( (dist > cLeashDistance) && (IsStunned == false) && (IsRooted == false) )
                 {
                     if ( (moveAction == null) || (moveAction.IsMovingTo(mLeashPoint) == false) )
                     {
