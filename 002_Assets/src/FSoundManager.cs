@@ -28,7 +28,7 @@ public class LoopingSoundCategory
         }
 
         mSoundSetVolume = set.PlaybackInfo.MaxVolume;
-        mCurrentAudioHelper = FApp.SoundManager.PlaySoundSet(soundsetName, 0f, 1f, true, false);
+        mCurrentAudioHelper = set.PlayAtPoint(Vector3.zero, 0f, 1f, true, false);
         if (mCurrentAudioHelper == null)
         {
             return;
@@ -283,12 +283,6 @@ public class FSoundManager
     
     public FAudioHelper PlayClipAtPoint(AudioClip clip, Vector3 position, float volume, float pitch, bool looping, bool selfDestruct, bool inWorld, float minAttenuateDistance, float maxAttenuateDistance)
     {
-        if (!FConfig.SoundFX)
-        {
-            // Sound Effects turned off.
-            return null;
-        }     
-
         FAudioHelper helper = GetAudioHelper();
         if (helper == null)
         {
