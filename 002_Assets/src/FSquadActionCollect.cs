@@ -286,7 +286,12 @@ public class FSquadActionCollect : FSquadAction
                         if (mCollectSiteTarget != null)
                         {
                             mCollectSiteTarget.RemoveWorker(mSquad);
+                            if (mReservedSurroundIndex >= 0)
+                            {
+                                mCollectSiteTarget.UnreserveSurroundOffset(GetSurroundPosRange(), mReservedSurroundIndex);
+                            }
                         }
+                        mReservedSurroundIndex = -1;
 
                         NotifyCollectStopped();
 
@@ -303,7 +308,10 @@ public class FSquadActionCollect : FSquadAction
                             mCollectSiteTarget.AddWorker(mSquad);
                         }
 
-                        SetState(States.MoveToCollectSite);
+                        if (!SetState(States.MoveToCollectSite))
+                        {
+                            SetState(States.Fail);
+                        }
                     }
                     else
                     {
@@ -404,7 +412,10 @@ public class FSquadActionCollect : FSquadAction
             {
                 if(mReservedSurroundIndex >= 0)
                 {
-                    SetState(States.MoveToCollectSite);
+                    if (!SetState(States.MoveToCollectSite))
+                    {
+                        SetState(States.Fail);
+                    }
                 }
                 else
                 {
