@@ -1069,13 +1069,13 @@ public class FTerrain
                 int right = index + 1;
                 int up = index + SizeX;
                 int down = index - SizeX;
-                if (left >= 0 && left < maxTiles && false == tileEverQueued[left])
+                if (index % SizeX != 0 && left >= 0 && left < maxTiles && false == tileEverQueued[left])
                 {
                     tileEverQueued[left] = true;
                     floodFillIndices.Enqueue(left);
                 }
 
-                if (right >= 0 && right < maxTiles && false == tileEverQueued[right])
+                if (index % SizeX != SizeX - 1 && right >= 0 && right < maxTiles && false == tileEverQueued[right])
                 {
                     tileEverQueued[right] = true;
                     floodFillIndices.Enqueue(right);
