@@ -431,6 +431,7 @@ public class FPageCardDetail : FUIPage {
                 mLevelIndicator.SetTextColor(Color.white);
                 mLevelIndicator.JustifyText(indicatorSize, indicatorSize, Sides.CenterX, Sides.CenterX, -1, Sides.CenterY, Sides.CenterY, 0);
             }
+            mLevelIndicator.SetText(actualLevel.ToString());
             mLevelIndicator.AddSimpleConstraintX(indicatorSize + 10, mLevelBar, FNode.Sides.Left, FNode.Sides.CenterX, 0, FNode.ScaleControls.All);
             mLevelIndicator.AddSimpleConstraintY(indicatorSize + 10, mLevelBar, FNode.Sides.CenterY, FNode.Sides.CenterY, 0, FNode.ScaleControls.All);
 
