@@ -453,6 +453,7 @@ public class FSquadActionTrain : FSquadAction
 						if (squad2 == null)
 						{
 							this.SetState(States.Fail);
+							break;
 						}
 						if (farm)
 						{
@@ -466,6 +467,7 @@ public class FSquadActionTrain : FSquadAction
 						if (unit == null)
 						{
 							this.SetState(States.Fail);
+							break;
 						}
 					}
 
