@@ -126,8 +126,8 @@ public class FProfileManager
             profileElement.AddChild("Gold", mGold);
             profileElement.AddChild("Level", mLevel);
             profileElement.AddChild("Upgrades", mUpgrades);
-            profileElement.AddChild("LifeRegenTime", XmlConvert.ToString(FApp.PlayerData.LifeRegenTime, XmlDateTimeSerializationMode.Local));
-            profileElement.AddChild("SaveTime", XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.Local));
+            profileElement.AddChild("LifeRegenTime", XmlConvert.ToString(mLifeRegenTime, XmlDateTimeSerializationMode.Local));
+            profileElement.AddChild("SaveTime", XmlConvert.ToString(mSaveTime, XmlDateTimeSerializationMode.Local));
 
             profileElement.AddChild("Filename", mFilename);
 
