@@ -21,6 +21,10 @@ namespace Valleza.Shared.Data {
             }
             AmbassadorCard = other.AmbassadorCard;
             AmbassadorXP = other.AmbassadorXP;
+            StealRecipe = other.StealRecipe;
+            CreatedUtc = other.CreatedUtc;
+            MedalCount = other.MedalCount;
+            MedalOffset = other.MedalOffset;
 
             if (other.Resources != null) {
                 Resources = new List<KeyValuePair<string, int>>(other.Resources);
@@ -66,7 +70,6 @@ namespace Valleza.Shared.Data {
             Util.MatchDictionaries(Levels, other.Levels, ref match);
             Util.MatchDictionaries(Deck, other.Deck, ref match);
             Util.MatchLists(Resources, other.Resources, ref match);
-            StealRecipe = other.StealRecipe;
 
             return match;
         }
