@@ -16,6 +16,10 @@ namespace Valleza.Shared.Data {
             if (other.WinLoot != null) {
                 WinLoot = new List<KeyValuePair<string, int>>(other.WinLoot);
             }
+
+            if (other.LossLoot != null) {
+                LossLoot = new List<KeyValuePair<string, int>>(other.LossLoot);
+            }
         }
 
         public string OpponentId { get; set; }
