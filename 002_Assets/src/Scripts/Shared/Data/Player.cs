@@ -314,6 +314,9 @@ namespace Valleza.Shared.Data {
                             else {
                                 var otherCivCardsXP = other.CivCardSets[cardName];
                                 var myCivCardsXP = kvp.Value;
+                                if (myCivCardsXP.Count != otherCivCardsXP.Count) {
+                                    match = false;
+                                }
 
                                 foreach (var kvp2 in myCivCardsXP) {
                                     var civCardName = kvp2.Key;
