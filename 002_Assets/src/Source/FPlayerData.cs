@@ -4114,7 +4114,7 @@ public class FPlayerData
 			InventoryChangedEvent();
 		}
 
-		return false;
+		return retVal;
 	}
 
 	public bool HandleGainRecipe( string recipeName, int amount = 1 )
