@@ -245,6 +245,20 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		Player.Tap("Button0", 60);
 		Assert.True(GameServerFixture.Until(() => mServer.Post(GameServerFixture.cRival, ("GuildRefreshCommand", new JsonObject()))[0]["Requests"].AsArray().Count == 0));
 		Assert.False(FServer.Guild.HavePendingJoinRequest);
+
+		// let in, then put out while away: the next session's context takes the guild away
+		JsonObject rivals = mServer.Post(GameServerFixture.cRival, ("GuildRefreshCommand", new JsonObject()))[0].AsObject();
+		mServer.Post(FServer.Auth.AccountId, ("GuildJoinCommand", new JsonObject { ["GuildID"] = (string)rivals["Guild"]["GuildID"] }));
+		string request = (string)mServer.Post(GameServerFixture.cRival, ("GuildRefreshCommand", new JsonObject()))[0]["Requests"][0]["RequestID"];
+		mServer.Post(GameServerFixture.cRival, ("GuildHandleRequestCommand", new JsonObject { ["RequestID"] = request, ["Accept"] = true }));
+		Player.Run("tap 40 40");
+		Player.Run("frames 60");
+		Player.Tap("Guilds", 60);
+		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Members: 2\"")), Player.Screen);
+		mServer.Post(GameServerFixture.cRival, ("GuildEditMemberCommand", new JsonObject { ["Op"] = "Kick", ["MemberID"] = FServer.Auth.AccountId }));
+		FServer.Resume();
+		Assert.True(GameServerFixture.Until(() => FServer.Guild.CurrentGuild == null));
+		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Find\"")), Player.Screen);
 		mServer.Post(GameServerFixture.cRival, ("GuildLeaveCommand", new JsonObject()));
 		Player.Home();
 	}

@@ -445,6 +445,7 @@ namespace Valleza.Server.Controllers
                 else
                 {
                     // NOT in a guild AND NO pendingGuildRequest.
+                    ApplyGuildData(null, null);
                     return;
                 }
             }
@@ -508,7 +509,12 @@ namespace Valleza.Server.Controllers
             {
                 current.SetPendingJoins(joinRequests);
             }
+            bool joined = mGuild == null && current != null;
             mGuild = current;
+            if (joined && GuildJoined != null)
+            {
+                GuildJoined(current);
+            }
         }
 
         /// <summary>

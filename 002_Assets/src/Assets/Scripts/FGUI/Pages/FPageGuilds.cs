@@ -951,7 +951,10 @@ public class FPageGuilds : FUIPage
                 {
                     FGuild guild = FServer.Guild.CurrentGuild;
                     string guildName = guild == null ? string.Empty : guild.Name;
-                    SetGuildNameButtonText(guildName);
+                    if (mGuildNameButton != null)
+                    {
+                        SetGuildNameButtonText(guildName);
+                    }
                     RefreshGuild();
                     Layout();
                 }
