@@ -431,6 +431,18 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		Assert.DoesNotContain("\"GuildName\"", Player.Screen);
 		Player.Home();
 
+		// the command that finds the server gone still answers the page that waits for it
+		mServer.Online();
+		OpenMap();
+		Player.Tap("Guilds", 60);
+		TapText("Create", 30, "Dragon");
+		Player.Tap("GuildName", 5);
+		Player.Run("type Knights");
+		mServer.Stop();
+		Player.Tap("Create", 60);
+		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Guild create failed\"")), Player.Screen);
+		Assert.False(FServer.EnableServer);
+		Player.Home();
 	}
 
 	// a scripted server: the context of a login and the delta of a result update the player data; a refused command restarts the session

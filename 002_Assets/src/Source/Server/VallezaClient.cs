@@ -103,10 +103,24 @@ namespace Valleza.Server
             if (request.IsFaulted || request.IsCanceled)
             {
                 Exception error = request.Exception != null ? request.Exception.GetBaseException() : null;
+                string reason = error != null ? error.Message : "request cancelled";
+                List<Command> dropped = new List<Command>(commands);
+                dropped.AddRange(mQueued);
                 mQueued.Clear();
                 if (ConnectionFailed != null)
                 {
-                    ConnectionFailed(error != null ? error.Message : "request cancelled");
+                    ConnectionFailed(reason);
+                }
+                foreach (Command command in dropped)
+                {
+                    try
+                    {
+                        command.Execute(new CommandResult { WasSuccessful = false, Reason = reason }, Validity.Failure(reason));
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                 }
                 return;
             }
