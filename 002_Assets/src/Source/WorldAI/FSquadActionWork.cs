@@ -377,7 +377,13 @@ public class FSquadActionWork : FSquadAction
 				if (this.mTarget != null && this.mTarget.Squad != null)
 				{
 					this.mSquad.LastAttackedSquadID = this.mTarget.Squad.ID;
+					this.mTarget.Squad.RemoveWorker(this.mSquad);
+					if (this.mReservedSurroundIndex >= 0)
+					{
+						this.mTarget.Squad.UnreserveSurroundOffset(this.GetSurroundPosRange(), this.mReservedSurroundIndex);
+					}
 				}
+				this.mReservedSurroundIndex = -1;
 				this.mTarget = null;
 			}
 			else
@@ -576,6 +582,15 @@ public class FSquadActionWork : FSquadAction
 			}
 			if (this.mPrimaryTool.SingleUse)
 			{
+				if (this.mTarget != null && this.mTarget.Squad != null)
+				{
+					this.mTarget.Squad.RemoveWorker(this.mSquad);
+					if (this.mReservedSurroundIndex >= 0)
+					{
+						this.mTarget.Squad.UnreserveSurroundOffset(this.GetSurroundPosRange(), this.mReservedSurroundIndex);
+					}
+				}
+				this.mReservedSurroundIndex = -1;
 				this.mTarget = null;
 			}
 		}
