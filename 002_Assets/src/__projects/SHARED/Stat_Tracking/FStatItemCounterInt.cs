@@ -40,6 +40,7 @@ public class FStatItemCounterInt : FStatItemCounter<int> {
     public override void Add(int amount) {
         mCurrent += amount;
         if (mCurrent > mLifetimeLevelMax) { mLifetimeLevelMax = mCurrent; }
+        if (mCurrent > mSessionLevelMax) { mSessionLevelMax = mCurrent; }
         mSessionTotal += amount;
         if (mSessionTotal > mLifetimeSessionMax) { mLifetimeSessionMax = mSessionTotal; }
         mLifetimeTotal += amount;
