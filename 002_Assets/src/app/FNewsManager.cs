@@ -105,6 +105,7 @@ public class FNewsManager
             mDownloadEntry.Failed -= DownloadFailed;
             mDownloadEntry = null;
         }
+        mIsDownloading = false;
     }
 
     
@@ -171,6 +172,7 @@ public class FNewsManager
                 mDownloadEntry.Failed += DownloadFailed;
             }
         }
+        mIsDownloading = mDownloadEntry != null;
     }
 
     
