@@ -41,7 +41,7 @@ public class FSquadAI
         {
             for (int i = 0; i < mActions.Count; ++i)
             {
-                FSquadActionTrain tra = (FSquadActionTrain)this.GetActionByType(FSquadAction.Types.Train);
+                FSquadActionTrain tra = mActions[i] as FSquadActionTrain;
                 if ((tra != null) && tra.IsResearching)
                     return true;
             }
@@ -54,7 +54,7 @@ public class FSquadAI
         {
             for (int i = 0; i < mActions.Count; ++i)
             {
-                FSquadActionTrain tra = (FSquadActionTrain)this.GetActionByType(FSquadAction.Types.Train);
+                FSquadActionTrain tra = mActions[i] as FSquadActionTrain;
                 if ((tra != null) && tra.IsUpgrading)
                     return true;
             }
@@ -1713,7 +1713,7 @@ public class FSquadAI
     {
         for (int i = 0; i < mActions.Count; ++i)
         {
-            FSquadActionTrain tra = (FSquadActionTrain)this.GetActionByType(FSquadAction.Types.Train);
+            FSquadActionTrain tra = mActions[i] as FSquadActionTrain;
             if ((tra != null) && tra.IsResearching)
                 return tra.ResearchType;
         }
