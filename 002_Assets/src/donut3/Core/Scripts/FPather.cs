@@ -275,7 +275,8 @@ public class FPather
         }
         else if (mSourceUnit != null && mTargetUnit != null)
         {
-            distToGoal = mSourceUnit.DistanceToUnit(mTargetUnit);
+            Vector3 closestPoint = Vector3.zero;
+            distToGoal = FUtil.DistanceCircleToRectangle(new Vector3(start.x, 0, start.z), mSourceUnit.Type.ObstructionSize.x, mTargetUnit.GetRect(), ref closestPoint);
         }
         else
         {
