@@ -2931,6 +2931,7 @@ public class FPageMetaMap : FUIPage
             DoPageTap = false;
             DoTutorialTap = false;
             mDoTutorial = false;
+            FApp.HUD.PageStoryPopup.StoryAdvanced -= HandleStoryAdvanced;
             foreach (FMapTerritory territory in mTerritories)
             {
                 territory.IgnoreInput(false);
