@@ -2228,7 +2228,7 @@ public class FSquad
                 // target is another friendly squad
                 else
                 {
-                    if( targetUnit.IsType(FApp.ItemTypeManager.AbstractTypeIDs.ConstructingUnit))
+                    if (targetUnit != null && targetUnit.IsType(FApp.ItemTypeManager.AbstractTypeIDs.ConstructingUnit))
                         mUnits[i].Unit.AI.DoWork(targetUnit, commandID, true, squadActionID, FSquadAction.ConvertSquadMoveTypeToUnitMoveType(moveType), actionParams);
                     else if (mUnits[i].Unit.Type.HasHealPower())
                         healArmy = true;
