@@ -229,6 +229,8 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		// find the rival's guild, ask to join it, then cancel the request
 		mServer.Post(GameServerFixture.cRival, ("GuildCreateCommand", new JsonObject { ["GuildName"] = "Rivals" }));
 		TapText("Find");
+		// each tab takes its own parts away when another opens
+		Assert.DoesNotContain("text=\"Tap to enter a name\"", Player.Screen);
 		Player.Tap("Search", 5);
 		Player.Run("type Riv");
 		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Rivals\"")), Player.Screen);
@@ -236,12 +238,27 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		TapText("Join", 60);
 		Assert.True(GameServerFixture.Until(() => FServer.Guild.HavePendingJoinRequest));
 		Assert.Contains("text=\"Your request to join is waiting for an answer.\"", Player.Screen);
+		Assert.DoesNotContain("image=VectorBox04.png", Player.Screen);
 		Assert.Single(mServer.Post(GameServerFixture.cRival, ("GuildRefreshCommand", new JsonObject()))[0]["Requests"].AsArray());
 
 		Player.Tap("LeaveGuild", 60);
 		Player.Tap("Button0", 60);
 		Assert.True(GameServerFixture.Until(() => mServer.Post(GameServerFixture.cRival, ("GuildRefreshCommand", new JsonObject()))[0]["Requests"].AsArray().Count == 0));
 		Assert.False(FServer.Guild.HavePendingJoinRequest);
+
+		// let in, then put out while away: the next session's context takes the guild away
+		JsonObject rivals = mServer.Post(GameServerFixture.cRival, ("GuildRefreshCommand", new JsonObject()))[0].AsObject();
+		mServer.Post(FServer.Auth.AccountId, ("GuildJoinCommand", new JsonObject { ["GuildID"] = (string)rivals["Guild"]["GuildID"] }));
+		string request = (string)mServer.Post(GameServerFixture.cRival, ("GuildRefreshCommand", new JsonObject()))[0]["Requests"][0]["RequestID"];
+		mServer.Post(GameServerFixture.cRival, ("GuildHandleRequestCommand", new JsonObject { ["RequestID"] = request, ["Accept"] = true }));
+		Player.Run("tap 40 40");
+		Player.Run("frames 60");
+		Player.Tap("Guilds", 60);
+		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Members: 2\"")), Player.Screen);
+		mServer.Post(GameServerFixture.cRival, ("GuildEditMemberCommand", new JsonObject { ["Op"] = "Kick", ["MemberID"] = FServer.Auth.AccountId }));
+		FServer.Resume();
+		Assert.True(GameServerFixture.Until(() => FServer.Guild.CurrentGuild == null));
+		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Find\"")), Player.Screen);
 		mServer.Post(GameServerFixture.cRival, ("GuildLeaveCommand", new JsonObject()));
 		Player.Home();
 	}
@@ -412,6 +429,19 @@ public class ServerTests : IClassFixture<GameServerFixture>
 		Assert.Same(FApp.HUD.PageGuilds, FApp.HUD.TopPage);
 		Assert.Contains("image=UIGear.png", Player.Screen);
 		Assert.DoesNotContain("\"GuildName\"", Player.Screen);
+		Player.Home();
+
+		// the command that finds the server gone still answers the page that waits for it
+		mServer.Online();
+		OpenMap();
+		Player.Tap("Guilds", 60);
+		TapText("Create", 30, "Dragon");
+		Player.Tap("GuildName", 5);
+		Player.Run("type Knights");
+		mServer.Stop();
+		Player.Tap("Create", 60);
+		Assert.True(GameServerFixture.Until(() => Player.Screen.Contains("text=\"Guild create failed\"")), Player.Screen);
+		Assert.False(FServer.EnableServer);
 		Player.Home();
 	}
 
