@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Jobs 24-28: a campaign level from the world map through the pregame, the battle and the game over page;
+// A campaign level from the world map through the pregame, the battle and the game over page;
 // commanding squads by taps and drags; the hero selection panel; the AI opponent; pause.
 public class BattleTests
 {

@@ -8,7 +8,7 @@ using System.Xml;
 using UnityEngine;
 using Xunit;
 
-// The data layer: what FApp.Init loads, and the caller jobs that rest on it (loot, saves and profiles, lives,
+// The data layer: what FApp.Init loads, and the features that rest on it (loot, saves and profiles, lives,
 // upgrades, achievements, stats and experiments).
 public class DataTests
 {
@@ -98,7 +98,6 @@ public class DataTests
 		Assert.Equal(name, FProfileManager.ActiveProfile.Name);
 	}
 
-	// job 34
 	[Fact]
 	public void SavedPlayerDataReloadsAndEachProfileKeepsItsOwn()
 	{
@@ -159,7 +158,6 @@ public class DataTests
 		return winLoot;
 	}
 
-	// job 33
 	[Fact]
 	public void WinLootIsRolledAndGivenToThePlayer()
 	{
@@ -185,7 +183,7 @@ public class DataTests
 		});
 	}
 
-	// job 35: a start of Town004 from the world map takes one life, through its pregame's Play; with none left the
+	// a start of Town004 from the world map takes one life, through its pregame's Play; with none left the
 	// start is refused and the map stays usable; lives come back one by one as the clock runs
 	[Fact]
 	public void StartingALevelTakesALifeAndLivesComeBack()
@@ -253,7 +251,7 @@ public class DataTests
 		return FApp.ItemTypeManager.GetDefaultType("SwordsmanSword");
 	}
 
-	// job 36: a bought upgrade changes its item type at once; a profile switch resets the item types and applies
+	// a bought upgrade changes its item type at once; a profile switch resets the item types and applies
 	// the owned upgrades of the new player
 	[Fact]
 	public void UpgradesAreBoughtAppliedAndResetWithTheProfile()
@@ -287,7 +285,7 @@ public class DataTests
 		Assert.Equal(damage, Sword().Damage);
 	}
 
-	// job 38: what a session counts goes out in its summary when the next session starts
+	// what a session counts goes out in its summary when the next session starts
 	[Fact]
 	public void TheNextSessionSendsTheSummaryOfTheLastOne()
 	{

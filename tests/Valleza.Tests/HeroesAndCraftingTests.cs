@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Jobs 13-17: inventory, crafting, heroes, consumable hero cards and the deck. Each test plays a new player of its own.
+// Inventory, crafting, heroes, consumable hero cards and the deck. Each test plays a new player of its own.
 public class HeroesAndCraftingTests
 {
 	static void AsNewPlayer(Action job)
@@ -88,7 +88,6 @@ public class HeroesAndCraftingTests
 		return FApp.HUD.PagePreGame.HumanPlayer.GetCardInSlot(slot);
 	}
 
-	// job 13
 	[Fact]
 	public void InventoryListsSortsAndSellsRecipes()
 	{
@@ -115,7 +114,7 @@ public class HeroesAndCraftingTests
 		});
 	}
 
-	// job 13: selling waits for the level set in PlayerVariables, and ends when the last one is sold
+	// selling waits for the level set in PlayerVariables, and ends when the last one is sold
 	[Fact]
 	public void SellingWaitsForTheSellLevelAndStopsWhenNoneAreLeft()
 	{
@@ -145,7 +144,6 @@ public class HeroesAndCraftingTests
 		});
 	}
 
-	// job 14
 	[Fact]
 	public void CraftingMakesARecipeFromItsIngredients()
 	{
@@ -165,7 +163,7 @@ public class HeroesAndCraftingTests
 		});
 	}
 
-	// job 14: the page shows what uses the recipe picked in the inventory, and every ingredient is needed
+	// the page shows what uses the recipe picked in the inventory, and every ingredient is needed
 	[Fact]
 	public void CraftingListsWhatUsesTheRecipeAndNeedsEveryIngredient()
 	{
@@ -188,7 +186,7 @@ public class HeroesAndCraftingTests
 		});
 	}
 
-	// job 14: a pack bought in the store is applied to the player, then FStoreListItem opens it
+	// a pack bought in the store is applied to the player, then FStoreListItem opens it
 	[Fact]
 	public void OpeningACraftingPackShowsItsContentsAndCelebratesANewHero()
 	{
@@ -218,7 +216,6 @@ public class HeroesAndCraftingTests
 		});
 	}
 
-	// job 15
 	[Fact]
 	public void HeroesPageRecruitsAHeroWithGoldThenShowsItsStats()
 	{
@@ -245,7 +242,7 @@ public class HeroesAndCraftingTests
 		});
 	}
 
-	// job 15: recruiting needs the gold, levelling up an owned hero needs its recipes, and the last level is the end
+	// recruiting needs the gold, levelling up an owned hero needs its recipes, and the last level is the end
 	[Fact]
 	public void RecruitingNeedsGoldAndLevellingUpNeedsRecipes()
 	{
@@ -286,7 +283,6 @@ public class HeroesAndCraftingTests
 		});
 	}
 
-	// job 16
 	[Fact]
 	public void BuyingAConsumableHeroCardSpendsGems()
 	{
@@ -304,7 +300,7 @@ public class HeroesAndCraftingTests
 		});
 	}
 
-	// job 16: with none left, picking the card offers to buy one; the gems have to be there
+	// with none left, picking the card offers to buy one; the gems have to be there
 	[Fact]
 	public void AConsumableCardWithNoneLeftIsBoughtWhenPickedIfTheGemsAreThere()
 	{
@@ -335,7 +331,7 @@ public class HeroesAndCraftingTests
 		});
 	}
 
-	// job 17: heroes go into the open slots of the pregame deck and come out when their slot is tapped
+	// heroes go into the open slots of the pregame deck and come out when their slot is tapped
 	[Fact]
 	public void DeckEquipsHeroesIntoOpenSlots()
 	{

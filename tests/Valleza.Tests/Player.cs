@@ -15,7 +15,7 @@ public static class Player
 	internal static void UseTemporarySaves()
 	{
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("valleza").FullName);
-		// occupiers come with time on entering the world map; only the test of that job lets them
+		// occupiers come with time on entering the world map; only the test of occupations lets them
 		FPlayerData.DefaultSecondsBetweenOccupations = int.MaxValue;
 	}
 

@@ -2,7 +2,7 @@ using System;
 using Valleza.Shared.Data;
 using Xunit;
 
-// Jobs 29-32: FVP against another player's battleground, repel or ransom an occupier, the battleground editor,
+// FVP against another player's battleground, repel or ransom an occupier, the battleground editor,
 // story popups and the comic before a level.
 public class SpecialBattleTests
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The world map (jobs 5 to 12): territories and their buildings, tapped as a player taps them.
+// The world map: territories and their buildings, tapped as a player taps them.
 public class WorldMapTests
 {
 	// a territory won the way a won battle wins it; with a building, the building stands at level 1

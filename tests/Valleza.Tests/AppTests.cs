@@ -6,8 +6,8 @@ using System.Threading;
 using Valleza.Server;
 using Xunit;
 
-// Jobs 2-4: the app in the background and back, the options pages, the debug pages.
-public class AppJobsTests
+// The app in the background and back, the options pages, the debug pages.
+public class AppTests
 {
 	[Fact]
 	public void GoingToTheBackgroundSavesAndComingBackResumes()
@@ -183,11 +183,11 @@ public class AppJobsTests
 }
 
 // The debug options' offline/online switch against the game server stand-in.
-public class AppJobsOnlineTests : IClassFixture<GameServerFixture>
+public class AppOnlineTests : IClassFixture<GameServerFixture>
 {
 	readonly GameServerFixture mServer;
 
-	public AppJobsOnlineTests(GameServerFixture server)
+	public AppOnlineTests(GameServerFixture server)
 	{
 		mServer = server;
 	}
