@@ -2856,15 +2856,15 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 			FNode refNode = upgradePortrait;
 			for (int ii = 0; ii < unlockEntries.Count; ii++) {
 				FLevelUpDialogueEntry entry = unlockEntries[ii];
-				FUIVisualText iconand = new FUIVisualText("level up entry");
-				iconand.AddSimpleConstraintX(80.0f, refNode, FNode.Sides.RIGHT, FNode.Sides.LEFT, xOffset, FNode.ScaleControls.SIZE);
+				FUIVisualText iconAndText = new FUIVisualText("level up entry");
+				iconAndText.AddSimpleConstraintX(80.0f, refNode, FNode.Sides.RIGHT, FNode.Sides.LEFT, xOffset, FNode.ScaleControls.SIZE);
 				// essentially hax to make things always line up nicely with icon and text
-				iconand.AddSimpleConstraintY(80.0f, unlocksTitle, FNode.Sides.BOTTOM, FNode.Sides.TOP, 0.0f, FNode.ScaleControls.SIZE);
-				iconand.SetBackground(entry.Icon);
-				iconand.SetText(FLoc.GetString(entry.Text), FHUD.DefaultFontStyle, 18);
-				iconand.JustifyText(80.0f, 25.0f, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f, FNode.Sides.BOTTOM, FNode.Sides.TOP, 0.0f);
-				mPopupNodeBox.AddChild(iconand);
-				refNode = iconand;
+				iconAndText.AddSimpleConstraintY(80.0f, unlocksTitle, FNode.Sides.BOTTOM, FNode.Sides.TOP, 0.0f, FNode.ScaleControls.SIZE);
+				iconAndText.SetBackground(entry.Icon);
+				iconAndText.SetText(FLoc.GetString(entry.Text), FHUD.DefaultFontStyle, 18);
+				iconAndText.JustifyText(80.0f, 25.0f, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f, FNode.Sides.BOTTOM, FNode.Sides.TOP, 0.0f);
+				mPopupNodeBox.AddChild(iconAndText);
+				refNode = iconAndText;
 			}
 		}
 		

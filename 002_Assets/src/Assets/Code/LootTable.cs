@@ -210,8 +210,7 @@ public class FLootTable
     {
         this.Name = xmlRoot.GetAttribute("Name");
 
-        bool error = this.Root.LoadXml(xmlRoot);
-        return error;
+        return this.Root.LoadXml(xmlRoot);
     }
 }
 
@@ -287,17 +286,17 @@ public class FMatchLootCollection
 
     public void AddMatchLootCollection(FMatchLootCollection loot)
     {
-        foreach(KeyValuePair<string, int> keyValuePair in loot.resources)
+        foreach(KeyValuePair<string, int> resource in loot.resources)
         {
-            this.AddResource(keyValuePair.Key, keyValuePair.Value);
+            this.AddResource(resource.Key, resource.Value);
         }
-        foreach(KeyValuePair<string, int> keyValuePair2 in loot.recipes)
+        foreach(KeyValuePair<string, int> recipe in loot.recipes)
         {
-            this.AddRecipe(keyValuePair2.Key, keyValuePair2.Value);
+            this.AddRecipe(recipe.Key, recipe.Value);
         }
-        foreach(KeyValuePair<FCard, int> keyValuePair3 in loot.cards)
+        foreach(KeyValuePair<FCard, int> card in loot.cards)
         {
-            this.AddCard(keyValuePair3.Key, keyValuePair3.Value);
+            this.AddCard(card.Key, card.Value);
         }
     }
 
@@ -306,43 +305,42 @@ public class FMatchLootCollection
     //However if first arg is a card, the second arg can be "Name", or "Rarity" follwing_by the name or rarity of the card to add to the loot
     public void AddLootItem(string loot, int amount = 1)
     {
-        char[] separator = new char[1] { '.' };
-        string[] array = loot.Split(separator);
-        if(array.Length > 0)
+        string[] parts = loot.Split('.');
+        if(parts.Length > 0)
         {
-            if(array[0] == "Resource")
+            if(parts[0] == "Resource")
             {
-                if(array.Length == 2)
+                if(parts.Length == 2)
                 {
-                    this.AddResource(array[1], amount);
+                    this.AddResource(parts[1], amount);
                 }
             }
-            else if(array[0] == "Recipe")
+            else if(parts[0] == "Recipe")
             {
-                if(array.Length == 2)
+                if(parts.Length == 2)
                 {
-                    this.AddRecipe(array[1], amount);
+                    this.AddRecipe(parts[1], amount);
                 }
             }
-            else if(array[0] == "Card" && array.Length >= 3)
+            else if(parts[0] == "Card" && parts.Length >= 3)
             {
-                if(array[1] == "Name")
+                if(parts[1] == "Name")
                 {
-                    FCard card = FApp.CardManager.GetCard(array[2]);
+                    FCard card = FApp.CardManager.GetCard(parts[2]);
                     if(card != null)
                     {
                         this.AddCard(card, amount);
                     }
                 }
-                else if(array[1] == "Rarity" && array[2].Valid())
+                else if(parts[1] == "Rarity" && parts[2].Valid())
                 {
                     FCiv civ = null;
-                    if(array.Length > 4 && array[3] == "Civ")
+                    if(parts.Length > 4 && parts[3] == "Civ")
                     {
-                        civ = FApp.CivManager.GetCiv(array[4]);
+                        civ = FApp.CivManager.GetCiv(parts[4]);
                     }
                     FCard.RarityTypes rarity =  FCard.RarityTypes.Unknown;
-                    if(FUtil.EnumTryParse<FCard.RarityTypes>(array[2], ref rarity))
+                    if(FUtil.EnumTryParse<FCard.RarityTypes>(parts[2], ref rarity))
                     {
                         FCard card = FApp.CardManager.GetRandomCard(civ, rarity);
                         if(card != null)
@@ -491,13 +489,13 @@ public class FLootTableManager
     
     public static FLootTableManager CreateFromXmlFile(string filename)
     {
-        FLootTableManager mm = new FLootTableManager();
+        FLootTableManager manager = new FLootTableManager();
         XmlElement xmlRoot = FUtil.LoadXmlAsset(filename);
         if(xmlRoot != null)
         {
-            mm.LoadXml(xmlRoot);
+            manager.LoadXml(xmlRoot);
         }
-        return mm;
+        return manager;
     }
 
     public bool LoadXml(XmlElement root)

@@ -83,11 +83,11 @@ public class FUpgradeManager
 		if (name == null)
 			return null;
 		
-		FUpgrade emp;
-		if (!mUpgrades.TryGetValue(name, out emp))
+		FUpgrade upgrade;
+		if (!mUpgrades.TryGetValue(name, out upgrade))
 			return null;
 		
-		return emp;
+		return upgrade;
 	}
 	
 	public FUpgradeCategory GetUpgradeCategory(string name)

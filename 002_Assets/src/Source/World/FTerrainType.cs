@@ -133,9 +133,9 @@ public class FTerrainType
 		}
 		
 		// Get all the blend sets that we want to use in this terrain type (populates mBlendSetsByTerrainType)
-		foreach (XmlElement wes in root.Elements())
+		foreach (XmlElement blendElement in root.Elements())
 		{
-			string onTopOfTerrainType = wes.GetAttrib("Onto");
+			string onTopOfTerrainType = blendElement.GetAttrib("Onto");
 			if (FUtil.Valid(onTopOfTerrainType) == false)
 				continue;
 			
@@ -143,7 +143,7 @@ public class FTerrainType
 			if (onTopOfTerrainTypeID < 0)
 				continue;
 			
-			string blendSetName = wes.GetAttrib("With");
+			string blendSetName = blendElement.GetAttrib("With");
 			if (FUtil.Valid(blendSetName) == false)
 				continue;
 			

@@ -112,10 +112,10 @@ namespace Valleza.Server.Controllers
                };
                command.OnExecute((CommandResult commandResult, Validity validity) =>
                {
-                    bool flag = (!commandResult.WasSuccessful || commandResult.Delta == null || !commandResult.Delta.HasReplacementOpponent(slot)) ? false : true;
+                    bool replaced = commandResult.WasSuccessful && commandResult.Delta != null && commandResult.Delta.HasReplacementOpponent(slot);
                     if (callback != null)
                     {
-                         callback(flag);
+                         callback(replaced);
                     }
                });
                Client.Call(command);
@@ -123,30 +123,30 @@ namespace Valleza.Server.Controllers
 
           public int GetCandidateSlot(string candidateId)
           {
-               int num = -1;
+               int slot = -1;
                if (mOpponents != null)
                {
                     for (int i = 0; i < mOpponents.Count; i++)
                     {
                          if (mOpponents[i] != null && mOpponents[i].OpponentId == candidateId)
                          {
-                              num = i;
+                              slot = i;
                               break;
                          }
                     }
                }
-               return num;
+               return slot;
           }
 
           public bool CandidateIdIsOccupier(string candidateId)
           {
                if (mOccupiers != null)
                {
-                    foreach (KeyValuePair<string, HumanOpponent> keyValuePair in mOccupiers)
+                    foreach (KeyValuePair<string, HumanOpponent> occupier in mOccupiers)
                     {
-                         if (keyValuePair.Value != null)
+                         if (occupier.Value != null)
                          {
-                              if (keyValuePair.Value.OpponentId == candidateId)
+                              if (occupier.Value.OpponentId == candidateId)
                               {
                                    return true;
                               }
@@ -321,7 +321,7 @@ namespace Valleza.Server.Controllers
           {
                if (placements == null)
                {
-                    SaveBattlegroundPlacements2(levelName, new List<BattlegroundPlacement>(), gemAllowance, callback);
+                    SendBattlegroundPlacements(levelName, new List<BattlegroundPlacement>(), gemAllowance, callback);
                }
                else
                {
@@ -334,11 +334,11 @@ namespace Valleza.Server.Controllers
                          }
                          serverPlacements.Add(placements[i].ToServerFormat());
                     }
-                    SaveBattlegroundPlacements2(levelName, serverPlacements, gemAllowance, callback);
+                    SendBattlegroundPlacements(levelName, serverPlacements, gemAllowance, callback);
                }
           }
 
-          public void SaveBattlegroundPlacements2(string levelName, List<BattlegroundPlacement> placements, int gemAllowance, Action callback = null)
+          public void SendBattlegroundPlacements(string levelName, List<BattlegroundPlacement> placements, int gemAllowance, Action callback = null)
           {
                BattlegroundSaveCommand command = new BattlegroundSaveCommand
                {

@@ -248,11 +248,11 @@ public class FPageEvents : FUIPage
 				}
 			}
 
-			for ( int attackreport = 0; attackreport < attackReports.Count; ++attackreport )
+			for ( int reportIndex = 0; reportIndex < attackReports.Count; ++reportIndex )
 			{
 				// Instantiate the local wrapper class
-				FPageEvents.AttackEntryData attackEntry = new FPageEvents.AttackEntryData( attackReports[ attackreport ] );
-				attackEntry.newEntry = attackreport <= lastSeenIndex ? false : true;
+				FPageEvents.AttackEntryData attackEntry = new FPageEvents.AttackEntryData( attackReports[ reportIndex ] );
+				attackEntry.newEntry = reportIndex > lastSeenIndex;
 				
 				AddLogEntry( new FUIEventLogAttackEntry( attackEntry, this, attackEntry.timestamp ) );
 
