@@ -103,13 +103,12 @@ public class FPageUnitDetailPanel : FUIPage
 		mDialog.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.Center, FNode.Sides.Center, 0f);
 		mDialog.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.Middle, FNode.Sides.Middle, 0f);
 		AddChild(mDialog);
-		Vector2 vector = cBGSize;
 		if (mPauseBackground == null)
 		{
 			mPauseBackground = new FSlicedSprite("VectorBox06.png");
 		}
-		mPauseBackground.AddSimpleConstraintX(vector.x, null, FNode.Sides.Center, FNode.Sides.Center, 0f);
-		mPauseBackground.AddSimpleConstraintY(vector.y, null, FNode.Sides.Middle, FNode.Sides.Middle, 0f);
+		mPauseBackground.AddSimpleConstraintX(cBGSize.x, null, FNode.Sides.Center, FNode.Sides.Center, 0f);
+		mPauseBackground.AddSimpleConstraintY(cBGSize.y, null, FNode.Sides.Middle, FNode.Sides.Middle, 0f);
 		mDialog.AddChild(mPauseBackground);
 		if (mDragon == null)
 		{
@@ -185,7 +184,7 @@ public class FPageUnitDetailPanel : FUIPage
 		mScrollBar.AddSimpleConstraintX(sliderSize.x, mTrainEntries, FNode.Sides.Center, FNode.Sides.Center, 0f);
 		mScrollBar.AddSimpleConstraintY(sliderSize.y, mTrainEntries, FNode.Sides.Bottom, FNode.Sides.Top, 0f);
 		mDialog.AddChild(mScrollBar);
-		float num = 7f;
+		float resumeButtonOffsetY = 7f;
 		if (mResumeButton == null)
 		{
 			mResumeButton = new FUIButton("Resume");
@@ -195,19 +194,19 @@ public class FPageUnitDetailPanel : FUIPage
 			mResumeButton.HandleRelease += HandleResumeButton;
 		}
 		mResumeButton.AddSimpleConstraintX(250f, mPauseBackground, FNode.Sides.Center, FNode.Sides.Center, 0f);
-		mResumeButton.AddSimpleConstraintY(FHUD.DefaultButtonHeight, mPauseBackground, FNode.Sides.Bottom, FNode.Sides.Middle, num);
+		mResumeButton.AddSimpleConstraintY(FHUD.DefaultButtonHeight, mPauseBackground, FNode.Sides.Bottom, FNode.Sides.Middle, resumeButtonOffsetY);
 		mDialog.AddChild(mResumeButton);
 		if (mTrainStats == null)
 		{
-			Vector2 vector2 = cStatMargin;
+			Vector2 statOffset = cStatMargin;
 			mTrainStats = new List<FNode>();
 			mTrainStatIcons = new List<FSprite>();
 			mTrainStatNumbers = new List<FLabel>();
 			for (int i = 0; i < 5; i++)
 			{
 				FNode fNode = new FNode("UnitDetailPanelTrainStat" + i);
-				fNode.AddSimpleConstraintX(cStatSize.x, null, FNode.Sides.Left, FNode.Sides.Left, vector2.x);
-				fNode.AddSimpleConstraintY(cStatSize.y, null, FNode.Sides.Middle, FNode.Sides.Middle, vector2.y);
+				fNode.AddSimpleConstraintX(cStatSize.x, null, FNode.Sides.Left, FNode.Sides.Left, statOffset.x);
+				fNode.AddSimpleConstraintY(cStatSize.y, null, FNode.Sides.Middle, FNode.Sides.Middle, statOffset.y);
 				mTrainStats.Add(fNode);
 				mTrainPopupNode.AddChild(fNode);
 				FSlicedSprite fSlicedSprite = new FSlicedSprite("BGTrans.png");
@@ -223,8 +222,8 @@ public class FPageUnitDetailPanel : FUIPage
 				fLabel.AddSimpleConstraintY(cStatNumberSize.y, null, FNode.Sides.Middle, FNode.Sides.Middle, 0f);
 				mTrainStatNumbers.Add(fLabel);
 				fNode.AddChild(fLabel);
-				vector2.x += cStatSize.x;
-				vector2.x += cStatSpacing.x;
+				statOffset.x += cStatSize.x;
+				statOffset.x += cStatSpacing.x;
 			}
 		}
 		HandleResize();
@@ -313,76 +312,75 @@ public class FPageUnitDetailPanel : FUIPage
 		return true;
 	}
 
-	protected void SyncTrainStats(FItemType it)
+	protected void SyncTrainStats(FItemType itemType)
 	{
-		if (mTrainStats == null || it == null)
+		if (mTrainStats == null || itemType == null)
 		{
 			return;
 		}
-		FItemType fItemType = it;
-		if (!fItemType.IsUnit)
+		if (!itemType.IsUnit)
 		{
-			if (!fItemType.IsType(FApp.ItemTypeManager.AbstractTypeIDs.Hero) && !fItemType.IsType(FApp.ItemTypeManager.AbstractTypeIDs.VillagerSquad) && !fItemType.IsType(FApp.ItemTypeManager.AbstractTypeIDs.Building))
+			if (!itemType.IsType(FApp.ItemTypeManager.AbstractTypeIDs.Hero) && !itemType.IsType(FApp.ItemTypeManager.AbstractTypeIDs.VillagerSquad) && !itemType.IsType(FApp.ItemTypeManager.AbstractTypeIDs.Building))
 			{
 				TurnOffTrainStats();
 				return;
 			}
-			fItemType = fItemType.Items[0];
+			itemType = itemType.Items[0];
 		}
-		int num = 0;
-		mTrainStatNumbers[num].Text = Mathf.FloorToInt(fItemType.MaximumHitpoints).ToString();
-		mTrainStatIcons[num].SetSprite("ResourceIconsHPMini.png");
-		mTrainPopupNode.AddChild(mTrainStats[num]);
-		num++;
-		FPowerEntry power = fItemType.GetPower("Attack");
-		if (power != null && num < mTrainStats.Count)
+		int statIndex = 0;
+		mTrainStatNumbers[statIndex].Text = Mathf.FloorToInt(itemType.MaximumHitpoints).ToString();
+		mTrainStatIcons[statIndex].SetSprite("ResourceIconsHPMini.png");
+		mTrainPopupNode.AddChild(mTrainStats[statIndex]);
+		statIndex++;
+		FPowerEntry power = itemType.GetPower("Attack");
+		if (power != null && statIndex < mTrainStats.Count)
 		{
 			FItemType toolType = power.GetToolType(FApp.World.ControlPlayer);
 			if (toolType != null)
 			{
 				if (toolType.DamageType != null)
 				{
-					mTrainStatIcons[num].SetSprite(toolType.DamageType.Icon);
+					mTrainStatIcons[statIndex].SetSprite(toolType.DamageType.Icon);
 				}
 				else
 				{
-					mTrainStatIcons[num].SetSprite("DamageIconSlash.png");
+					mTrainStatIcons[statIndex].SetSprite("DamageIconSlash.png");
 				}
-				string text = Mathf.FloorToInt(toolType.Damage).ToString();
-				mTrainStatNumbers[num].Text = text;
-				mTrainPopupNode.AddChild(mTrainStats[num]);
-				num++;
+				string damageText = Mathf.FloorToInt(toolType.Damage).ToString();
+				mTrainStatNumbers[statIndex].Text = damageText;
+				mTrainPopupNode.AddChild(mTrainStats[statIndex]);
+				statIndex++;
 			}
 		}
-		if (fItemType.Armors != null)
+		if (itemType.Armors != null)
 		{
-			for (int num2 = fItemType.Armors.Count - 1; num2 >= 0; num2--)
+			for (int armorIndex = itemType.Armors.Count - 1; armorIndex >= 0; armorIndex--)
 			{
-				if (num >= mTrainStats.Count)
+				if (statIndex >= mTrainStats.Count)
 				{
 					break;
 				}
-				if (fItemType.Armors[num2].DamageType != null && !(fItemType.Armors[num2].Amount < FUtil.Epsilon))
+				if (itemType.Armors[armorIndex].DamageType != null && !(itemType.Armors[armorIndex].Amount < FUtil.Epsilon))
 				{
-					mTrainStatIcons[num].SetSprite(fItemType.Armors[num2].DamageType.ArmorIcon);
-					string text2 = string.Empty;
-					if (fItemType.Armors[num2].Absolute)
+					mTrainStatIcons[statIndex].SetSprite(itemType.Armors[armorIndex].DamageType.ArmorIcon);
+					string armorText = string.Empty;
+					if (itemType.Armors[armorIndex].Absolute)
 					{
-						text2 = Mathf.FloorToInt(fItemType.Armors[num2].Amount).ToString();
+						armorText = Mathf.FloorToInt(itemType.Armors[armorIndex].Amount).ToString();
 					}
 					else
 					{
-						text2 = Mathf.FloorToInt(fItemType.Armors[num2].Amount) + "%";
+						armorText = Mathf.FloorToInt(itemType.Armors[armorIndex].Amount) + "%";
 					}
-					mTrainStatNumbers[num].Text = text2;
-					mTrainPopupNode.AddChild(mTrainStats[num]);
-					num++;
+					mTrainStatNumbers[statIndex].Text = armorText;
+					mTrainPopupNode.AddChild(mTrainStats[statIndex]);
+					statIndex++;
 				}
 			}
 		}
-		for (; num < mTrainStats.Count; num++)
+		for (; statIndex < mTrainStats.Count; statIndex++)
 		{
-			mTrainPopupNode.RemoveChild(mTrainStats[num]);
+			mTrainPopupNode.RemoveChild(mTrainStats[statIndex]);
 		}
 	}
 

@@ -235,15 +235,15 @@ public class FSquadActionWork : FSquadAction
 		{
 			for (int j = 0; j < this.mSquad.Units.Count; j++)
 			{
-				FUnit unit2 = this.mSquad.Units[j].Unit;
-				if (unit2 != null)
+				FUnit unit = this.mSquad.Units[j].Unit;
+				if (unit != null)
 				{
-					FUnitAction controlAction2 = unit2.AI.GetControlAction();
-					if (controlAction2 != null)
+					FUnitAction controlAction = unit.AI.GetControlAction();
+					if (controlAction != null)
 					{
-						if (controlAction2.SquadActionID == this.mID)
+						if (controlAction.SquadActionID == this.mID)
 						{
-							controlAction2.FinishAfterCurrentAction();
+							controlAction.FinishAfterCurrentAction();
 						}
 					}
 				}
@@ -273,7 +273,7 @@ public class FSquadActionWork : FSquadAction
 		{
 			this.SetState(FSquadActionWork.States.Fail);
 		}
-		bool flag = this.ValidateTarget();
+		bool targetInRange = this.ValidateTarget();
 		if (this.mTarget == null)
 		{
 			if (this.mState == FSquadActionWork.States.Work)
@@ -300,7 +300,7 @@ public class FSquadActionWork : FSquadAction
 			{
 				this.SetState(FSquadActionWork.States.Success);
 			}
-			else if (flag)
+			else if (targetInRange)
 			{
 				this.SetState(FSquadActionWork.States.Work);
 			}
@@ -318,7 +318,7 @@ public class FSquadActionWork : FSquadAction
 		switch (this.mState)
 		{
 		case FSquadActionWork.States.Move:
-			if (flag && (this.mMoveAction == null || !this.mMoveAction.SurroundPositionMove))
+			if (targetInRange && (this.mMoveAction == null || !this.mMoveAction.SurroundPositionMove))
 			{
 				this.SetState(FSquadActionWork.States.Work);
 				return;
@@ -345,9 +345,7 @@ public class FSquadActionWork : FSquadAction
 			}
 			else if (this.mTarget.Squad != null)
 			{
-				Vector3 vector = this.mTarget.Squad.Position - this.mTarget.Position;
-				float magnitude = vector.magnitude;
-				if (magnitude >= FSquadActionWork.cTargetMovementLimit)
+				if ((this.mTarget.Squad.Position - this.mTarget.Position).magnitude >= FSquadActionWork.cTargetMovementLimit)
 				{
 					this.mTarget.Position = this.mTarget.Squad.Position;
 					this.mTargetsChanged = true;
@@ -360,7 +358,7 @@ public class FSquadActionWork : FSquadAction
 			}
 			break;
 		case FSquadActionWork.States.Work:
-			if (!flag)
+			if (!targetInRange)
 			{
 				if (this.mSquad.Type.Moveable)
 				{
@@ -429,20 +427,20 @@ public class FSquadActionWork : FSquadAction
 			}
 			this.mActive = true;
 			this.mTarget = new FSquadActionTarget(target, target.Position);
-			bool flag = false;
+			bool powerSet = false;
 			if (!string.IsNullOrEmpty(powerName))
 			{
-				flag = this.SetAttackPower(powerName);
+				powerSet = this.SetAttackPower(powerName);
 			}
 			else if (this.mSquad.Charging)
 			{
-				flag = this.SetAttackPower("Charge");
+				powerSet = this.SetAttackPower("Charge");
 			}
 			else
 			{
-				flag = this.SetAttackPower("Attack");
+				powerSet = this.SetAttackPower("Attack");
 			}
-			if (!flag)
+			if (!powerSet)
 			{
 				return false;
 			}
@@ -478,25 +476,25 @@ public class FSquadActionWork : FSquadAction
 		this.mTargetsChanged = true;
 		this.mMoveType = moveType;
 		this.mReservedSurroundIndex = -1;
-		float num = this.mSquad.DistanceToTarget(this.mTarget);
-		bool flag2 = false;
-		if (num <= this.mMinRange && this.mSquad.IsType(FApp.ItemTypeManager.AbstractTypeIDs.Building))
+		float distance = this.mSquad.DistanceToTarget(this.mTarget);
+		bool started = false;
+		if (distance <= this.mMinRange && this.mSquad.IsType(FApp.ItemTypeManager.AbstractTypeIDs.Building))
 		{
-			flag2 = false;
+			started = false;
 		}
-		else if (num <= this.mRange)
+		else if (distance <= this.mRange)
 		{
-			flag2 = this.SetState(FSquadActionWork.States.Work);
+			started = this.SetState(FSquadActionWork.States.Work);
 		}
 		else if (this.mSquad.Type.Moveable)
 		{
-			flag2 = this.SetState(FSquadActionWork.States.Move);
+			started = this.SetState(FSquadActionWork.States.Move);
 		}
-		if (flag2 && this.mTarget.Squad != null)
+		if (started && this.mTarget.Squad != null)
 		{
 			this.mTarget.Squad.AddWorker(this.mSquad);
 		}
-		return flag2;
+		return started;
 	}
 
 	public bool SetAttackPower(string powerName)
@@ -609,15 +607,15 @@ public class FSquadActionWork : FSquadAction
 			this.mTargetsChanged = true;
 			return false;
 		}
-		float num = this.mSquad.DistanceToTarget(this.mTarget);
-		float num2 = this.mRange;
-		float num3 = this.mMinRange;
+		float distance = this.mSquad.DistanceToTarget(this.mTarget);
+		float range = this.mRange;
+		float minRange = this.mMinRange;
 		if (this.mState == FSquadActionWork.States.Work)
 		{
-			num2 += FSquadActionWork.cTargetInRangeExitFactor;
-			num3 -= FSquadActionWork.cTargetInRangeExitFactor;
+			range += FSquadActionWork.cTargetInRangeExitFactor;
+			minRange -= FSquadActionWork.cTargetInRangeExitFactor;
 		}
-		return num <= num2 && (this.mSquad.Type.Moveable || num >= num3);
+		return distance <= range && (this.mSquad.Type.Moveable || distance >= minRange);
 	}
 
 	public override void Release()
@@ -731,38 +729,38 @@ public class FSquadActionWork : FSquadAction
 		{
 			return false;
 		}
-		Vector3 vector = this.Squad.Position;
+		Vector3 srcPos = this.Squad.Position;
 		if (this.mState == FSquadActionWork.States.Move)
 		{
 			if (this.mMoveAction == null)
 			{
 				return false;
 			}
-			Vector3 vector2;
-			if (this.mMoveAction.CurrentMoveEndpoint(out vector2))
+			Vector3 movePos;
+			if (this.mMoveAction.CurrentMoveEndpoint(out movePos))
 			{
-				vector = vector2;
+				srcPos = movePos;
 			}
 		}
-		vector.y = FApp.World.GetTerrainHeight(vector);
-		bool flag = false;
-		bool flag2 = false;
-		if (flag)
+		srcPos.y = FApp.World.GetTerrainHeight(srcPos);
+		bool showPath = false;
+		bool showReticle = false;
+		if (showPath)
 		{
 			if (this.mAttackPath == null)
 			{
 				this.mAttackPath = FApp.PrefabPool.GetObject("FXAttackPath");
 				this.mAttackPath.transform.parent = FApp.World.gameObject.transform;
 			}
-			FLineRendererNoBillboard component = this.mAttackPath.GetComponent<FLineRendererNoBillboard>();
-			if (component != null)
+			FLineRendererNoBillboard lr = this.mAttackPath.GetComponent<FLineRendererNoBillboard>();
+			if (lr != null)
 			{
-				component.enabled = true;
-				float d = 0f;
-				float num = 0f;
-				Vector3 normal = Vector3.zero;
+				lr.enabled = true;
+				float projectileDuration = 0f;
+				float projectileGravity = 0f;
+				Vector3 projectileVelocity = Vector3.zero;
 				float runSpeed = 1f;
-				float num2 = 0f;
+				float projectileHeight = 0f;
 				Vector3 position = this.mTarget.Position;
 				if (this.mTarget.Squad != null)
 				{
@@ -771,34 +769,34 @@ public class FSquadActionWork : FSquadAction
 				position.y = FApp.World.GetTerrainHeight(position);
 				if (this.mPrimaryTool != null)
 				{
-					Vector3 a = position - vector;
+					Vector3 toTarget = position - srcPos;
 					runSpeed = this.mPrimaryTool.RunSpeed;
-					num2 = Mathf.Min(this.mPrimaryTool.ProjectileParabolicHeight + this.mPrimaryTool.ProjectileArcExaggeration, 0.5f * a.magnitude);
+					projectileHeight = Mathf.Min(this.mPrimaryTool.ProjectileParabolicHeight + this.mPrimaryTool.ProjectileArcExaggeration, 0.5f * toTarget.magnitude);
 					if (this.mPrimaryTool.Melee)
 					{
-						num2 = 0f;
+						projectileHeight = 0f;
 					}
 				}
-				FUtil.ComputeProjectileTimeVelocityAndGravity(vector, position, num2, runSpeed, ref d, ref normal, ref num);
-				float num3 = 0f;
-				int num4 = 10;
-				component.SetSegmentCount(num4);
-				Vector3 vector3 = Vector3.zero;
-				for (int i = 0; i < num4; i++)
+				FUtil.ComputeProjectileTimeVelocityAndGravity(srcPos, position, projectileHeight, runSpeed, ref projectileDuration, ref projectileVelocity, ref projectileGravity);
+				float totalDistance = 0f;
+				int numSegments = 10;
+				lr.SetSegmentCount(numSegments);
+				Vector3 lastPoint = Vector3.zero;
+				for (int i = 0; i < numSegments; i++)
 				{
-					float d2 = d * (float)i / (float)(num4 - 1);
-					float x = vector.x + d2 * normal.x;
-					float num5 = vector.y + d2 * normal.y - 0.5f * num * d2 * d2;
-					float z = vector.z + d2 * normal.z;
-					Vector3 vector4 = new Vector3(x, num5, z);
-					component.SetSegment(i, vector4);
+					float deltaTime = projectileDuration * (float)i / (float)(numSegments - 1);
+					float px = srcPos.x + deltaTime * projectileVelocity.x;
+					float py = srcPos.y + deltaTime * projectileVelocity.y - 0.5f * projectileGravity * deltaTime * deltaTime;
+					float pz = srcPos.z + deltaTime * projectileVelocity.z;
+					Vector3 point = new Vector3(px, py, pz);
+					lr.SetSegment(i, point);
 					if (i > 0)
 					{
-						num3 += (vector4 - vector3).magnitude;
+						totalDistance += (point - lastPoint).magnitude;
 					}
-					vector3 = vector4;
+					lastPoint = point;
 				}
-				component.TextureScale = num3;
+				lr.TextureScale = totalDistance;
 			}
 		}
 		else
@@ -809,7 +807,7 @@ public class FSquadActionWork : FSquadAction
 			}
 			this.mAttackPath = null;
 		}
-		if (!flag2)
+		if (!showReticle)
 		{
 			if (this.mTarget.Squad != null)
 			{

@@ -1108,7 +1108,7 @@ public class FUnit : IAnimTagResponder
 		{
 			return false;
 		}
-		if (power.TargetPlayerRelation != 0)
+		if (power.TargetPlayerRelation != FPlayer.Alliances.None)
 		{
 			switch (power.TargetPlayerRelation)
 			{
@@ -1174,7 +1174,7 @@ public class FUnit : IAnimTagResponder
 				return false;
 			}
 		}
-		return (!toolType.DoesHeal) ? true : ((this.Hitpoints >= this.MaximumHitpoints) ? false : true);
+		return !toolType.DoesHeal || !(this.Hitpoints >= this.MaximumHitpoints);
 	}
 
 	public bool ApplyTool(FPlayer player, FUnit unit, FItemType toolType, float workMultiplier, Vector3 sourcePosition)
@@ -1253,16 +1253,16 @@ public class FUnit : IAnimTagResponder
 
 	public float DistanceToPoint(Vector3 point)
 	{
-		Vector3 vector = this.Position - point;
-		vector.y = 0f;
-		return vector.magnitude;
+		Vector3 offset = this.Position - point;
+		offset.y = 0f;
+		return offset.magnitude;
 	}
 
 	public float DistanceSqrToPoint(Vector3 point)
 	{
-		Vector3 vector = this.Position - point;
-		vector.y = 0f;
-		return vector.sqrMagnitude;
+		Vector3 offset = this.Position - point;
+		offset.y = 0f;
+		return offset.sqrMagnitude;
 	}
 
 	public void GenerateLoot(string lootTable, FPlayer recipientPlayer)
