@@ -1261,7 +1261,7 @@ public class FHUD : MonoBehaviour {
 			FApp.PlayerData.SpendResource(rType, resourceAmount);
 		}
 		
-		FApp.PlayerData.PayCost(FApp.ResourceManager.ResourceIDs.Gems, (float) gemCost);
+		FApp.PlayerData.PayCost(FApp.ResourceManager.ResourceIDs.Gems, gemCost);
 		FApp.HUD.ConfirmUpgrade(card, true, null);
 	}
 	

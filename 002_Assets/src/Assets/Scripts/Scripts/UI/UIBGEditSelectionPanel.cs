@@ -79,36 +79,36 @@ public class FUIBGEditSelectionPanel : FNode
       this.mBackgroundCollider = new FUICollider("BGEditSelectionPanelBackgroundCollider", false);
       this.mBackgroundCollider.ReleaseActivationDistance = 40f;
     }
-    this.AddChild((FNode) this.mBackgroundCollider);
+    this.AddChild(this.mBackgroundCollider);
     if (this.mBackground == null)
       this.mBackground = new FSlicedSprite("BGTrans.png", -1f);
-    this.AddChild((FNode) this.mBackground);
+    this.AddChild(this.mBackground);
     if (this.mHeroNode == null)
       this.mHeroNode = new FNode("HeroNode");
     this.AddChild(this.mHeroNode);
     if (this.mHeroBackground == null)
       this.mHeroBackground = new FSlicedSprite("BGTrans.png", -1f);
-    this.mHeroNode.AddChild((FNode) this.mHeroBackground);
+    this.mHeroNode.AddChild(this.mHeroBackground);
     if (this.mHeroIcon == null)
       this.mHeroIcon = new FSprite("HeroNodeIcon", "SwordsmanWaterHeroPortrait.png");
-    this.mHeroNode.AddChild((FNode) this.mHeroIcon);
+    this.mHeroNode.AddChild(this.mHeroIcon);
     if (this.mHeroHitpointBar == null)
     {
       this.mHeroHitpointBar = new FUIProgressBar(string.Empty);
       this.mHeroHitpointBar.Name = "HeroNodeHitpointBar";
-      this.mHeroHitpointBar.SetData("BlackSquare.png", FUIBGEditSelectionPanel.cHeroHitpointBarSize, "WhiteSquare.png", FUIBGEditSelectionPanel.cHeroHitpointBarForegroundSize, "WhiteSquare.png", FUIBGEditSelectionPanel.cHeroHitpointBarForegroundSize, (string) null);
+      this.mHeroHitpointBar.SetData("BlackSquare.png", FUIBGEditSelectionPanel.cHeroHitpointBarSize, "WhiteSquare.png", FUIBGEditSelectionPanel.cHeroHitpointBarForegroundSize, "WhiteSquare.png", FUIBGEditSelectionPanel.cHeroHitpointBarForegroundSize, null);
       this.mHeroHitpointBar.AddMidgroundPoint(1f, Color.yellow);
       this.mHeroHitpointBar.AddForegroundPoint(0.3f, Color.red);
       this.mHeroHitpointBar.AddForegroundPoint(1f, Color.green);
       this.mHeroHitpointBar.SetPercentage(1f, true, false);
     }
-    this.mHeroNode.AddChild((FNode) this.mHeroHitpointBar);
+    this.mHeroNode.AddChild(this.mHeroHitpointBar);
     if (this.mHeroName == null)
     {
       this.mHeroName = new FLabel(FHUD.DefaultCleanFontStyle, "Hero Name", 16f);
       this.mHeroName.Justify(FNode.Sides.Left, FNode.Sides.CenterY);
     }
-    this.mHeroNode.AddChild((FNode) this.mHeroName);
+    this.mHeroNode.AddChild(this.mHeroName);
     this.Layout();
     this.HandleResize();
   }
@@ -117,33 +117,33 @@ public class FUIBGEditSelectionPanel : FNode
   {
     if (!this.mInitialized)
       return false;
-    this.AddSimpleConstraintX(FUIBGEditSelectionPanel.cSize.x, (FNode) null, FNode.Sides.Left, FNode.Sides.Left, FUIBGEditSelectionPanel.cEdgeMargin.x, FNode.ScaleControls.Self);
-    this.AddSimpleConstraintY(FUIBGEditSelectionPanel.cSize.y, (FNode) null, FNode.Sides.Bottom, FNode.Sides.Bottom, FUIBGEditSelectionPanel.cEdgeMargin.y, FNode.ScaleControls.Self);
+    this.AddSimpleConstraintX(FUIBGEditSelectionPanel.cSize.x, null, FNode.Sides.Left, FNode.Sides.Left, FUIBGEditSelectionPanel.cEdgeMargin.x, FNode.ScaleControls.Self);
+    this.AddSimpleConstraintY(FUIBGEditSelectionPanel.cSize.y, null, FNode.Sides.Bottom, FNode.Sides.Bottom, FUIBGEditSelectionPanel.cEdgeMargin.y, FNode.ScaleControls.Self);
     if (this.mBackgroundCollider != null)
       this.mBackgroundCollider.AddSimpleConstraint(FUIBGEditSelectionPanel.cSize);
     if (this.mBackground != null)
       this.mBackground.AddSimpleConstraint(FUIBGEditSelectionPanel.cBackgroundSize);
     if (this.mHeroNode != null)
     {
-      this.mHeroNode.AddSimpleConstraintX(FUIBGEditSelectionPanel.cHeroNodeSize.x, (FNode) null, FNode.Sides.Left, FNode.Sides.Left, FUIBGEditSelectionPanel.cInteriorSpacing.x, FNode.ScaleControls.Self);
-      this.mHeroNode.AddSimpleConstraintY(FUIBGEditSelectionPanel.cHeroNodeSize.y, (FNode) null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
+      this.mHeroNode.AddSimpleConstraintX(FUIBGEditSelectionPanel.cHeroNodeSize.x, null, FNode.Sides.Left, FNode.Sides.Left, FUIBGEditSelectionPanel.cInteriorSpacing.x, FNode.ScaleControls.Self);
+      this.mHeroNode.AddSimpleConstraintY(FUIBGEditSelectionPanel.cHeroNodeSize.y, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
     }
     if (this.mHeroBackground != null)
       this.mHeroBackground.AddSimpleConstraint(FUIBGEditSelectionPanel.cHeroBackgroundSize, FUIBGEditSelectionPanel.cHeroBackgroundOffset);
     if (this.mHeroIcon != null)
     {
-      this.mHeroIcon.AddSimpleConstraintX(FUIBGEditSelectionPanel.cHeroIconSize.x, (FNode) this.mHeroNode, FNode.Sides.Left, FNode.Sides.Left, FUIBGEditSelectionPanel.cHeroIconOffset.x, FNode.ScaleControls.Self);
-      this.mHeroIcon.AddSimpleConstraintY(FUIBGEditSelectionPanel.cHeroIconSize.y, (FNode) this.mHeroNode, FNode.Sides.Top, FNode.Sides.Top, FUIBGEditSelectionPanel.cHeroIconOffset.y, FNode.ScaleControls.Self);
+      this.mHeroIcon.AddSimpleConstraintX(FUIBGEditSelectionPanel.cHeroIconSize.x, this.mHeroNode, FNode.Sides.Left, FNode.Sides.Left, FUIBGEditSelectionPanel.cHeroIconOffset.x, FNode.ScaleControls.Self);
+      this.mHeroIcon.AddSimpleConstraintY(FUIBGEditSelectionPanel.cHeroIconSize.y, this.mHeroNode, FNode.Sides.Top, FNode.Sides.Top, FUIBGEditSelectionPanel.cHeroIconOffset.y, FNode.ScaleControls.Self);
     }
     if (this.mHeroHitpointBar != null)
     {
-      this.mHeroHitpointBar.AddSimpleConstraintX(FUIBGEditSelectionPanel.cHeroHitpointBarSize.x, (FNode) this.mHeroIcon, FNode.Sides.CenterX, FNode.Sides.CenterX, FUIBGEditSelectionPanel.cHeroHitpointBarOffset.x, FNode.ScaleControls.Self);
-      this.mHeroHitpointBar.AddSimpleConstraintY(FUIBGEditSelectionPanel.cHeroHitpointBarSize.y, (FNode) this.mHeroIcon, FNode.Sides.Bottom, FNode.Sides.Bottom, FUIBGEditSelectionPanel.cHeroHitpointBarOffset.y, FNode.ScaleControls.Self);
+      this.mHeroHitpointBar.AddSimpleConstraintX(FUIBGEditSelectionPanel.cHeroHitpointBarSize.x, this.mHeroIcon, FNode.Sides.CenterX, FNode.Sides.CenterX, FUIBGEditSelectionPanel.cHeroHitpointBarOffset.x, FNode.ScaleControls.Self);
+      this.mHeroHitpointBar.AddSimpleConstraintY(FUIBGEditSelectionPanel.cHeroHitpointBarSize.y, this.mHeroIcon, FNode.Sides.Bottom, FNode.Sides.Bottom, FUIBGEditSelectionPanel.cHeroHitpointBarOffset.y, FNode.ScaleControls.Self);
     }
     if (this.mHeroName != null)
     {
-      this.mHeroName.AddSimpleConstraintX(FUIBGEditSelectionPanel.cHeroNameSize.x, (FNode) this.mHeroIcon, FNode.Sides.Left, FNode.Sides.Left, FUIBGEditSelectionPanel.cHeroNameOffset.x, FNode.ScaleControls.Self);
-      this.mHeroName.AddSimpleConstraintY(FUIBGEditSelectionPanel.cHeroNameSize.y, (FNode) this.mHeroNode, FNode.Sides.Bottom, FNode.Sides.Bottom, FUIBGEditSelectionPanel.cHeroNameOffset.y, FNode.ScaleControls.Self);
+      this.mHeroName.AddSimpleConstraintX(FUIBGEditSelectionPanel.cHeroNameSize.x, this.mHeroIcon, FNode.Sides.Left, FNode.Sides.Left, FUIBGEditSelectionPanel.cHeroNameOffset.x, FNode.ScaleControls.Self);
+      this.mHeroName.AddSimpleConstraintY(FUIBGEditSelectionPanel.cHeroNameSize.y, this.mHeroNode, FNode.Sides.Bottom, FNode.Sides.Bottom, FUIBGEditSelectionPanel.cHeroNameOffset.y, FNode.ScaleControls.Self);
     }
     return true;
   }

@@ -95,36 +95,36 @@ public class FPageAttacks : FUIPage
     if (this.mBackgroundCollider == null)
     {
       this.mBackgroundCollider = new FUICollider("AttacksCollider", false);
-      this.mBackgroundCollider.SignalPress -= new Action<FUICollider, FTouch>(this.HandleBackgroundTapStart);
-      this.mBackgroundCollider.SignalPress += new Action<FUICollider, FTouch>(this.HandleBackgroundTapStart);
+      this.mBackgroundCollider.SignalPress -= this.HandleBackgroundTapStart;
+      this.mBackgroundCollider.SignalPress += this.HandleBackgroundTapStart;
     }
     this.mBackgroundCollider.SetSize(Futile.Screen.Width, Futile.Screen.Height);
-    this.mBackgroundCollider.AddSimpleConstraintX(Futile.Screen.Width, (FNode) null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
-    this.mBackgroundCollider.AddSimpleConstraintY(Futile.Screen.Height, (FNode) null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
-    this.AddChild((FNode) this.mBackgroundCollider);
+    this.mBackgroundCollider.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
+    this.mBackgroundCollider.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
+    this.AddChild(this.mBackgroundCollider);
     if (this.mDialog == null)
       this.mDialog = new FNode("AttacksDialog");
-    this.mDialog.AddSimpleConstraintX(FPageAttacks.mDialogSize.x, (FNode) null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
-    this.mDialog.AddSimpleConstraintY(FPageAttacks.mDialogSize.y, (FNode) null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
+    this.mDialog.AddSimpleConstraintX(FPageAttacks.mDialogSize.x, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
+    this.mDialog.AddSimpleConstraintY(FPageAttacks.mDialogSize.y, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
     this.AddChild(this.mDialog);
     if (this.mBackground == null)
       this.mBackground = new FSlicedSprite("AttacksBackground", "VectorBox06.png", -1f);
-    this.mBackground.AddSimpleConstraintX(FPageAttacks.mDialogSize.x, (FNode) null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
-    this.mBackground.AddSimpleConstraintY(FPageAttacks.mDialogSize.y, (FNode) null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
-    this.mDialog.AddChild((FNode) this.mBackground);
+    this.mBackground.AddSimpleConstraintX(FPageAttacks.mDialogSize.x, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
+    this.mBackground.AddSimpleConstraintY(FPageAttacks.mDialogSize.y, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
+    this.mDialog.AddChild(this.mBackground);
     if (this.mTitle == null)
       this.mTitle = new FLabel(FHUD.DefaultTitleFontStyle, FLoc.GetString("Attacks.Title", false), 48f);
-    this.mTitle.AddSimpleConstraintX(FPageAttacks.mDialogSize.x - 48f, (FNode) null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
-    this.mTitle.AddSimpleConstraintY(58f, (FNode) null, FNode.Sides.Top, FNode.Sides.Top, -24f, FNode.ScaleControls.Self);
-    this.mDialog.AddChild((FNode) this.mTitle);
+    this.mTitle.AddSimpleConstraintX(FPageAttacks.mDialogSize.x - 48f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
+    this.mTitle.AddSimpleConstraintY(58f, null, FNode.Sides.Top, FNode.Sides.Top, -24f, FNode.ScaleControls.Self);
+    this.mDialog.AddChild(this.mTitle);
     if (this.mPanel == null)
       this.mPanel = new FNode("Panel");
     if (this.mPanelDarkenNode == null)
       this.mPanelDarkenNode = new FNode("PanelDarkenNode");
-    this.mPanel.AddSimpleConstraintX(FPageAttacks.mPanelSize.x, (FNode) null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
-    this.mPanel.AddSimpleConstraintY(FPageAttacks.mPanelSize.y, (FNode) this.mTitle, FNode.Sides.Bottom, FNode.Sides.Top, -this.mTabHeight, FNode.ScaleControls.Self);
-    this.mPanelDarkenNode.AddSimpleConstraintX(FPageAttacks.mPanelSize.x, (FNode) null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
-    this.mPanelDarkenNode.AddSimpleConstraintY(FPageAttacks.mPanelSize.y, (FNode) null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
+    this.mPanel.AddSimpleConstraintX(FPageAttacks.mPanelSize.x, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
+    this.mPanel.AddSimpleConstraintY(FPageAttacks.mPanelSize.y, this.mTitle, FNode.Sides.Bottom, FNode.Sides.Top, -this.mTabHeight, FNode.ScaleControls.Self);
+    this.mPanelDarkenNode.AddSimpleConstraintX(FPageAttacks.mPanelSize.x, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
+    this.mPanelDarkenNode.AddSimpleConstraintY(FPageAttacks.mPanelSize.y, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
     this.mDialog.AddChild(this.mPanel);
     this.mPanel.AddChild(this.mPanelDarkenNode);
     if (this.mListBackground == null)
@@ -132,44 +132,44 @@ public class FPageAttacks : FUIPage
       this.mListBackground = new FSlicedSprite("VectorBox03.png", -1f);
       this.mListBackground.Color = FUtil.FromHex(this.Color, "D2F9F5");
     }
-    this.mListBackground.AddSimpleConstraintX(FPageAttacks.mPanelSize.x, (FNode) null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
-    this.mListBackground.AddSimpleConstraintY(FPageAttacks.mPanelSize.y, (FNode) null, FNode.Sides.Bottom, FNode.Sides.Bottom, 0.0f, FNode.ScaleControls.Self);
-    this.mPanelDarkenNode.AddChild((FNode) this.mListBackground);
+    this.mListBackground.AddSimpleConstraintX(FPageAttacks.mPanelSize.x, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
+    this.mListBackground.AddSimpleConstraintY(FPageAttacks.mPanelSize.y, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 0.0f, FNode.ScaleControls.Self);
+    this.mPanelDarkenNode.AddChild(this.mListBackground);
     if (this.mListNothingToSee == null)
     {
       this.mListNothingToSee = new FLabel(FHUD.DefaultFontStyle, FLoc.GetString("Attacks.NothingInList", false), 48f);
       this.mListNothingToSee.Color = FLoc.GetFontColor("PageUpgrades.ItemDesc", FUtil.FromHex(this.Color, "BD742A"));
       this.mListNothingToSee.ClipAndWrap(true);
     }
-    this.mListNothingToSee.AddSimpleConstraintX(FPageAttacks.mPanelSize.x - 32f, (FNode) null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
-    this.mListNothingToSee.AddSimpleConstraintY(FPageAttacks.mPanelSize.y, (FNode) null, FNode.Sides.Bottom, FNode.Sides.Bottom, 0.0f, FNode.ScaleControls.Self);
-    this.mPanelDarkenNode.AddChild((FNode) this.mListNothingToSee);
-    float width = FPageAttacks.mPanelSize.x / (float) this.mDataSets.Count;
+    this.mListNothingToSee.AddSimpleConstraintX(FPageAttacks.mPanelSize.x - 32f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
+    this.mListNothingToSee.AddSimpleConstraintY(FPageAttacks.mPanelSize.y, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 0.0f, FNode.ScaleControls.Self);
+    this.mPanelDarkenNode.AddChild(this.mListNothingToSee);
+    float width = FPageAttacks.mPanelSize.x / this.mDataSets.Count;
     if (this.mTabs != null)
     {
       for (int index = this.mTabs.Count - 1; index >= 0; --index)
-        this.mPanelDarkenNode.RemoveChild((FNode) this.mTabs[index]);
+        this.mPanelDarkenNode.RemoveChild(this.mTabs[index]);
       this.mTabs.Clear();
     }
     else
       this.mTabs = new List<FUIButton>();
     for (int index = 0; index < this.mDataSets.Count; ++index)
-      this.mTabs.Add(this.mDataSets[index].GetTabButton(index, width, new Action<FUIButton, FTouch>(this.HandleTab)));
+      this.mTabs.Add(this.mDataSets[index].GetTabButton(index, width, this.HandleTab));
     Vector2 entrySize = this.EntrySize;
     for (int index = 0; index < this.mDataSets.Count; ++index)
     {
-      this.mTabs[index].AddSimpleConstraintX(width, (FNode) null, FNode.Sides.Left, FNode.Sides.Left, (float) index * width, FNode.ScaleControls.Self);
-      this.mTabs[index].AddSimpleConstraintY(this.mTabHeight, (FNode) this.mListBackground, FNode.Sides.Top, FNode.Sides.Bottom, -2f, FNode.ScaleControls.Self);
-      this.mPanelDarkenNode.AddChild((FNode) this.mTabs[index]);
+      this.mTabs[index].AddSimpleConstraintX(width, null, FNode.Sides.Left, FNode.Sides.Left, index * width, FNode.ScaleControls.Self);
+      this.mTabs[index].AddSimpleConstraintY(this.mTabHeight, this.mListBackground, FNode.Sides.Top, FNode.Sides.Bottom, -2f, FNode.ScaleControls.Self);
+      this.mPanelDarkenNode.AddChild(this.mTabs[index]);
     }
     if (this.mEntryList == null)
     {
       this.mEntryList = new FUIScrollList("RequestList");
       this.mEntryList.Initialize(FPageAttacks.mScrollSize, entrySize);
     }
-    this.mEntryList.AddSimpleConstraintX(FPageAttacks.mScrollSize.x, (FNode) null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
-    this.mEntryList.AddSimpleConstraintY(FPageAttacks.mScrollSize.y, (FNode) null, FNode.Sides.Bottom, FNode.Sides.Bottom, 10f, FNode.ScaleControls.Self);
-    this.mPanel.AddChild((FNode) this.mEntryList);
+    this.mEntryList.AddSimpleConstraintX(FPageAttacks.mScrollSize.x, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
+    this.mEntryList.AddSimpleConstraintY(FPageAttacks.mScrollSize.y, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 10f, FNode.ScaleControls.Self);
+    this.mPanel.AddChild(this.mEntryList);
     this.mEntryList.LayoutVertical(FPageAttacks.mScrollSize, entrySize);
     this.mEntryList.HandleResize();
     this.mEntryList.ClipToExtents = true;
@@ -178,12 +178,12 @@ public class FPageAttacks : FUIPage
       this.mCancelButton = new FUIButton("AttacksCancelbutton");
       this.mCancelButton.SetColliderSizeScale(2f, 2f);
       this.mCancelButton.SetBackground("Crossmark.png", false);
-      this.mCancelButton.HandleRelease -= new Action<FUIButton, FTouch>(this.HandleCancelButtonRelease);
-      this.mCancelButton.HandleRelease += new Action<FUIButton, FTouch>(this.HandleCancelButtonRelease);
+      this.mCancelButton.HandleRelease -= this.HandleCancelButtonRelease;
+      this.mCancelButton.HandleRelease += this.HandleCancelButtonRelease;
     }
-    this.mCancelButton.AddSimpleConstraintX(56f, (FNode) null, FNode.Sides.Right, FNode.Sides.Right, -16f, FNode.ScaleControls.Self);
-    this.mCancelButton.AddSimpleConstraintY(56f, (FNode) null, FNode.Sides.Top, FNode.Sides.Top, -16f, FNode.ScaleControls.Self);
-    this.mDialog.AddChild((FNode) this.mCancelButton);
+    this.mCancelButton.AddSimpleConstraintX(56f, null, FNode.Sides.Right, FNode.Sides.Right, -16f, FNode.ScaleControls.Self);
+    this.mCancelButton.AddSimpleConstraintY(56f, null, FNode.Sides.Top, FNode.Sides.Top, -16f, FNode.ScaleControls.Self);
+    this.mDialog.AddChild(this.mCancelButton);
     this.HandleResize();
   }
 
@@ -192,11 +192,11 @@ public class FPageAttacks : FUIPage
     if (this.mSpinner == null)
     {
       this.mSpinner = new FSprite("UIGear.png");
-      this.mSpinner.AddAction((FNodeAction) new FNodeActionRepeat(-1, (FNodeAction) new FNodeActionTweenPropertyByFloat(1.5f, "Rotation", 360f, GoEaseType.Linear)));
+      this.mSpinner.AddAction(new FNodeActionRepeat(-1, new FNodeActionTweenPropertyByFloat(1.5f, "Rotation", 360f, GoEaseType.Linear)));
     }
-    this.mSpinner.AddSimpleConstraintX(64f, (FNode) null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
-    this.mSpinner.AddSimpleConstraintY(64f, (FNode) null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
-    this.mDialog.AddChild((FNode) this.mSpinner);
+    this.mSpinner.AddSimpleConstraintX(64f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
+    this.mSpinner.AddSimpleConstraintY(64f, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
+    this.mDialog.AddChild(this.mSpinner);
   }
 
   protected void TurnOffSpinner(bool fromTimeout = false)
@@ -204,7 +204,7 @@ public class FPageAttacks : FUIPage
     if (this.mSpinner == null)
       return;
     this.mSpinner.RemoveFromContainer();
-    this.mSpinner = (FSprite) null;
+    this.mSpinner = null;
     if (!fromTimeout)
       return;
     this.mDialog.ResizeChildren();
@@ -218,7 +218,7 @@ public class FPageAttacks : FUIPage
     this.mEntries.Clear();
     this.mEntryList.RemoveItems(true);
     int requestedDataSet = this.mCurrentDataSet;
-    this.CurrentDataSet.FetchData((Action<List<FAttackReport>>) (attacks =>
+    this.CurrentDataSet.FetchData(attacks =>
     {
       if (this.mCurrentDataSet != requestedDataSet)
         return;
@@ -232,8 +232,8 @@ public class FPageAttacks : FUIPage
           {
             FUIAttackEntry o = new FUIAttackEntry(this);
             o.Initialize(attackReport);
-            o.AddSimpleConstraintX(entrySize.x, (FNode) null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
-            o.AddSimpleConstraintY(entrySize.y, (FNode) null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
+            o.AddSimpleConstraintX(entrySize.x, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f, FNode.ScaleControls.Self);
+            o.AddSimpleConstraintY(entrySize.y, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f, FNode.ScaleControls.Self);
             this.mEntryList.AddItem(o);
             this.mEntries.Add(o);
           }
@@ -260,7 +260,7 @@ public class FPageAttacks : FUIPage
           this.mTabs[index].SetBackgroundColor(FUtil.FromHex(this.Color, "363544"));
         }
       }
-    }));
+    });
   }
 
   public override void HandleAddedToStage()
@@ -276,7 +276,7 @@ public class FPageAttacks : FUIPage
     }
     else
       this.mListNothingToSee.Visible = true;
-    this.TransitionIn((FNode) this.mDialog);
+    this.TransitionIn(this.mDialog);
   }
 
   public override void HandleRemovedFromStage()
@@ -291,20 +291,20 @@ public class FPageAttacks : FUIPage
   {
     this.mDataSets = new List<FPageAttacks.DataSet>();
     if (FServer.Player.HaveNewAttacks)
-      this.mDataSets.Add((FPageAttacks.DataSet) new FPageAttacks.NewAttacksDataSet());
+      this.mDataSets.Add(new FPageAttacks.NewAttacksDataSet());
     else
-      this.mDataSets.Add((FPageAttacks.DataSet) new FPageAttacks.NewAttacksDataSet());
+      this.mDataSets.Add(new FPageAttacks.NewAttacksDataSet());
     if (FServer.Player.HaveRecentAttacks)
-      this.mDataSets.Add((FPageAttacks.DataSet) new FPageAttacks.RecentAttacksDataSet());
+      this.mDataSets.Add(new FPageAttacks.RecentAttacksDataSet());
     else
-      this.mDataSets.Add((FPageAttacks.DataSet) new FPageAttacks.RecentAttacksDataSet());
+      this.mDataSets.Add(new FPageAttacks.RecentAttacksDataSet());
     this.mCurrentDataSet = 0;
   }
 
   protected void HandleTab(FUIButton button, FTouch touch)
   {
-    this.ClearPopups((FNode) null, false);
-    int data = (int) button.Data;
+    this.ClearPopups(null, false);
+    int data = button.Data;
     if (this.mCurrentDataSet == data)
       return;
     FApp.SoundManager.PlaySoundSet("UIButton");
@@ -314,17 +314,17 @@ public class FPageAttacks : FUIPage
 
   protected void HandleCancelButtonRelease(FUIButton button, FTouch touch)
   {
-    this.TransitionOut((FNode) this.mDialog);
+    this.TransitionOut(this.mDialog);
   }
 
   protected void HandleBackgroundTapStart(FUICollider button, FTouch touch)
   {
-    FApp.HUD.ClearPopups((FNode) null, false);
+    FApp.HUD.ClearPopups(null, false);
   }
 
   public override bool HandleAndroidBackButton()
   {
-    this.TransitionOut((FNode) this.mDialog);
+    this.TransitionOut(this.mDialog);
     return true;
   }
 

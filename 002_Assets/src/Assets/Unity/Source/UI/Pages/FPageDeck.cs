@@ -80,7 +80,7 @@ public class FPageDeck : FUIPage
 		base.Layout( style );
 		
 		// calculate the size of the entire area (always constant)
-		float entireViewHeight = (float)Futile.Screen.Height + FPageDeck.cScrollSpacing;
+		float entireViewHeight = Futile.Screen.Height + FPageDeck.cScrollSpacing;
 
 		// figure out how much of the screen is not dedicated to other things
 		

@@ -91,7 +91,7 @@ public class FPageEvents : FUIPage
 		base.Layout( style );
 		
 		// calculate the size of the entire area
-		float entireViewHeight = (float)Futile.Screen.Height + FPageEvents.cEntryMarginX;
+		float entireViewHeight = Futile.Screen.Height + FPageEvents.cEntryMarginX;
 		mEntryListSize = new Vector2( 510.0f, entireViewHeight - 130.0f );
 		
 		// calculate the size of the whole event view
