@@ -2430,7 +2430,7 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 		DisableActionBubble();
 		mIsZooming = true;
 		
-		FApp.HUD.PageMetaMap.GetPreMatchCameraInfo(this);
+		FApp.HUD.PageMetaMap.SavePreMatchCameraInfo(this);
 
 		float focusDelay = CalculateFocusDelay(CampaignLevel);
 		float zoomNormal = CalculateZoomNormal();

@@ -129,8 +129,8 @@ public class FTerrainChunk
 		
 		Vector3 chunkPos = new Vector3(X * FTerrain.cTerrainChunkSize.x, 0.0f, Z * FTerrain.cTerrainChunkSize.z);
 		
-		float	uSize 			= FTerrain.cTerrainChunkSize.x / 16;
-		float	vSize 			= FTerrain.cTerrainChunkSize.z / 16;
+		float	uSize 			= FTerrain.cTerrainChunkSize.x / FTerrain.cTerrainNumTilesPerChunkX;
+		float	vSize 			= FTerrain.cTerrainChunkSize.z / FTerrain.cTerrainNumTilesPerChunkZ;
 		
 		int		vertexCount 	= 289;
 		int		indexCount 		= 1536;
@@ -150,12 +150,12 @@ public class FTerrainChunk
 		Color[]		terrainColors		= new Color[vertexCount];
 	
 		int i = 0;
-		for (int z = 0; z <= 16; z++)
+		for (int z = 0; z <= FTerrain.cTerrainNumTilesPerChunkZ; z++)
 		{
-			for (int x = 0; x <= 16; x++)
+			for (int x = 0; x <= FTerrain.cTerrainNumTilesPerChunkX; x++)
 			{
-				int xTile = (X * 16) + x;
-				int zTile = (Z * 16) + z;
+				int xTile = (X * FTerrain.cTerrainNumTilesPerChunkX) + x;
+				int zTile = (Z * FTerrain.cTerrainNumTilesPerChunkZ) + z;
 					
 				float height = terrain.GetTileHeight(xTile, zTile);
 
@@ -194,13 +194,13 @@ public class FTerrainChunk
 		int[] terrainIndices 	= new int[indexCount];
 		int	index				= 0;
 		
-		for (int y = 0; y < 16; y++)
+		for (int y = 0; y < FTerrain.cTerrainNumTilesPerChunkZ; y++)
 		{
-			for (int x	= 0; x < 16; x++)
+			for (int x	= 0; x < FTerrain.cTerrainNumTilesPerChunkX; x++)
 			{
 				int	bl = x + (y * 17);
 				int	br = bl + 1;
-				int	tl = bl + 16 + 1;
+				int	tl = bl + FTerrain.cTerrainNumTilesPerChunkX + 1;
 				int	tr = tl + 1;
 				
 				terrainIndices[index + 0] = bl;
@@ -331,7 +331,7 @@ public class FTerrainChunk
 
 	public void BuildBoundsQuadTree()
 	{
-		mBoundsQuadTree = new FTerrainChunkBoundQuadNode(X * 16, Z * 16, Mathf.FloorToInt(FTerrain.cTerrainChunkSize.x), null);
+		mBoundsQuadTree = new FTerrainChunkBoundQuadNode(X * FTerrain.cTerrainNumTilesPerChunkX, Z * FTerrain.cTerrainNumTilesPerChunkZ, Mathf.FloorToInt(FTerrain.cTerrainChunkSize.x), null);
 	}
 
 	protected GameObject				mGameObject;

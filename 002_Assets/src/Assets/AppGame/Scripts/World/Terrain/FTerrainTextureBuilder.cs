@@ -165,12 +165,12 @@ public class FTerrainTextureBuilder : MonoBehaviour
 		// Validate/Clamp x/z range
 		if (tileX < -1)
 			tileX = -1;
-		if (tileX > 16)
-			tileX = 16;
+		if (tileX > FTerrain.cTerrainNumTilesPerChunkX)
+			tileX = FTerrain.cTerrainNumTilesPerChunkX;
 		if (tileZ < -1)
 			tileZ = -1;
-		if (tileZ > 16)
-			tileZ = 16;
+		if (tileZ > FTerrain.cTerrainNumTilesPerChunkZ)
+			tileZ = FTerrain.cTerrainNumTilesPerChunkZ;
 
 		int index = (tileZ + 1) * 18 + (tileX + 1);
 
@@ -200,20 +200,20 @@ public class FTerrainTextureBuilder : MonoBehaviour
 		}
 
 		// Compute x/z terrain tile offsets
-		int xstart = chunkX * 16;
-		int zstart = chunkZ * 16;
+		int xstart = chunkX * FTerrain.cTerrainNumTilesPerChunkX;
+		int zstart = chunkZ * FTerrain.cTerrainNumTilesPerChunkZ;
 
 		int tileCounter = 0;
-		for (int rCount = -1; rCount <= 16; ++rCount)
+		for (int rCount = -1; rCount <= FTerrain.cTerrainNumTilesPerChunkZ; ++rCount)
 		{
-			for (int lCount = -1; lCount <= 16; ++lCount)
+			for (int lCount = -1; lCount <= FTerrain.cTerrainNumTilesPerChunkX; ++lCount)
 			{
 				// Build tilemap type index
 				int xtile = xstart + lCount;
 				int ztile = zstart + rCount;
 				FTerrainType terrainType = null;
-				if (xtile >= 0 && xtile < terrain.GetNumChunksX() * 16 &&
-					ztile >= 0 && ztile < terrain.GetNumChunksZ() * 16)
+				if (xtile >= 0 && xtile < terrain.GetNumChunksX() * FTerrain.cTerrainNumTilesPerChunkX &&
+					ztile >= 0 && ztile < terrain.GetNumChunksZ() * FTerrain.cTerrainNumTilesPerChunkZ)
 				{
 					terrainType = terrain.GetTileTerrainType(xstart + lCount, zstart + rCount);
 				}
@@ -274,7 +274,7 @@ public class FTerrainTextureBuilder : MonoBehaviour
 		meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 
 		// This builds quads on the grid, and assigns texture coordinates to those quads to create a terrain texture
-		int numCellsInChunk = 16 * 16;
+		int numCellsInChunk = FTerrain.cTerrainNumTilesPerChunkX * FTerrain.cTerrainNumTilesPerChunkZ;
 		int numIndicesInSubMesh = numCellsInChunk * 6;
 		int numVerticesInSubMesh = numCellsInChunk * 4;
 		int numVertices = numVerticesInSubMesh * mUniqueTerrainTypes.Count;
@@ -337,13 +337,13 @@ public class FTerrainTextureBuilder : MonoBehaviour
 		float quadTexCoordSizeX = (1f / 16);
 		float quadTexCoordSizeZ = (1f / 16);
 
-		int subMeshStartVert = subMeshIndex * (16 * 16 * 4);
+		int subMeshStartVert = subMeshIndex * (FTerrain.cTerrainNumTilesPerChunkX * FTerrain.cTerrainNumTilesPerChunkZ * 4);
 		int arrayIndex = 0;
 
 		// Go through all quads in the grid and calculate verts, tex coords, etc.
-		for (int rowCount = 0; rowCount < 16; ++rowCount)
+		for (int rowCount = 0; rowCount < FTerrain.cTerrainNumTilesPerChunkZ; ++rowCount)
 		{
-			for (int columnCount = 0; columnCount < 16; ++columnCount)
+			for (int columnCount = 0; columnCount < FTerrain.cTerrainNumTilesPerChunkX; ++columnCount)
 			{
 				// Calculate verts
 				float currX = meshStartOffset.x + (quadSizeX * columnCount);
@@ -383,7 +383,7 @@ public class FTerrainTextureBuilder : MonoBehaviour
 					DetermineTextureMaskAndRotation(terrainTypeID, columnCount, rowCount, out atlasElementType, out rotation, out flipped);
 				}
 
-				string maskNames = FApp.TerrainTypeManager.ChooseTerrainTextureBlendMask(atlasElementType, chunkX * 16 + columnCount, chunkZ * 16 + rowCount, terrainTypeID, curTileTerrainType);
+				string maskNames = FApp.TerrainTypeManager.ChooseTerrainTextureBlendMask(atlasElementType, chunkX * FTerrain.cTerrainNumTilesPerChunkX + columnCount, chunkZ * FTerrain.cTerrainNumTilesPerChunkZ + rowCount, terrainTypeID, curTileTerrainType);
 
 				// Get UVs from atlas element
 				FAtlasElement atlasElement = Futile.AtlasManager.GetElementWithName(maskNames, false);

@@ -1374,7 +1374,7 @@ public class FPageMetaMap : FUIPage
         AddAction(sequence);
     }
 
-    public void GetPreMatchCameraInfo(FMapTerritory level)
+    public void SavePreMatchCameraInfo(FMapTerritory level)
     {
         LastPlayedTerritory = level;
         mPreMatchCameraPosition = GetCameraPosition();
@@ -2149,7 +2149,7 @@ public class FPageMetaMap : FUIPage
         }
     }
 
-    public void ShouldDisableInput(bool disableInput = true)
+    public void SetInputDisabled(bool disableInput = true)
     {
         if (disableInput)
         {
@@ -2209,7 +2209,7 @@ public class FPageMetaMap : FUIPage
                     territory.IgnoreInput(false);
                 }
             }
-            ShouldDisableInput(disableInput);
+            SetInputDisabled(disableInput);
             if (mBounceNode != null)
             {
                 FUIButton button = mBounceNode as FUIButton;
@@ -2223,7 +2223,7 @@ public class FPageMetaMap : FUIPage
         {
             FApp.HUD.PageStoryPopup.StoryAdvanced -= HandleTutorialAdvanced;
             mBounceNode = null;
-            ShouldDisableInput(false);                        
+            SetInputDisabled(false);                        
         }
     }
 
