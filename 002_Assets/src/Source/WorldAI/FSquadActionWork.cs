@@ -375,14 +375,8 @@ public class FSquadActionWork : FSquadAction
 				if (this.mTarget != null && this.mTarget.Squad != null)
 				{
 					this.mSquad.LastAttackedSquadID = this.mTarget.Squad.ID;
-					this.mTarget.Squad.RemoveWorker(this.mSquad);
-					if (this.mReservedSurroundIndex >= 0)
-					{
-						this.mTarget.Squad.UnreserveSurroundOffset(this.GetSurroundPosRange(), this.mReservedSurroundIndex);
-					}
 				}
-				this.mReservedSurroundIndex = -1;
-				this.mTarget = null;
+				this.ReleaseTarget();
 			}
 			else
 			{
@@ -580,19 +574,24 @@ public class FSquadActionWork : FSquadAction
 			}
 			if (this.mPrimaryTool.SingleUse)
 			{
-				if (this.mTarget != null && this.mTarget.Squad != null)
-				{
-					this.mTarget.Squad.RemoveWorker(this.mSquad);
-					if (this.mReservedSurroundIndex >= 0)
-					{
-						this.mTarget.Squad.UnreserveSurroundOffset(this.GetSurroundPosRange(), this.mReservedSurroundIndex);
-					}
-				}
-				this.mReservedSurroundIndex = -1;
-				this.mTarget = null;
+				this.ReleaseTarget();
 			}
 		}
 		this.mNeedsPowerEffects = false;
+	}
+
+	protected void ReleaseTarget()
+	{
+		if (this.mTarget != null && this.mTarget.Squad != null)
+		{
+			this.mTarget.Squad.RemoveWorker(this.mSquad);
+			if (this.mReservedSurroundIndex >= 0)
+			{
+				this.mTarget.Squad.UnreserveSurroundOffset(this.GetSurroundPosRange(), this.mReservedSurroundIndex);
+			}
+		}
+		this.mReservedSurroundIndex = -1;
+		this.mTarget = null;
 	}
 
 	protected bool ValidateTarget()
