@@ -197,8 +197,10 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 				FLevelInfo.StoryType popupType;
 				if (levelInfo.GetWantToShowStoryEvents(out popupType)) {
 					EnableActionBubble(null, "QuinnIcon.png", HandlePress, "MMCircleDialogArrow.png", null);
-					mActionBubble.GetBubbleButton().GetForeground2().AddSimpleConstraintX(35, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f, FNode.ScaleControls.SIZE);
-					mActionBubble.GetBubbleButton().GetForeground2().AddSimpleConstraintY(39, null, FNode.Sides.TOP, FNode.Sides.TOP, -5.0f, FNode.ScaleControls.SIZE);
+					if (mActionBubble != null) {
+						mActionBubble.GetBubbleButton().GetForeground2().AddSimpleConstraintX(35, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f, FNode.ScaleControls.SIZE);
+						mActionBubble.GetBubbleButton().GetForeground2().AddSimpleConstraintY(39, null, FNode.Sides.TOP, FNode.Sides.TOP, -5.0f, FNode.ScaleControls.SIZE);
+					}
 				} else if (levelInfo.Occupied) {
 					occupied = true;
 					DisableUpgradeTimer();
@@ -209,8 +211,10 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 				} else if (levelInfo.UpgradeState == FLevelInfo.LevelUpgradeState.None) {
 					if (levelInfo.Owned && mCampaignLevel != null && !mCampaignLevel.IsStoryLevel && !mCampaignLevel.TerritoryData.FauxVP) {
 						EnableActionBubble(null, "MetaMapUpgrade.png", null, "MMCircleDialogArrow.png", null);
-						mActionBubble.GetBubbleButton().GetForeground2().AddSimpleConstraintX(35, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f, FNode.ScaleControls.SIZE);
-						mActionBubble.GetBubbleButton().GetForeground2().AddSimpleConstraintY(39, null, FNode.Sides.TOP, FNode.Sides.TOP, -5.0f, FNode.ScaleControls.SIZE);
+						if (mActionBubble != null) {
+							mActionBubble.GetBubbleButton().GetForeground2().AddSimpleConstraintX(35, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f, FNode.ScaleControls.SIZE);
+							mActionBubble.GetBubbleButton().GetForeground2().AddSimpleConstraintY(39, null, FNode.Sides.TOP, FNode.Sides.TOP, -5.0f, FNode.ScaleControls.SIZE);
+						}
 						
 					} else if (levelInfo.Unlocked && mCampaignLevel != null && mCampaignLevel.TerritoryData.FauxVP) {
 						System.TimeSpan upgradeElapsedTime = FApp.UtcNow-levelInfo.UpgradeTimer;
@@ -363,10 +367,12 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 					fg2Sprite.AddSimpleConstraintY(38, null, FNode.Sides.TOP, FNode.Sides.TOP, nudge.y, FNode.ScaleControls.SIZE);
 				}
 				
-				if (FApp.PlayerData.GetResourceAmount(resourceType) >= FApp.PlayerData.GetResourceMax(resourceType)) {
-					mActionBubble.SetBubbleColor("FD2F21");
-				} else {
-					mActionBubble.SetBubbleColor(UnityEngine.Color.white);
+				if (mActionBubble != null) {
+					if (FApp.PlayerData.GetResourceAmount(resourceType) >= FApp.PlayerData.GetResourceMax(resourceType)) {
+						mActionBubble.SetBubbleColor("FD2F21");
+					} else {
+						mActionBubble.SetBubbleColor(UnityEngine.Color.white);
+					}
 				}
 				
 				DisableUpgradeTimer();
@@ -964,6 +970,9 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 				FApp.SoundManager.PlaySoundSet("UI_Gen_Locked");
 				return;
 			}
+			if (gemCost > 0) {
+				FApp.PlayerData.PayCost(FApp.ResourceManager.ResourceIDs.Gems, gemCost);
+			}
 			
 			FLootContext lootContext = new FLootContext();
             FMatchLootCollection lootCollection = new FMatchLootCollection();
@@ -1437,7 +1446,7 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 			string backgroundImage = MapRegion.IsOccupied ? null : "MMCircleDialogArrow.png";
 			string titleText = MapRegion.IsOccupied ? FLoc.Format("MetaMapOverlay.OccupiedBy", GetOccupierName()) : null;
 			EnableActionBubble(null, spriteName, null, backgroundImage, titleText);
-			if (!MapRegion.IsOccupied) {
+			if (!MapRegion.IsOccupied && mActionBubble != null) {
 				mActionBubble.GetBubbleButton().GetForeground2().AddSimpleConstraintX(16, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f, FNode.ScaleControls.SIZE);
 				mActionBubble.GetBubbleButton().GetForeground2().AddSimpleConstraintY(36, null, FNode.Sides.TOP, FNode.Sides.TOP, -5.0f, FNode.ScaleControls.SIZE);
 			}
@@ -2246,7 +2255,7 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 			mTapPage = FApp.HUD.PageMetaMap;
 			mTapParent = mPopupBG;
 			mTapTimer = cTimeBetweenTaps;
-			mTapPos = mPopupButton.Position;
+			mTapPos = mFancyGemSkipButton.Position;
 			mDoTutorialTap = true;
 		}
 		
@@ -2376,7 +2385,7 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 		}
 		int gems = FApp.ResourceManager.GetGemCostForTime(UnityEngine.Mathf.CeilToInt(timeRemaining));
 		
-		if (FApp.PlayerData.PayCost(FApp.ResourceManager.ResourceIDs.Gems, gems)) {
+		if (FApp.PlayerData.CanPayCost(FApp.ResourceManager.ResourceIDs.Gems, gems)) {
 			Collect(gems);
 			
 			FCampaignLevel campaignLevel = FApp.CampaignManager.GetLevel(mLevelName);
@@ -2524,8 +2533,13 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 			if (FApp.HUD.PageMetaMap.DoTutorial && FApp.HUD.PageOpen(FApp.HUD.PageStoryPopup) && string.Equals(LevelName, "Town001")) {
 				FPageOkDialog dialog = FApp.HUD.OpenYesNoDialog(FLoc.GetString("Town.PurchaseUpgrade.Title"), 
 					FLoc.Format("Town.PurchaseUpgrade.Body", cost), 
-					FLoc.GetString("YesButton"), delegate() { Build(); },
-					FLoc.GetString("NoButton"), null,
+					FLoc.GetString("YesButton"), delegate() {
+						FApp.PlayerData.PayCost(FApp.ResourceManager.ResourceIDs.Gold, cost);
+						Build();
+						DisablePopupOld();
+						EnablePopup(true);
+					},
+					FLoc.GetString("NoButton"), delegate() { levelInfo.BuildableLevel--; },
 					FPageOkDialog.Styles.Normal, 
 					FUIPage.TransitionStyles.Fade,
 					FPageOkDialog.AndroidBackButtonType.Button1, FApp.HUD.PageStoryPopup, false);
@@ -2536,6 +2550,7 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 				mTapPos = dialog.GetButton0Position();
 				mDoTutorialTap = true;
 				mOpenPages.Add(dialog);
+				return;
 			}
 			
 			FApp.PlayerData.PayCost(FApp.ResourceManager.ResourceIDs.Gold, cost);
@@ -2605,8 +2620,13 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 		if (FApp.HUD.PageMetaMap.DoTutorial && FApp.HUD.PageOpen(FApp.HUD.PageStoryPopup) && string.Equals(LevelName, "Town001")) {
 			FPageOkDialog dialog = FApp.HUD.OpenYesNoDialog(FLoc.GetString("Town.PurchaseUpgrade.Title"), 
 				FLoc.Format("Town.PurchaseUpgrade.Body", cost), 
-				FLoc.GetString("YesButton"), delegate() { Build(); },
-				FLoc.GetString("NoButton"), null,
+				FLoc.GetString("YesButton"), delegate() {
+					FApp.PlayerData.PayCost(FApp.ResourceManager.ResourceIDs.Gold, cost);
+					Build(gemCost);
+					DisablePopupOld();
+					EnablePopup(true);
+				},
+				FLoc.GetString("NoButton"), delegate() { levelInfo.BuildableLevel--; },
 				FPageOkDialog.Styles.Normal, 
 				FUIPage.TransitionStyles.Fade,
 				FPageOkDialog.AndroidBackButtonType.Button1, FApp.HUD.PageStoryPopup, false);
@@ -2617,6 +2637,7 @@ public class FMapTerritory : FUIButton, IAnimTagResponder {
 			mTapPos = dialog.GetButton0Position();
 			mDoTutorialTap = true;
 			mOpenPages.Add(dialog);
+			return;
 		}
 		
 		FApp.PlayerData.PayCost(FApp.ResourceManager.ResourceIDs.Gold, cost);

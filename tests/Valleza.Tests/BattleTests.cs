@@ -136,6 +136,7 @@ public class BattleTests
 	public void TapsSelectMoveAndAttackWhileADragOnlyPansTheCamera()
 	{
 		OpenTown001PreGame();
+		FApp.PlayerData.UnlockCard("Swordsman", 1);
 		FWorld world = Fight();
 		FSquad squad = world.GetSquadByTriggerName("HumanSquad1");
 		FSquad brute = world.GetSquadByTriggerName("EnemySquad1");
@@ -149,6 +150,12 @@ public class BattleTests
 		TapSquad(squad);
 		Assert.Equal(new[] { squad }, world.SelectedSquads);
 		Assert.Contains("text=\"Swordsmen\"", Player.Screen);
+
+		// the info panel pauses the battle and shows the hero's level: 2 experience is still level 1
+		Player.Tap("HeroInfo");
+		Assert.Matches("\"UnitLevelText\" at [^\n]* text=\"1\"", Player.Screen);
+		Player.Tap("Resume");
+		Assert.False(world.Paused);
 
 		// a tap on the ground moves the selected squad there
 		Vector3 target;

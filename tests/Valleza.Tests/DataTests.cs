@@ -129,6 +129,41 @@ public class DataTests
 		SaveAndWait();
 	}
 
+	// a profile list cut short on disk: a new start of the player plays on the default profile
+	[Fact]
+	public void ACorruptProfileListStartsOnTheDefaultProfile()
+	{
+		string gameSaves = FSaveFile.PersistentDataPath;
+		string dir = Directory.CreateTempSubdirectory("valleza").FullName;
+		try
+		{
+			FSaveFile.PersistentDataPath = dir;
+			FSaveFile profiles = new FSaveFile("PlayerProfiles.xml");
+			profiles.Save("<ComboProfiles Active=\"Default\"><Profile Name=\"Def");
+			while (profiles.SaveInProgess)
+				Thread.Sleep(5);
+		}
+		finally
+		{
+			FSaveFile.PersistentDataPath = gameSaves;
+		}
+		System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+		};
+		info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "UnityPlayer.dll"));
+		info.Environment["UNITY_PERSISTENT_DATA_PATH"] = dir;
+		using (System.Diagnostics.Process player = System.Diagnostics.Process.Start(info))
+		{
+			player.StandardInput.Write("frames 300\nprint\nquit\n");
+			player.StandardInput.Close();
+			string screen = player.StandardOutput.ReadToEnd();
+			player.WaitForExit();
+			Assert.Contains("\"PlayButton\"", screen);
+		}
+	}
+
 	// runs a job as a new player, in a profile of its own that is deleted afterwards
 	static void AsNewPlayer(Action job)
 	{

@@ -41,6 +41,23 @@ public class FrameworkTests
 		}
 	}
 
+	// a node added to another container, at the top or at an index, leaves its old one for it
+	[Fact]
+	public void AddingANodeOfAnotherContainerMovesItThere()
+	{
+		FNode first = new FNode();
+		FNode second = new FNode();
+		FNode node = new FNode();
+		first.AddChild(node);
+		second.AddChild(node);
+		Assert.Same(second, node.Container);
+		Assert.Equal(0, first.GetChildCount());
+		Assert.Same(node, second.GetChildAt(0));
+		first.AddChildAtIndex(node, 0);
+		Assert.Same(first, node.Container);
+		Assert.Equal(0, second.GetChildCount());
+	}
+
 	[Fact]
 	public void RandomRepeatsForOneSeedAndResumesFromAState()
 	{

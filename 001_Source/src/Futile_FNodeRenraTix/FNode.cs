@@ -932,8 +932,7 @@ public class FNode : System.IDisposable, IDelayedDispose
 		}
 	}
 
-	//NOTE - make sure this doesn't cause it to be removed from the stage or move to a new container - those operations HAVE to be explicit
-	//WARNING - I don't think this handles reparenting to a new container - I'm pretty sure it'll only move things to the top of the container it already has
+	//a node in another container is taken out of it first, then added to this one
 	virtual public void AddChild(FNode node)
 	{
 		//check if child has a container already
@@ -941,7 +940,6 @@ public class FNode : System.IDisposable, IDelayedDispose
 		{
 			//if so, remove it from that container
 			node.RemoveFromContainer();
-			return;
 		}
 		
 		int childIndex = mChildNodes.IndexOf(node);
@@ -998,7 +996,6 @@ public class FNode : System.IDisposable, IDelayedDispose
 		{
 			//if so, remove it from that container first
 			node.RemoveFromContainer();
-			return;
 		}
 		
 		int childIndex = mChildNodes.IndexOf(node);

@@ -237,8 +237,8 @@ public class FPageUnitDetailPanel : FUIPage
 			FCard fCard = FApp.CardManager.FindCard(mSquad.Type.Name);
 			if (fCard != null)
 			{
-				int cardXP = mSquad.Player.GetCardXP(fCard.Name);
-				mUnitLevel.SetText(cardXP.ToString());
+				int cardLevel = fCard.GetLevel(mSquad.Player);
+				mUnitLevel.SetText(cardLevel.ToString());
 				mUnitLevel.Visible = true;
 			}
 			else

@@ -479,7 +479,7 @@ public class FPageCardDetail : FUIPage {
                     mUpgradeButton.HandleRelease -= HandleUpgradeButton;
                     mUpgradeButton.HandleRelease += HandleUpgradeButton;
                 }
-               
+                mDialog.AddChild(mUpgradeButton);
             }
             //Level Bar Percentage
             float percent = Card.GetProgressToNextLevel(null);

@@ -80,7 +80,7 @@ public class FSquadActionTrain : FSquadAction
 		
 		if (this.mCostPaid != null)
 		{
-			if (mState == States.Train || mState == States.Research)
+			if (mState == States.Train || mState == States.Research || mState == States.Upgrade)
 			{
 				if (this.mUpgradePlayer != null)
 				{

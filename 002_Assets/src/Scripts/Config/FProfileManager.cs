@@ -257,6 +257,8 @@ public class FProfileManager
             catch (Exception)
             {
                 // Our save is likely corrupt. Do not let them save over it until next save.
+                sProfiles.Clear();
+                PopulateDefault();
             }
         }
     }

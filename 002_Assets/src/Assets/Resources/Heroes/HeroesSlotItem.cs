@@ -120,6 +120,12 @@ public class FHeroesSlotItem : FUIScrollListItem
         float costToUpgrade = card.GetCostToUpgrade(null);
         FResourceType type = FApp.ResourceManager.GetType(FApp.ResourceManager.ResourceIDs.Gold);
         bool haveGold = FApp.PlayerData.CanPayCost(type.ID, costToUpgrade);
+        foreach (HeroesRecipeDisplay item in mItems)
+        {
+            FNode.Cleanup(item.mRecipeDisplay);
+            FNode.Cleanup(item.mRecipeDisplayLabel);
+        }
+        mItems.Clear();
         if (IsMaxLevel)
         {
             mUpgrade.Enable(false, false);
@@ -187,7 +193,6 @@ public class FHeroesSlotItem : FUIScrollListItem
                 return;
             }
 
-            mItems.Clear();
             FNode nextElementToTheRight = mUpgrade;
             FNode rowBelowElement = mLevelDescription;
 

@@ -219,6 +219,10 @@ public partial class FCameraTouchableInterface : FSingleTouchableInterface
 		{
 			StartCenterCameraOnPoint( mFlyingData[0] );
 		}
+		else
+		{
+			return;
+		}
 		//Don't allow player interaction during these moves.
 		LockCameraMovement();
 		//Show letterbox if flag is true.

@@ -53,6 +53,7 @@ public class FBuildingDetailInfoSlot  : FUIScrollListItem
 			mLabel = new FLabel(FHUD.DefaultFontStyle, text, 26);
 			mLabel.ClipAndWrap(true);
 		}
+		mLabel.Text = text;
 		
 		mLabel.AddConstraint(FNode.Sides.Left, null, FNode.Sides.Left, 5f);
 		mLabel.AddConstraint(FNode.Sides.Right, null, FNode.Sides.Right, -5f);
